@@ -1,0 +1,6 @@
+namespace Valroren.Analytics {
+    public class DrinkProgressEntry {
+        public double CurrentDistance;
+        public double InitialDistance;
+    }
+}

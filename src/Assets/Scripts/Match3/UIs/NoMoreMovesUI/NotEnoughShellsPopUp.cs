@@ -1,0 +1,5 @@
+using FendaDex;
+
+public class NotEnoughShellsPopUp : PopupBase
+{
+}

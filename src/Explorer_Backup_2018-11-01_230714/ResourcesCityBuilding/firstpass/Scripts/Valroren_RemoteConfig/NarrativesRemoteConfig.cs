@@ -1,0 +1,7 @@
+namespace Valroren.RemoteConfig
+{
+    public class NarrativesRemoteConfig : GenericRemoteConfig<NarrativesRemoteConfig>
+    {
+        public string SkipIntro;
+    }
+}

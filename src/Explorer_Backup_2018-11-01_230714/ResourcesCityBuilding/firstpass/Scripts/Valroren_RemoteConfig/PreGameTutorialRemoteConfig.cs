@@ -1,0 +1,9 @@
+using System;
+
+namespace Valroren.RemoteConfig
+{
+    public class PreGameTutorialRemoteConfig : GenericRemoteConfig<PreGameTutorialRemoteConfig>
+    {
+        public String EnableTutorial;
+    }
+}

@@ -1,0 +1,10 @@
+namespace FendaDex.Ads.Networks.Mediation
+{
+    class QueueGeneratorFactory : IQueueGeneratorFactory
+    {
+        public IQueueGenerator Create()
+        {
+            return new AdNetworkQueueGenerator();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace FendaDex.Auth
+{
+    internal static class TPAuthFactory
+    {
+        public static TPAuth Create()
+        {
+            return new TPAuth();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+using FendaDex;
+using FendaDex.TPApp;
+using Match3;
+
+public class CustomAnimationFxController : MonoBehaviour
+{
+    public void DestroyFx()
+    {
+        InstanceManager.Destroy(gameObject);
+    }
+
+    public void PlaySound(string soundKey)
+    {
+        Audio.PlaySound(soundKey);
+    }
+}

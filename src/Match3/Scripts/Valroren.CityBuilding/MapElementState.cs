@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.Serialization;
+
+namespace Valroren.CityBuilding
+{
+    public class MapElementState
+    {
+        [FormerlySerializedAs("stateId")]
+        public string StateId;
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+using FendaDex;
+using UnityEngine;
+
+namespace Valroren.Utils
+{
+    public class GachaUtil
+    {
+        public static GachaOption DrawItem(List<GachaOption> gachaOptions)
+        {
+            var weightedItems = new Dictionary<GachaOption, int>();
+            foreach(GachaOption option in gachaOptions)
+            {
+                if (option.weight > 0)
+                {
+                    weightedItems.Add(option, option.weight);
+                }
+            }
+
+            if (weightedItems.Count == 0)
+            {
+                return null;
+            }
+
+            GarroNor.WeightedRandom random = new GarroNor.WeightedRandom(weightedItems);
+
+            var seed = (int) DateTime.Now.Ticks;
+            var result = random.GetItem(seed);
+
+            if (result.Equals(default(int)))
+            {
+                return null;
+            }
+
+            return (GachaOption) result;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Valroren.RemoteConfig
+{
+	public class DLCRemoteConfig
+	{
+		public List<string> parallelEvents;
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+using CityBuilding;
+namespace Valroren.CityBuilding
+{
+    public class TabletAdItem : TabletItem
+    {
+    }
+}

@@ -1,0 +1,7 @@
+using FendaDex;
+using UnityEngine;
+using TMPro;
+
+public class WatchWholeVideoPopup : PopupBase
+{
+}

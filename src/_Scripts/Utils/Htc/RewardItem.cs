@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Valroren.Utils
+{
+    [System.Serializable]
+    public class RewardItem
+    {
+        public RewardType type;
+        public int amount;
+    }
+}
