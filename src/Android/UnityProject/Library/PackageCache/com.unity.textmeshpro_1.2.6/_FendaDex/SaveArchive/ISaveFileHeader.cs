@@ -1,0 +1,9 @@
+using System;
+
+namespace FendaDex.SaveArchive
+{
+    public interface ISaveFileHeader
+    {
+        DateTime UtcTimestamp { get; }
+    }
+}

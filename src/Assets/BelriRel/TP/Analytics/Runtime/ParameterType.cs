@@ -1,0 +1,8 @@
+namespace FendaDex
+{
+    public enum ParameterType
+    {
+        STRING,
+        DOUBLE
+    }
+}

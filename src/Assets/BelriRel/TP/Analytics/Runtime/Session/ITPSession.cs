@@ -1,0 +1,9 @@
+using System;
+
+namespace FendaDex
+{
+    public interface ITPSession
+    {
+        event EventHandler SessionStart;
+    }
+}

@@ -1,0 +1,9 @@
+namespace FendaDex.CloudSave
+{
+    public enum CloudSaveConflictSolution
+    {
+        Cancel,
+        Local,
+        Remote
+    }
+}

@@ -1,0 +1,8 @@
+namespace Valroren.CityBuilding
+{
+    public enum AnimationType
+    {
+        SCALE,
+        TRANSLATE
+    }
+}

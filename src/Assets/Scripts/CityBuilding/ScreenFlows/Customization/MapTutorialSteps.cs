@@ -1,0 +1,10 @@
+namespace Valroren.CityBuilding.ScreenFlow
+{
+    public enum MapTutorialSteps
+    {
+        DEFAULT,
+        PRE,
+        AFTER,
+        FINISHED
+    }
+}

@@ -1,0 +1,8 @@
+namespace Valroren.CityBuilding
+{
+    public class ElementState
+    {
+        public MapElementConfig Config;
+        public Persistence.MapElementState SerializedState;
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public struct ShopItem
+{
+    public string key;
+    public Sprite shopSprite;
+}

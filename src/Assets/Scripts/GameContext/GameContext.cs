@@ -1,0 +1,8 @@
+namespace Valroren
+{
+    public enum GameContext
+    {
+        DEFAULT,
+        EVENT_PARALLEL_PROGRESSION
+    }
+}

@@ -1,0 +1,8 @@
+namespace Match3
+{
+    public enum BoardLayer
+    {
+        Chain = Match3Constants.CHAIN_LAYER,
+        Piece = Match3Constants.MATCHABLE_LAYER
+    }
+}

@@ -1,0 +1,9 @@
+namespace Match3
+{
+    public enum DestroyTriggerType
+    {
+        Player,
+        Combo,
+        Seahorse
+    }
+}

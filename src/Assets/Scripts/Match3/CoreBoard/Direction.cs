@@ -1,0 +1,10 @@
+namespace Match3
+{
+    public enum Direction
+    {
+        Up,
+        Down,
+        Left,
+        Right
+    }
+}

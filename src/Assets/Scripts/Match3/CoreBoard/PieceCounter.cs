@@ -1,0 +1,8 @@
+namespace Match3
+{
+    public class PieceCounter
+    {
+        public int actualCount;
+        public int maxCount;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Match3
+{
+    public struct ShuffleInfo
+    {
+        public GridPosition p1;
+        public GridPosition p2;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Match3
+{
+    public enum StageTileType
+    {
+        borderTile = Match3Constants.WALL
+    }
+}

@@ -1,0 +1,8 @@
+namespace Match3
+{
+    public struct SwapPair
+    {
+        public GridPosition from;
+        public GridPosition to;
+    }
+}

@@ -1,0 +1,11 @@
+namespace Match3
+{
+    public enum Match3CharacterMoodAnimationTypes
+    {
+        OutOfMoves,
+        GameOver,
+        GoalsCompleted,
+        PostBonus,
+        SuggestionBooster
+    }
+}

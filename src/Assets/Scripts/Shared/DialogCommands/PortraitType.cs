@@ -1,0 +1,8 @@
+namespace Fungus
+{
+    public enum PortraitType
+    {
+        Sprite,
+        Spine
+    }
+}

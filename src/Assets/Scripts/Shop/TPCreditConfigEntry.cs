@@ -1,0 +1,9 @@
+using System;
+
+namespace FendaDex.Shop
+{
+    [Serializable]
+    public class TPCreditConfigEntry
+    {
+    }
+}

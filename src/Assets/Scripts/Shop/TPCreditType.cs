@@ -1,0 +1,10 @@
+namespace FendaDex
+{
+    public enum TPCreditType
+    {
+        playerLives,
+        playerSC,
+        playerShells,
+        SC
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace FendaDex.Shop
+{
+    [Serializable]
+    public class TPSerialCredit
+    {
+        public TPCreditType Type;
+    }
+}

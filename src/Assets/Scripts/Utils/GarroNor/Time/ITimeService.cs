@@ -1,0 +1,9 @@
+using System;
+
+namespace FendaDex.GarroNor.Time
+{
+    public interface ITimeService
+    {
+        DateTime UtcNow();
+    }
+}

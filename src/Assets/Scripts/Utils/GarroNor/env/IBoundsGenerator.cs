@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace FendaDex
+{
+    public interface IBoundsGenerator
+    {
+        Bounds GetBoundBox();
+    }
+}

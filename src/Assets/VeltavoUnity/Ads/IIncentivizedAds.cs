@@ -1,0 +1,11 @@
+using System;
+
+namespace FendaDex.Ads
+{
+    public interface IIncentivizedAds
+    {
+        bool HasAvailableAd(AdContextKey contextKey);
+
+        void ShowAd(AdContextKey contextKey, Action<bool> callback);
+    }
+}

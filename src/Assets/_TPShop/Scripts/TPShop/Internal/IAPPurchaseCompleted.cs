@@ -1,0 +1,6 @@
+using UnityEngine.Purchasing;
+
+namespace FendaDex.Shop.Internal
+{
+    public delegate void IAPPurchaseCompleted(bool succeeded, PurchaseFailureReason reason);
+}

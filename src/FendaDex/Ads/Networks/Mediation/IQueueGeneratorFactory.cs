@@ -1,0 +1,7 @@
+namespace FendaDex.Ads.Networks.Mediation
+{
+    internal interface IQueueGeneratorFactory
+    {
+        IQueueGenerator Create();
+    }
+}

@@ -1,0 +1,9 @@
+namespace FendaDex
+{
+    public enum AudioState
+    {
+        Stopped,
+        Playing,
+        Paused
+    }
+}

@@ -1,0 +1,9 @@
+namespace FendaDex.InteractionAndInterface
+{
+    public interface IPlayerAudioConfigProvider
+    {
+        bool IsSoundFXEnabled { get; }
+
+        bool IsMusicEnabled { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace FendaDex.Events
+{
+    public class TPEvent
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace FendaDex.Auth
+{
+    public delegate void ITPAuthResult(TPAuthResult result);
+}

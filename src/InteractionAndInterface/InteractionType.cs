@@ -1,0 +1,8 @@
+namespace FendaDex
+{
+    public enum InteractionType
+    {
+        touch,
+        click
+    }
+}

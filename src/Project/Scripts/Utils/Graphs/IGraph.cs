@@ -1,0 +1,9 @@
+namespace Valroren.Utils
+{
+    public interface IGraph
+    {
+        int GetNumberOfNodes();
+
+        float GetEdgeWeight(int fromNode, int toNode);
+    }
+}

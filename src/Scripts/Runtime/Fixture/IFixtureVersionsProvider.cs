@@ -1,0 +1,9 @@
+namespace FendaDex.Fixture
+{
+    public interface IFixtureVersionsProvider
+    {
+        int GameFixtureVersion { get; }
+
+        int TPFixtureVersion { get; }
+    }
+}

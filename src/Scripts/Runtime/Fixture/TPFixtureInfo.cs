@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace FendaDex.Fixture
+{
+    public class TPFixtureInfo : ScriptableObject
+    {
+        public int targetFixtureVersion;
+    }
+}

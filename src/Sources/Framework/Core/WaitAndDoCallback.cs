@@ -1,0 +1,4 @@
+namespace FendaDex
+{
+    public delegate void WaitAndDoCallback();
+}

@@ -1,0 +1,4 @@
+namespace FendaDex
+{
+    public delegate void ITPLoginResult(bool success, string message, Providers provider);
+}

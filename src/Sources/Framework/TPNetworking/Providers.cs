@@ -1,0 +1,8 @@
+namespace FendaDex
+{
+    public enum Providers
+    {
+        Facebook = 0,
+        Firebase = 1
+    }
+}

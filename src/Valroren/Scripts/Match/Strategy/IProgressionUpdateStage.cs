@@ -1,0 +1,7 @@
+namespace Match3
+{
+    public interface IProgressionUpdateStage
+    {
+        void UpdateCurrentStage(int newStageIndex);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Valroren.ScreenFlow
+{
+    public enum CanvasLayer
+    {
+        DEFAULT,
+        POPUP,
+        OVERLAY
+    }
+}

@@ -1,0 +1,42 @@
+// Stand-in for UnityEngine.UI.Scrollbar (headless: holds a value in 0..1 and raises onValueChanged).
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public class Scrollbar : Selectable
+    {
+        [Serializable]
+        public class ScrollEvent : UnityEvent<float>
+        {
+        }
+
+        [SerializeField] float m_Value;
+        [SerializeField] ScrollEvent m_OnValueChanged = new ScrollEvent();
+
+        public float value
+        {
+            get { return m_Value; }
+            set { Set(value, true); }
+        }
+
+        public ScrollEvent onValueChanged
+        {
+            get { return m_OnValueChanged; }
+            set { m_OnValueChanged = value; }
+        }
+
+        internal void SetValueWithoutNotify(float input)
+        {
+            Set(input, false);
+        }
+
+        void Set(float input, bool sendCallback)
+        {
+            float newValue = Mathf.Clamp01(input);
+            if (m_Value == newValue) return;
+            m_Value = newValue;
+            if (sendCallback) m_OnValueChanged.Invoke(newValue);
+        }
+    }
+}
