@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        public static bool isDebugBuild { get { return false; } }
+        public static bool isDebugBuild { get { return true; } }
 
         static void Write(string kind, object message)
         {

@@ -2,9 +2,7 @@
 
 using System;
 using DigitalCookie.TUIOUnity;
-using Match3.Pickups;
 using Valroren;
-using Valroren.Persistence;
 using Valroren.RemoteConfig;
 using Valroren.SpecialEvents;
 using Valroren.Utils;

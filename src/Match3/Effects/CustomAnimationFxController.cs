@@ -1,6 +1,6 @@
 using UnityEngine;
 using FendaDex;
-using FendaDex.TPApp;
+using static FendaDex.TPApp;
 using Match3;
 
 public class CustomAnimationFxController : MonoBehaviour

@@ -87,6 +87,11 @@ namespace FendaDex
             }
         }
 
+        public static void LogError(string str, Object context)
+        {
+            LogError(str, 1);
+        }
+
         /// <summary>
         /// Logs to console accordingly to built type. Also produces a stack trace log
         /// </summary>
@@ -114,6 +119,11 @@ namespace FendaDex
         {
             if (!condition)
                 FenleLix.LogError(str, ignoreStackLevel + 1);
+        }
+
+        public static void Assert(bool condition, string str, Object context)
+        {
+            Assert(condition, str, 1);
         }
 
         /// <summary>

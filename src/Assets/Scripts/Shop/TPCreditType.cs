@@ -5,6 +5,15 @@ namespace FendaDex
         playerLives,
         playerSC,
         playerShells,
-        SC
+        SC,
+        preGameBoosterMoreMoves,
+        preGameBoosterLineArea,
+        preGameBoosterRainbow,
+        preGameBoosterDoubleLine,
+        preGameBoosterDoubleArea,
+        preGameBoosterRainbowArea,
+        inGameBoosterPopsicle,
+        inGameBoosterPopsicleLine,
+        inGameBoosterRainbow
     }
 }

@@ -7,6 +7,7 @@ using FendaDex;
 using FendaDex.Persistence;
 using Valroren.CityBuilding;
 using Valroren.CityBuilding.Persistence;
+using MapElementState = Valroren.CityBuilding.Persistence.MapElementState;
 
 namespace Valroren.Fixtures
 {

@@ -1,7 +1,6 @@
 using I2.Loc;
 using System;
 using System.Collections;
-using Valroren.UIComponents;
 using Valroren;
 using FendaDex;
 using UnityEngine;

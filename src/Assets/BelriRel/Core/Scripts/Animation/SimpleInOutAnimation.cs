@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using GarroNor;
+using FendaDex.GarroNor;
 
 namespace FendaDex
 {

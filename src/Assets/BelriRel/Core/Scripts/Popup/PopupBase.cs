@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using GarroNor;
+using FendaDex.GarroNor;
 using DG.Tweening;
 using System;
 

@@ -1,0 +1,263 @@
+// Stand-in for Facebook.Unity's FB (sign-in: plain, a local test user): Init and login succeed at once with the test user (kept in $GAME_DATA_DIR/Facebook), Graph "me" answers that user, lists are empty, dialogs (requests, invites) come back cancelled; every call is logged.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+
+namespace Facebook.Unity
+{
+    public static class FB
+    {
+        public static bool IsInitialized
+        {
+            get { return FacebookSession.Initialized; }
+        }
+
+        public static bool IsLoggedIn
+        {
+            get
+            {
+                var token = AccessToken.CurrentAccessToken;
+                return token != null && token.ExpirationTime > DateTime.UtcNow;
+            }
+        }
+
+        public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
+        {
+            Debug.Log("[Facebook] Init");
+            FacebookSession.Initialize();
+            if (onInitComplete != null)
+            {
+                onInitComplete();
+            }
+        }
+
+        public static void ActivateApp()
+        {
+            RequireInit();
+            Debug.Log("[Facebook] ActivateApp");
+        }
+
+        public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
+        {
+            RequireInit();
+            var granted = permissions == null ? new List<string> { "public_profile" } : permissions.ToList();
+            Debug.Log("[Facebook] LogInWithReadPermissions(" + string.Join(", ", granted) + ")");
+            var token = FacebookSession.LogIn(granted);
+            var raw = new JObject
+            {
+                { "access_token", token.TokenString },
+                { "user_id", token.UserId },
+                { "granted_permissions", new JArray(granted) },
+                { "declined_permissions", new JArray() }
+            };
+            var result = new FacebookResult(raw.ToString(), null, false) { AccessToken = token };
+            if (callback != null)
+            {
+                callback(result);
+            }
+        }
+
+        public static void LogOut()
+        {
+            RequireInit();
+            Debug.Log("[Facebook] LogOut");
+            FacebookSession.LogOut();
+        }
+
+        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
+        {
+            RequireInit();
+            Debug.Log("[Facebook] API " + method + " " + query + (formData != null ? " " + string.Join("&", formData.Select(p => p.Key + "=" + p.Value)) : ""));
+            var result = Graph(query, method);
+            if (callback != null)
+            {
+                callback(result);
+            }
+        }
+
+        public static void AppRequest(string message, OGActionType actionType, string objectId, IEnumerable<string> to, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
+        {
+            Request(message, actionType.ToString(), objectId, to, data, title, callback);
+        }
+
+        public static void AppRequest(string message, OGActionType actionType, string objectId, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
+        {
+            Request(message, actionType.ToString(), objectId, null, data, title, callback);
+        }
+
+        public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
+        {
+            Request(message, null, null, to, data, title, callback);
+        }
+
+        public static class Mobile
+        {
+            public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl = null, FacebookDelegate<IAppInviteResult> callback = null)
+            {
+                RequireInit();
+                Debug.Log("[Facebook] AppInvite " + appLinkUrl + " " + previewImageUrl + ": the dialog is cancelled");
+                var result = new FacebookResult("{\"cancelled\":true}", null, true);
+                if (callback != null)
+                {
+                    callback(result);
+                }
+            }
+        }
+
+        static void Request(string message, string actionType, string objectId, IEnumerable<string> to, string data, string title, FacebookDelegate<IAppRequestResult> callback)
+        {
+            RequireInit();
+            Debug.Log("[Facebook] AppRequest '" + title + "' '" + message + "' action=" + actionType + " object=" + objectId
+                + " to=" + (to == null ? "" : string.Join(",", to)) + " data=" + data + ": the dialog is cancelled");
+            var result = new FacebookResult("{\"cancelled\":true}", null, true);
+            if (callback != null)
+            {
+                callback(result);
+            }
+        }
+
+        static FacebookResult Graph(string query, HttpMethod method)
+        {
+            var path = (query ?? "").Split('?')[0].Trim('/');
+            var fields = "";
+            int q = (query ?? "").IndexOf('?');
+            if (q >= 0)
+            {
+                foreach (var part in query.Substring(q + 1).Split('&'))
+                {
+                    if (part.StartsWith("fields=", StringComparison.Ordinal))
+                    {
+                        fields = Uri.UnescapeDataString(part.Substring(7));
+                    }
+                }
+            }
+            var segments = path.Split('/');
+            var token = AccessToken.CurrentAccessToken;
+            if (token == null)
+            {
+                return Failure("An active access token must be used to query information about the current user.");
+            }
+            if (method == HttpMethod.DELETE)
+            {
+                return new FacebookResult("{\"success\":true}", null, false);
+            }
+            bool self = segments[0] == "me" || segments[0] == token.UserId;
+            if (self && segments.Length == 1)
+            {
+                var me = new JObject { { "id", FacebookSession.TestUserId }, { "name", FacebookSession.TestUserName } };
+                if (fields.Contains("picture"))
+                {
+                    me["picture"] = new JObject { { "data", new JObject { { "is_silhouette", true }, { "url", "" } } } };
+                }
+                return new FacebookResult(me.ToString(), null, false);
+            }
+            if (self && segments.Length == 2)
+            {
+                var list = new JObject { { "data", new JArray() }, { "summary", new JObject { { "total_count", 0 } } } };
+                return new FacebookResult(list.ToString(), null, false);
+            }
+            return Failure("Unsupported " + method.ToString().ToLowerInvariant() + " request.");
+        }
+
+        static FacebookResult Failure(string message)
+        {
+            var raw = new JObject { { "error", new JObject { { "message", message }, { "type", "GraphMethodException" }, { "code", 100 } } } };
+            return new FacebookResult(raw.ToString(), message, false);
+        }
+
+        static void RequireInit()
+        {
+            if (!FacebookSession.Initialized)
+            {
+                throw new InvalidOperationException("Facebook object is not yet loaded.  Did you call FB.Init()?");
+            }
+        }
+    }
+
+    // The session of the local test user, kept per $GAME_DATA_DIR (a fresh folder is a fresh install; Engine.Reset is a new launch).
+    internal static class FacebookSession
+    {
+        internal const string TestUserId = "1000000000000001";
+        internal const string TestUserName = "Local Test User";
+        const string TestUserToken = "local-test-user-access-token";
+
+        static string dataPath;
+        static bool initialized;
+        static AccessToken token;
+
+        static FacebookSession()
+        {
+            Engine.OnReset += () => dataPath = null;
+        }
+
+        internal static bool Initialized
+        {
+            get
+            {
+                Sync();
+                return initialized;
+            }
+        }
+
+        internal static AccessToken Token
+        {
+            get
+            {
+                Sync();
+                return token;
+            }
+        }
+
+        static string TokenFile
+        {
+            get { return Path.Combine(Application.persistentDataPath, "Facebook", "access_token.json"); }
+        }
+
+        static void Sync()
+        {
+            var path = Application.persistentDataPath;
+            if (path == dataPath)
+            {
+                return;
+            }
+            dataPath = path;
+            initialized = false;
+            token = null;
+        }
+
+        internal static void Initialize()
+        {
+            Sync();
+            initialized = true;
+            token = null;
+            if (File.Exists(TokenFile))
+            {
+                var saved = JObject.Parse(File.ReadAllText(TokenFile));
+                token = new AccessToken((string)saved["token"], (string)saved["user_id"], DateTime.MaxValue,
+                    saved["permissions"].Select(p => (string)p).ToList(), null);
+            }
+        }
+
+        internal static AccessToken LogIn(List<string> permissions)
+        {
+            Sync();
+            token = new AccessToken(TestUserToken, TestUserId, DateTime.MaxValue, permissions, null);
+            Directory.CreateDirectory(Path.GetDirectoryName(TokenFile));
+            File.WriteAllText(TokenFile, new JObject { { "token", TestUserToken }, { "user_id", TestUserId }, { "permissions", new JArray(permissions) } }.ToString());
+            return token;
+        }
+
+        internal static void LogOut()
+        {
+            Sync();
+            token = null;
+            if (File.Exists(TokenFile))
+            {
+                File.Delete(TokenFile);
+            }
+        }
+    }
+}
