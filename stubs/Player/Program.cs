@@ -9,7 +9,7 @@ namespace Player
     {
         public static int Main(string[] args)
         {
-            Console.Out.Flush();
+            System.Reflection.Assembly.Load("Game");
             var host = new Host(Console.Out);
             if (args.Length > 0) SceneManager.LoadScene(args[0]);
             else SceneManager.LoadScene(0);

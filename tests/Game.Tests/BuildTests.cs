@@ -13,7 +13,7 @@ namespace Game.Tests
     public class BuildTests : GameTest
     {
         [Fact]
-        public void PlayerLoadsSceneZeroAndPrintsItsHierarchy()
+        public void PlayerStartsFromSceneZeroAndPrintsTheNextScene()
         {
             var output = new StringWriter();
             var host = new Player.Host(output);
@@ -21,8 +21,8 @@ namespace Game.Tests
             host.Run("wait 1");
             host.Run("screen");
             host.Run("tap Nowhere");
-            Assert.Contains("== TPInitialization", output.ToString());
-            Assert.Contains("TPLibraryInitialization", output.ToString());
+            Assert.Contains("== GameInitialization", output.ToString());
+            Assert.Contains("SplashCanvas", output.ToString());
             Assert.Contains("error: no active object at 'Nowhere'", output.ToString());
         }
 

@@ -525,12 +525,31 @@ namespace UnityEngine
     internal static class Types
     {
         static readonly Dictionary<string, Type> cache = new Dictionary<string, Type>();
+        static bool referencesLoaded;
+
+        static void LoadReferencedAssemblies()
+        {
+            if (referencesLoaded) return;
+            referencesLoaded = true;
+            var seen = new HashSet<string>(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name));
+            var queue = new Queue<Assembly>(AppDomain.CurrentDomain.GetAssemblies());
+            while (queue.Count > 0)
+            {
+                foreach (var reference in queue.Dequeue().GetReferencedAssemblies())
+                {
+                    if (reference.Name.StartsWith("System") || reference.Name.StartsWith("Microsoft") || !seen.Add(reference.Name)) continue;
+                    try { queue.Enqueue(Assembly.Load(reference)); }
+                    catch (Exception) { }
+                }
+            }
+        }
 
         internal static Type Find(string name)
         {
             if (string.IsNullOrEmpty(name)) return null;
             Type found;
             if (cache.TryGetValue(name, out found)) return found;
+            LoadReferencedAssemblies();
             foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
             {
                 found = asm.GetType(name, false);

@@ -27,7 +27,7 @@ namespace Valroren
             {
                 SetProgressionContext(context);
             }
-            FenleLix.Log("[GameContextController] Current context " + context);
+            FendaDex.FenleLix.Log("[GameContextController] Current context " + context);
         }
 
         public void SetProgressionContext(GameContext context)

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Fungus
+{
+    public class CharacterPoolConfig : ScriptableObject
+    {
+        public List<Character> Characters;
+    }
+}

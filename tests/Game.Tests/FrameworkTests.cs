@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using FendaDex;
+using FendaDex.Persistence;
+using UnityEngine;
+using Valroren;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Engine")]
+    public class FrameworkTests : GameTest
+    {
+        static void StartApp()
+        {
+            var args = new TPArguments { GameSaveManager = new ValrorenGameSaveContentProvider() };
+            TPApp.Initialize(args, null);
+            for (int i = 0; i < 600 && !TPApp.IsInitialized; i++) Engine.Frame();
+            Assert.True(TPApp.IsInitialized);
+        }
+
+        static void Restart()
+        {
+            Engine.Reset();
+            StartApp();
+        }
+
+        [Fact]
+        public void ClocksAndCreditsSurviveARestart()
+        {
+            StartApp();
+            TPApp.Clocks.SetClock("lives", 120);
+            TPApp.Credits.SetCredits(TPCreditType.playerSC, 50, "test");
+            TPApp.Credits.AddCredits(new Dictionary<TPCreditType, double> { { TPCreditType.playerSC, 25 } }, "test");
+            Restart();
+            var clock = TPApp.Clocks.GetClock("lives");
+            Assert.NotNull(clock);
+            Assert.InRange(clock.RemainingTime.TotalSeconds, 100, 120);
+            Assert.Equal(75, TPApp.Credits.GetCreditValue(TPCreditType.playerSC));
+            TPApp.Clocks.RemoveClock("lives");
+            Assert.Null(TPApp.Clocks.GetClock("lives"));
+        }
+
+        [Fact]
+        public void RemoteConfigAnswersFromTheLocalDefaultsAndEmptyForAnUnknownKey()
+        {
+            StartApp();
+            Assert.Contains("headless", TPApp.RemoteConfig.GetValue("remoteStringTeste"));
+            Assert.Equal(string.Empty, TPApp.RemoteConfig.GetValue("no_such_key"));
+        }
+
+        [Fact]
+        public void LocalSaveRestoresTheFilesItSaved()
+        {
+            StartApp();
+            TPPlayerPrefs.Set("coins", 10);
+            var saved = TPApp.LocalSave.Save();
+            TPPlayerPrefs.Instance.Set("coins", 99);
+            Assert.Equal(99, TPPlayerPrefs.Get<int>("coins"));
+            TPApp.LocalSave.Load(saved);
+            Assert.Equal(10, TPPlayerPrefs.Instance.Get<int>("coins"));
+        }
+
+        [Fact]
+        public void BackKeyRunsTheLastRegisteredEventElseTheDefaultAction()
+        {
+            StartApp();
+            var calls = new List<string>();
+            TPBackKeyManager.SetDefaultAction(() => calls.Add("default"));
+            TPBackKeyManager.RegisterBackKeyEvent(() => calls.Add("popup"));
+            Input.PressKey(KeyCode.Escape);
+            Engine.Frame();
+            TPBackKeyManager.DeRegisterBackKeyEvent();
+            Input.PressKey(KeyCode.Escape);
+            Engine.Frame();
+            TPBackKeyManager.EnableHandleBackKey(false);
+            Input.PressKey(KeyCode.Escape);
+            Engine.Frame();
+            TPBackKeyManager.EnableHandleBackKey(true);
+            Assert.Equal(new[] { "popup", "default" }, calls);
+        }
+    }
+}
