@@ -5,6 +5,8 @@ using FendaDex.Fixture;
 using FendaDex.InteractionAndInterface;
 using FendaDex.Persistence;
 using FendaDex.SaveArchive;
+using FendaDex.Shop;
+using FendaDex.Shop.Internal;
 using UnityEngine;
 
 namespace FendaDex
@@ -35,6 +37,8 @@ namespace FendaDex
         public static ITPRealWorldClocks Clocks { get; private set; }
         public static ICredits Credits { get; private set; }
         public static ITPLocalSave LocalSave { get; private set; }
+        public static IShop Shop { get; private set; }
+        internal static IIAPManager IAP { get; private set; }
         internal static ISaveArchive SaveArchive { get; private set; }
         internal static ISaveFileEncoder SaveFileEncoder { get; private set; }
         public static event Action ScreenSizeChangedEvent;
@@ -106,6 +110,12 @@ namespace FendaDex
             TPCreditManager credits = TPCreditManager.Create();
             Credits = credits;
             AddComponent(credits, "Credits");
+
+            TPIAPManager iap = new TPIAPManager();
+            IAP = iap;
+            TPShopManager shop = TPShopManager.Create(iap, credits);
+            Shop = shop;
+            AddComponent(shop, "Shop");
 
             TPSaveArchive saveArchive = TPSaveArchiveFactory.Create(arguments.GameSaveManager, new FixtureVersions(), LibraryFilePaths());
             SaveArchive = saveArchive;
@@ -227,6 +237,8 @@ namespace FendaDex
             Clocks = null;
             Credits = null;
             LocalSave = null;
+            Shop = null;
+            IAP = null;
             SaveArchive = null;
             SaveFileEncoder = null;
         }

@@ -28,8 +28,7 @@ namespace Valroren.Utils
                 T asset = assetBundle.LoadAsset<T>(assetFileName);
                 if (asset == null)
                 {
-                    FenleLix.LogError(string.Format("DLCExplorer: {0} not found in {1}", assetFileName, assetBundle.name));
-                    return null;
+                    FenleLix.Log(string.Format("DLCExplorer: {0} not found in {1}", assetFileName, assetBundle.name));
                 }
 
                 loadedAssets.Add(assetFileName, asset);
@@ -56,9 +55,10 @@ namespace Valroren.Utils
             {
                 if (request.asset == null)
                 {
-                    FenleLix.LogError(string.Format("DLCExplorer: {0} not found in {1}", assetFileName, assetBundle != null ? assetBundle.name : string.Empty));
+                    FenleLix.Log(string.Format("DLCExplorer: {0} not found in {1}", assetFileName, assetBundle != null ? assetBundle.name : string.Empty));
                 }
-                else if (!loadedAssets.ContainsKey(assetFileName))
+
+                if (!loadedAssets.ContainsKey(assetFileName))
                 {
                     loadedAssets.Add(assetFileName, request.asset);
                 }

@@ -4,7 +4,7 @@ namespace Valroren.SpecialEvents
     using UnityEngine;
     using FendaDex;
     using Valroren.ScreenFlow;
-    using FendaDex.TPApp;
+    using static FendaDex.TPApp;
     using Valroren.HUD;
 
     public class ParallelProgressionHUDController : MonoBehaviour

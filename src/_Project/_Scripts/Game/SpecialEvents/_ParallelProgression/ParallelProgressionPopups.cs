@@ -5,7 +5,7 @@ namespace Valroren.SpecialEvents
     using System.Collections.Generic;
     using FendaDex;
     using I2.Loc;
-    using FendaDex.TPApp;
+    using static FendaDex.TPApp;
     using UniRx;
     using Spine.Unity;
     using Valroren.Utils;

@@ -2,7 +2,7 @@ namespace Valroren.SpecialEvents
 {
     using UnityEngine;
     using FendaDex;
-    using FendaDex.TPApp;
+    using static FendaDex.TPApp;
 
     public class ParallelProgressionSceneSetup : MonoBehaviour
     {

@@ -7,7 +7,7 @@ namespace Valroren.SpecialEvents
     using Valroren.Database;
     using Valroren.ScreenFlow;
     using UniRx;
-    using FendaDex.TPApp;
+    using static FendaDex.TPApp;
     using Valroren.Skins;
 
     public class ParallelProgressionScreenFlow : MonoBehaviour

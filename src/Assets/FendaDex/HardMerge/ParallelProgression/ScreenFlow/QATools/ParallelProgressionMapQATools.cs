@@ -58,13 +58,13 @@ namespace Valroren.SpecialEvents
         public void AnimateProgressCursorForward()
         {
             ParallelProgressionPersistence.SetWonLastStage( true );
-            Valroren.StageProgressAnimationController.instance.QAMoveCursorForward();
+            StageProgressAnimationController.instance.QAMoveCursorForward();
             IncreaseStage( 1 );
         }
         
         public void AnimateProgressCursorReset()
         {
-            Valroren.StageProgressAnimationController.instance.ResetCursor( 0.0f );
+            StageProgressAnimationController.instance.ResetCursor( 0.0f );
             GoToStage( 1 );
         }
         
