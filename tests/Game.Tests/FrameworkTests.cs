@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using FendaDex;
 using FendaDex.Persistence;
 using UnityEngine;
@@ -78,5 +79,38 @@ namespace Game.Tests
             TPBackKeyManager.EnableHandleBackKey(true);
             Assert.Equal(new[] { "popup", "default" }, calls);
         }
-    }
+    
+        [Fact]
+        public void AudioPlaysAConfiguredSoundUntilItIsStopped()
+        {
+            StartApp();
+            var first = TPApp.Audio.PlaySound("sfx_ingame_piece_swap");
+            Engine.Frame();
+            Assert.NotNull(first);
+            Assert.True(TPApp.Audio.IsSoundPlaying("sfx_ingame_piece_swap"));
+            TPApp.Audio.StopAllSounds("sfx_ingame_piece_swap");
+            Engine.Frame();
+            Assert.False(TPApp.Audio.IsSoundPlaying("sfx_ingame_piece_swap"));
+        }
+
+        [Fact]
+        public void MapDBMigrationMovesOldElementStatesToTheNewIds()
+        {
+            var path = System.IO.Path.Combine(Application.persistentDataPath, "mapDB");
+            using (var db = new SQLite4Unity3d.SQLiteConnection(path, SQLite4Unity3d.SQLiteOpenFlags.ReadWrite | SQLite4Unity3d.SQLiteOpenFlags.Create))
+            {
+                db.CreateTable<Valroren.Fixtures.MapElement>();
+                db.Insert(new Valroren.Fixtures.MapElement { name = "Lighthouse", objectId = "Lighthouse_01", currentStateId = 2 });
+            }
+            var migration = Valroren.Fixtures.MapDBMigration.GetDB();
+            migration.MigrateMapDB();
+            Object.DestroyImmediate(migration.gameObject);
+            using (var db = new SQLite4Unity3d.SQLiteConnection(path, SQLite4Unity3d.SQLiteOpenFlags.ReadWrite))
+            {
+                var states = db.Table<Valroren.CityBuilding.Persistence.MapElementState>().ToList().ToDictionary(s => s.ObjectId, s => s.CurrentStateId);
+                Assert.Equal("painted", states["lighthouse"]);
+                Assert.Equal("broken", states["pier"]);
+            }
+        }
+}
 }
