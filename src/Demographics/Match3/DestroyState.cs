@@ -731,8 +731,7 @@ namespace Match3
                 {
                     if (triggerPiece.destroyMethod == DestroyMethod.Area)
                     {
-                        string soundId = TPApp.Audio.PlaySound("sfx_ingame_special_pieces_combination_double_explosive_jam");
-                        TPApp.Audio.PlaySound(soundId);
+                        TPApp.Audio.PlaySound("sfx_ingame_special_pieces_combination_double_explosive_jam");
                     }
                 }
             }

@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using Fungus;
 using System;
-using Valroren.CityBuilding.Map;
+using static Valroren.CityBuilding.Map;
 
 /// <summary>
 /// DialogManager.cs

@@ -62,7 +62,7 @@ namespace Match3.StageEditor
 
         public void ShuffleGrid()
         {
-            GarroNor.WeightedRandom w = new GarroNor.WeightedRandom(TileEditorManager.instance.pieceProbabilities);
+            FendaDex.GarroNor.WeightedRandom w = new FendaDex.GarroNor.WeightedRandom(TileEditorManager.instance.pieceProbabilities);
 
 
             foreach (GridTile g in tiles)

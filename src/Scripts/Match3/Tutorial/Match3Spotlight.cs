@@ -2,7 +2,7 @@ using Match3.Event;
 using Valroren.RemoteConfig;
 using FendaDex.Events;
 using UnityEngine;
-using static BoosterInfo;
+using static Match3.BoosterInfo;
 
 namespace Match3 {
     using static Match3TutorialPopup;

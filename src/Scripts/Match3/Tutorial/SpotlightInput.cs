@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using static BoosterInfo;
+using static Match3.BoosterInfo;
 
 namespace Match3 {
     public class SpotlightInput : MonoBehaviour {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using static BoosterInfo;
+using static Match3.BoosterInfo;
 
 namespace Match3 {
     using static Match3TutorialPopup;
@@ -118,7 +118,7 @@ namespace Match3 {
                 if (!stageConfig.gridTiles[i].IsSpotlightVisual(step)) {
                     continue;
                 }
-                var position = visualBoard.GetPiecePosition(stageConfig.gridTiles[i].x, stageConfig.gridTiles[i].y, verticalTileOffset: 1);
+                var position = visualBoard.GetPiecePosition(stageConfig.gridTiles[i].x, stageConfig.gridTiles[i].y, 1);
                 var go = new GameObject(string.Format("TileMask_{0}", i));
                 go.transform.parent = rootMasks;
                 go.transform.position = position;

@@ -11,7 +11,7 @@ using AutoCore;
 using FendaDex;
 using FendaDex.Persistence;
 using Valroren.CityBuilding;
-using Valroren.CityBuilding.Map;
+using static Valroren.CityBuilding.Map;
 
 namespace CityBuilding
 {
@@ -99,7 +99,7 @@ namespace CityBuilding
 			MissionManager.logAnalytics = false;
 
 			//load the starting point
-			MissionManager.Instance.LoadMissionsAndNarratives(currentChapter, currentDay);
+			MissionManager.Instance.LoadMissionsAndNarratives(currentDay, currentChapter);
 
 			//chapters and days go from 0 index
 			while(currentChapter < _selectedChapter || (currentChapter == _selectedChapter && currentDay < _selectedDay || (currentChapter == _selectedChapter && currentDay == _selectedDay && !stopExecuting)))

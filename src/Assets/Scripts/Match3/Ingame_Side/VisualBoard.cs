@@ -79,24 +79,24 @@ namespace Match3
             if ((hasNextCol != false && hasLastRow != false && hasNextColNextRow != false) || (hasNextCol != false && hasLastRow != false))
             {
                 var prefab = border9;
-                TalriDor.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border9
+                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border9
             }
             else if ((hasNextCol == false && hasNextColNextRow != false && hasLastRow != false) || (hasNextCol == false && hasNextColNextRow == false && hasLastRow != false))
             {
                 var prefab = border13;
-                TalriDor.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border13
+                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border13
             }
             else if((hasNextCol != false && hasNextColNextRow != false && hasLastRow == false) || (hasNextCol != false && hasNextColNextRow == false && hasLastRow == false))
             {
                 var prefab = border16;
-                TalriDor.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border16
+                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border16
             }
             else if (hasNextCol == false)
             {
                 if(hasNextColNextRow != false && hasLastRow == false)
                 {
                     var prefab = border2;
-                    TalriDor.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border2
+                    TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border2
                 }
                 
             }
@@ -105,24 +105,24 @@ namespace Match3
             if ((hasLastCol != false && hasLastRow != false && hasLastColNextRow != false) || (hasLastCol != false && hasLastRow != false))
             {
                 var prefab = border10;
-                TalriDor.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border10
+                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border10
             }
             else if ((hasLastCol == false && hasLastColNextRow != false && hasLastRow != false) || (hasLastCol == false && hasLastColNextRow == false && hasLastRow != false))
             {
                 var prefab = border5;
-                TalriDor.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border5
+                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border5
             }
             else if ((hasLastCol != false && hasLastColNextRow != false && hasLastRow == false) || (hasLastCol != false && hasLastColNextRow == false && hasLastRow == false))
             {
                 var prefab = border15;
-                TalriDor.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border15
+                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border15
             }
             else if (hasLastCol == false)
             {
                 if(hasLastColNextRow != false && hasLastRow == false)
                 {
                     var prefab = border1;
-                    TalriDor.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border1
+                    TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border1
                 }
             }
            
@@ -130,48 +130,48 @@ namespace Match3
             if ((hasNextCol != false && hasNextRow != false && hasNextColLastRow != false) || (hasNextCol != false && hasNextRow != false)) 
             {
                 var prefab = border12;
-                TalriDor.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border12
+                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border12
             }
             else if ((hasNextCol == false && hasNextColLastRow != false && hasNextRow != false) || (hasNextCol == false && hasNextColLastRow == false && hasNextRow != false))
             {
                 var prefab = border14;
-                TalriDor.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border14
+                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border14
             }
             else if ((hasNextCol != false && hasNextColLastRow != false && hasNextRow == false) || (hasNextCol != false && hasNextColLastRow == false && hasNextRow == false))
             {
                 var prefab = border8;
-                TalriDor.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border8
+                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border8
             }
             else if (hasNextCol == false)
             {
                 if (hasNextColLastRow != false && hasNextRow == false)
                 {
                     var prefab = border3;
-                    TalriDor.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border3
+                    TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border3
                 }
             }
            
             if ((hasLastCol != false && hasNextRow != false && hasLastColLastRow != false) || (hasLastCol != false && hasNextRow != false))
             {
                 var prefab = border11;
-                TalriDor.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border11
+                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border11
             }
             else if ((hasLastCol == false && hasLastColLastRow != false && hasNextRow != false) || (hasLastCol == false && hasLastColLastRow == false && hasNextRow != false))
             {
                 var prefab = border6;
-                TalriDor.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border6
+                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border6
             }
             else if ((hasLastCol != false && hasLastColLastRow != false && hasNextRow == false) || (hasLastCol != false && hasLastColLastRow == false && hasNextRow == false))
             {
                 var prefab = border7;
-                TalriDor.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border7
+                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border7
             }
             else if (hasLastCol == false)
             {
                 if(hasLastColLastRow != false && hasNextRow == false)
                 {
                     var prefab = border4;
-                    TalriDor.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); // border4
+                    TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); // border4
                 }
             } 
         }
@@ -267,7 +267,7 @@ namespace Match3
 
             var pos = GetPiecePosition(x, y, layer);
 
-            var obj = TalriDor.InstanceManager.Instantiate(piecePrefab, pos, Quaternion.identity, null);
+            var obj = TPApp.InstanceManager.Instantiate(piecePrefab, pos, Quaternion.identity, null);
             var pieceComponent = obj.GetComponent<VisualPieceBehaviour>() ?? obj.AddComponent<VisualPieceBehaviour>();
             pieceComponent.Init(x, y, pieceId, layer);
             if (swappable)
@@ -290,7 +290,7 @@ namespace Match3
 
                 var config = _treasureConfig.knownTreasures[treasure.treasureConfigId];
 
-                var obj = TalriDor.InstanceManager.Instantiate(config.prefab, position, Quaternion.identity, null);
+                var obj = TPApp.InstanceManager.Instantiate(config.prefab, position, Quaternion.identity, null);
                 var spriteRenderer = obj.GetComponent<SpriteRenderer>();
 
                 if (spriteRenderer != null)
@@ -337,7 +337,7 @@ namespace Match3
                 DG.Tweening.DOTween.Kill(pieceToDestroy.pieceRenderer.transform, complete: true);
             
             if(shouldDestroy)
-                TalriDor.InstanceManager.Destroy(pieceToDestroy.gameObject);
+                TPApp.InstanceManager.Destroy(pieceToDestroy.gameObject);
             visualBoardGrid[x, y].layers[layer] = null;
         }
 
@@ -411,14 +411,14 @@ namespace Match3
             switch (pieceDestroyMethod)
             {
                 case DestroyMethod.Area:
-                    TalriDor.Audio.PlaySound("sfx_ingame_special_pieces_explosive_jam_create", true, -1);
+                    TPApp.Audio.PlaySound("sfx_ingame_special_pieces_explosive_jam_create", true, -1);
                     break;
                 case DestroyMethod.Line:
                 case DestroyMethod.Collumn:
-                    TalriDor.Audio.PlaySound("sfx_ingame_special_pieces_stripped_fruit_create", true, -1);
+                    TPApp.Audio.PlaySound("sfx_ingame_special_pieces_stripped_fruit_create", true, -1);
                     break;
                 case DestroyMethod.Rainbow:
-                    TalriDor.Audio.PlaySound("sfx_ingame_special_pieces_rainbow_create", true, -1);
+                    TPApp.Audio.PlaySound("sfx_ingame_special_pieces_rainbow_create", true, -1);
                     break;
                 default:
                     break;
@@ -459,11 +459,11 @@ namespace Match3
         {
             var pos = GetPiecePosition(tile.x, tile.y);
             var tilePrefab = gridTile1;
-            var tileInstance = TalriDor.InstanceManager.Instantiate(tilePrefab, pos, Quaternion.identity, Instance.transform);
+            var tileInstance = TPApp.InstanceManager.Instantiate(tilePrefab, pos, Quaternion.identity, Instance.transform);
             
             if(tile.isVanishTile)
             {
-                var drinkTileInstance = TalriDor.InstanceManager.Instantiate(drinkTile, pos + drinkTileOffset, Quaternion.identity, Instance.transform);
+                var drinkTileInstance = TPApp.InstanceManager.Instantiate(drinkTile, pos + drinkTileOffset, Quaternion.identity, Instance.transform);
 
             }
 
@@ -471,12 +471,12 @@ namespace Match3
             {
                 if (stageConfig.teleportEntries.Any(stageTile => stageTile.teleportIn.x == tile.x && stageTile.teleportIn.y == tile.y))
                 {
-                    var teleportInInstance = TalriDor.InstanceManager.Instantiate(teleportInTile, pos + drinkTileOffset, Quaternion.identity, Instance.transform);
+                    var teleportInInstance = TPApp.InstanceManager.Instantiate(teleportInTile, pos + drinkTileOffset, Quaternion.identity, Instance.transform);
 
                 }
                 else if (stageConfig.teleportEntries.Any(stageTile => stageTile.teleportOut.x == tile.x && stageTile.teleportOut.y == tile.y))
                 {
-                    var teleportOutInstance = TalriDor.InstanceManager.Instantiate(teleportOutTile, pos + drinkTileOffset, Quaternion.identity, Instance.transform);
+                    var teleportOutInstance = TPApp.InstanceManager.Instantiate(teleportOutTile, pos + drinkTileOffset, Quaternion.identity, Instance.transform);
                 }
             }
         }
@@ -494,12 +494,12 @@ namespace Match3
                 
                 int amount = piecesToReplace[pieceKey];
                 Utils.DebugLog(replacementPieceConfig.prefab);
-                TalriDor.InstanceManager.PrewarmPool(replacementPieceConfig.prefab, amount);
+                TPApp.InstanceManager.PrewarmPool(replacementPieceConfig.prefab, amount);
 
                 var pieceFx = replacementPieceConfig.prefab.GetComponent<PieceFX>();
                 if(pieceFx != null && !pieceFx.ignoreInstantiateFX)
                 {
-                    TalriDor.InstanceManager.PrewarmPool(pieceFx.fxOnDestroy.gameObject, amount);
+                    TPApp.InstanceManager.PrewarmPool(pieceFx.fxOnDestroy.gameObject, amount);
                 }
 
                 int nextPieceAfterThisId = replacementPieceConfig.replaceOnDestroy; 
@@ -514,7 +514,7 @@ namespace Match3
 
         private void ShowSelected(Piece p)
         {
-            TalriDor.Audio.PlaySound("sfx_ingame_select_piece", true, -1);
+            TPApp.Audio.PlaySound("sfx_ingame_select_piece", true, -1);
 
             selectedPieceAsset.SetActive(true);
             selectedPieceAsset.transform.position = GetPiecePosition(p);
@@ -538,7 +538,7 @@ namespace Match3
 
             BoosterInfo.InGameBoosters boosterSelected = BoosterController.Instance.GetSelectedInGameBooster();
 
-            if (boosterSelected != BoosterInfo.InGameBoosters.None)
+            if (boosterSelected != BoosterInfo.InGameBoosters.NONE)
             {
                 var tappedPosition = new GridPosition(visualPiece.x, visualPiece.y);
                 BoosterController.Instance.ActivateInGameBooster(boosterSelected, tappedPosition);

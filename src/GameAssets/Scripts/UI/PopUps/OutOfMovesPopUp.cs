@@ -76,7 +76,7 @@ namespace Match3 {
 
                 Match3ScreenFlowController.instance.HideConcierge();
                 ShopScreenFlow.instance.ShowShopPopup( 
-                    onDestroyCallback:() => Match3ScreenFlowController.instance.ShowOutOfMovesPopup()
+                    doOnHide:() => Match3ScreenFlowController.instance.ShowOutOfMovesPopup()
                 );
 
                 var analyticsParameters = new List<AnalyticsParameter>();

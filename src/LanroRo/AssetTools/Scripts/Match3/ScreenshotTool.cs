@@ -20,12 +20,10 @@ namespace Match3
     using Valroren.CityBuilding.ScreenFlow;
     using Valroren.ScreenFlow;
     using Valroren.SpecialEvents;
-    using Valroren.Store;
     using FendaDex;
     using UnityEngine;
     using UnityEngine.SceneManagement;
     using UnityEngine.UI;
-    using Utils;
     using Debug = UnityEngine.Debug;
     using ProgressionController = CityBuilding.Match3.ProgressionController;
     #endregion

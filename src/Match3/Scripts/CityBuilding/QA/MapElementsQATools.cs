@@ -111,7 +111,7 @@ namespace CityBuilding
             bool reachedTargetMission = false;
 
             MissionManager.logAnalytics = false;
-            MissionManager.Instance.LoadMissionsAndNarratives(currentChapter, currentDay);
+            MissionManager.Instance.LoadMissionsAndNarratives(currentDay, currentChapter);
             while (currentChapter < selectedChapter || (currentChapter == selectedChapter && currentDay < selectedDay) || (currentChapter == selectedChapter && currentDay == selectedDay && !reachedTargetMission))
             {
                 if (MissionManager.Instance.HasNarrativeToPlay())

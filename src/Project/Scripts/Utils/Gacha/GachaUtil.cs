@@ -23,7 +23,7 @@ namespace Valroren.Utils
                 return null;
             }
 
-            GarroNor.WeightedRandom random = new GarroNor.WeightedRandom(weightedItems);
+            FendaDex.GarroNor.WeightedRandom random = new FendaDex.GarroNor.WeightedRandom(weightedItems);
 
             var seed = (int) DateTime.Now.Ticks;
             var result = random.GetItem(seed);

@@ -74,7 +74,7 @@ namespace Match3 {
                         probabilities.Add(pieceProbabilityEntry.pieceId, pieceProbabilityEntry.probability);
                     }
                 }
-                generalWeightedRandomPiece = new DynamicWeightedRandomPiece(probabilities: probabilities, minimumProbabilityPercent: stageConfig.DynamicBalancing.MinimumDropProbability);
+                generalWeightedRandomPiece = new DynamicWeightedRandomPiece(probabilities, stageConfig.DynamicBalancing.MinimumDropProbability);
             }
 
             if (bonusWeightedRandomPiece == null) {
@@ -94,7 +94,7 @@ namespace Match3 {
                     }
                 }
 
-                bonusWeightedRandomPiece = new DynamicWeightedRandomPiece(probabilities: bonusProbabilites);
+                bonusWeightedRandomPiece = new DynamicWeightedRandomPiece(bonusProbabilites);
             }
         }
 

@@ -1,4 +1,4 @@
-using Map;
+using static Valroren.CityBuilding.Map;
 using Match3;
 using Valroren.Analytics;
 using Valroren.RemoteConfig;

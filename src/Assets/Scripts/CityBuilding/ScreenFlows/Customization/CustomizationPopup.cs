@@ -1,5 +1,5 @@
 using I2.Loc;
-using Map;
+using static Valroren.CityBuilding.Map;
 using System;
 using System.Collections.Generic;
 using FendaDex;
@@ -161,7 +161,7 @@ namespace Valroren.CityBuilding.ScreenFlow
 
         private void SelectAndPreviewOption(CustomizableOptionState option, ChangeElementsParameters parameters)
         {
-            CameraMapController.MoveCameraToElementPosition(parameters.ObjectId);
+            Map.CameraMapController.MoveCameraToElementPosition(parameters.ObjectId);
 
             if (option.Config.OptionId.Equals(selectedOption))
             {

@@ -1,4 +1,4 @@
-using Map;
+using static Valroren.CityBuilding.Map;
 using Valroren.Analytics;
 using Valroren.RemoteConfig;
 using Valroren.ScreenFlow;

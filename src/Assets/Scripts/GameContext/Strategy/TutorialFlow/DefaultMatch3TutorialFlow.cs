@@ -12,7 +12,7 @@ namespace Match3
 
 		public override void InitTutorial()
 		{
-			int max = (int) Match3TutorialPopup.TutorialType._TOTAL;
+			int max = (int) Match3TutorialPopup.TutorialType.none;
 			int stageToShow = 0;
 			Match3TutorialRemoteConfig match3TutorialRemoteConfig = GenericRemoteConfig<Match3TutorialRemoteConfig>.GetConfig();
 			for (int i = 0; i < max; ++i)

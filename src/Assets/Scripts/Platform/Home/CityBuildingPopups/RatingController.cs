@@ -1,4 +1,4 @@
-using Valroren.CityBuilding.Map;
+using static Valroren.CityBuilding.Map;
 using FendaDex;
 using UnityEngine;
 using UnityEngine.UI;

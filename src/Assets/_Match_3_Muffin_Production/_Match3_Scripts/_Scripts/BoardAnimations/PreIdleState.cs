@@ -76,7 +76,7 @@ public class PreIdleState : StateMachineBehaviour
             _animationSequence.InsertCallback(insertDelay,
                 () => {
 
-                    TalriDor.Audio.PlaySound("sfx_ingame_obstacle_move_bubble");
+                    TPApp.Audio.PlaySound("sfx_ingame_obstacle_move_bubble");
 
                     _visualBoard.RemoveVisualPiece(spawnedPiece.x, spawnedPiece.y, 1);
                     VisualPieceBehaviour newPiece = _visualBoard.InstantiatePiece(spawnedPiece.x, spawnedPiece.y, spawnedPiece.id, 1);
@@ -110,7 +110,7 @@ public class PreIdleState : StateMachineBehaviour
 
             _animationSequence.InsertCallback(insertDelay,
                 () => {
-                    TalriDor.Audio.PlaySound("sfx_ingame_obstacle_move_bubble");
+                    TPApp.Audio.PlaySound("sfx_ingame_obstacle_move_bubble");
                     return;
                 });
 

@@ -41,7 +41,7 @@ namespace Match3
             Sequence tweenSequence = DOTween.Sequence();
             tweenSequence.OnPlay(() =>
             {
-            	FendaDex.TalriDor.Audio.PlaySound("sfx_ingame_shuffle");
+            	FendaDex.TPApp.Audio.PlaySound("sfx_ingame_shuffle");
             });
             tweenSequence.OnComplete(_callback);
 

@@ -70,7 +70,7 @@ namespace Match3
 
         public void LoadSwapFX(Transform pieceTransform, Vector2 direction)
         {
-            _p1Fx = TalriDor.InstanceManager.Instantiate(swapFxPrefab, pieceTransform);
+            _p1Fx = TPApp.InstanceManager.Instantiate(swapFxPrefab, pieceTransform);
             _p1Fx.transform.SetParent(pieceTransform);
 
             _p1Fx.transform.localPosition = Vector3.forward * 0.1f;
@@ -129,14 +129,14 @@ namespace Match3
 
             animSequence.OnComplete(new TweenCallback(() =>
             {
-                TalriDor.InstanceManager.Destroy(_p1Fx);
+                TPApp.InstanceManager.Destroy(_p1Fx);
                 Vector3 p1Forward = p1.transform.position;
                 p1Forward.z = originalZ;
                 p1.transform.position = p1Forward;
                 AnimationCallback.Invoke();
                 if (isDoubleRainbow)
                 {
-                    TalriDor.Audio.PlaySound("sfx_ingame_special_pieces_combination_double_rainbow");
+                    TPApp.Audio.PlaySound("sfx_ingame_special_pieces_combination_double_rainbow");
                 }
             }));
             
@@ -146,7 +146,7 @@ namespace Match3
             animSequence.Insert(0, p2Tween);
             animSequence.Play();
             
-            TalriDor.Audio.PlaySound("sfx_ingame_piece_swap");
+            TPApp.Audio.PlaySound("sfx_ingame_piece_swap");
 
             visualBoard.SwapPieces(_p1, _p2);
         }

@@ -45,7 +45,7 @@ namespace Match3.StageEditor
             {
                 var go = TPApp.InstanceManager.Instantiate(collectTileGoalPrefab, Vector3.zero, Quaternion.identity, collectPanel);
                 var inputField = go.GetComponentInChildren<InputField>();
-                if (entry.goalType != Goal.Collect)
+                if (entry.goalType != PieceConfigEntry.PieceGoalType.Default)
                 {
                     inputField.interactable = false;
                 }

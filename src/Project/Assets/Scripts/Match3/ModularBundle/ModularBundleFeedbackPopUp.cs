@@ -72,7 +72,7 @@ namespace Match3
 				var itemName = reward.Key;
 				var itemCount = reward.Value;
 
-				if (ModularBundleConstants.rewardTypes[itemName] == BonusRewardType.SoftCurrency)
+				if (ModularBundleConstants.rewardTypes[itemName] == ModularBundleConstants.ModularBundleRewardTypes.Currency)
 				{
 					this.SoftCurrencyItem.gameObject.SetActive(true);
 					this.SoftCurrencyValue.text = bundleConfig.GetTotalSCAmount().ToString();

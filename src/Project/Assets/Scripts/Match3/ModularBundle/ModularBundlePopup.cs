@@ -85,7 +85,7 @@ namespace ModularBundle
 
 			foreach (KeyValuePair<string, int> reward in modularBundleConfig.bundleRewards)
 			{
-                if (ModularBundleConstants.rewardTypes[reward.Key] != BonusRewardType.SoftCurrency)
+                if (ModularBundleConstants.rewardTypes[reward.Key] != ModularBundleConstants.ModularBundleRewardTypes.Currency)
                 {
                     modularBundlePopupLayoutConfig.RewardList.Add(reward.Key, reward.Value);
                 }

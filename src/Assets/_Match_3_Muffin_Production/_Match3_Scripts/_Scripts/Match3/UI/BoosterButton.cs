@@ -64,7 +64,7 @@ namespace Match3
 
 			_availableStatusBgImage.color = !_boosterUIButton.isOn ? Color.white : Color.yellow;
 
-			TalriDor.Audio.PlaySound("sfx_interface_generic_button");
+			TPApp.Audio.PlaySound("sfx_interface_generic_button");
 		}
 
 		protected virtual void UpdateBoosterAmountAndVisibility(bool isLocked)

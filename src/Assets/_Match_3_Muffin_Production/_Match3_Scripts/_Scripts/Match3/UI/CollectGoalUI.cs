@@ -30,7 +30,7 @@ namespace Match3
 				text.gameObject.SetActive(false);
 				_completed = true;
 
-				TalriDor.Audio.PlaySound("sfx_ingame_objective_completed");
+				TPApp.Audio.PlaySound("sfx_ingame_objective_completed");
 			}
 		}
 

@@ -52,7 +52,7 @@ namespace Match3
 				upAnimation.OnPlay(() =>
 				{
 					// play animation when you earn new moves
-					var fx = TalriDor.InstanceManager.Instantiate(moreMovesFx, this.transform.position, Quaternion.identity, this.transform);
+					var fx = TPApp.InstanceManager.Instantiate(moreMovesFx, this.transform.position, Quaternion.identity, this.transform);
 					fx.transform.Translate(0, 0, -5);
 					_text.text = Match3Controller.instance.MoveCounter.ToString();
 				});

@@ -53,7 +53,7 @@ namespace ModularBundle
             foreach (KeyValuePair<string, int> reward in modularBundlePopupLayoutConfig.RewardList)
             {
                 // don't instantiates BundleItemUI if it is SC
-                if (ModularBundleConstants.rewardTypes[reward.Key] != BonusRewardType.SoftCurrency)
+                if (ModularBundleConstants.rewardTypes[reward.Key] != ModularBundleConstants.ModularBundleRewardTypes.Currency)
                 {
                     GameObject bundleItemUIObject = TPApp.InstanceManager.Instantiate(AdditionalRewardsPrefab.gameObject, AdditionalRewardsTransform, false);
                     bundleItemUIObject.GetComponent<BundleItemUI>().SetLayout(BundleItemListConfig.bundleItens[reward.Key].icon, reward.Value.ToString());

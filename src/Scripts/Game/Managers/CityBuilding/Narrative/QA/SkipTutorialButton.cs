@@ -61,7 +61,7 @@ public class SkipTutorialButton : MonoBehaviour
             {
                 skippedTutorial = true;
                 TPApp.InstanceManager.Destroy(_dialogue.gameObject);
-                PlayerPrefs.SetInt(_tutorialStepPrefsKey, (int)MissionManager.TutorialStatus.PlayedMatchOnStage);
+                PlayerPrefs.SetInt(_tutorialStepPrefsKey, (int)MissionManager.TutorialStatus.PlayedSecondStep);
                 CityBuildingHUDController.UnlockHUD();
                 CityBuilding.Narrative.DialogManager.SetInput(true);
                 MissionManager.Instance.PlayInitialNarrative();

@@ -19,6 +19,7 @@ namespace Match3
 
         private readonly int _width = 11;
         private readonly int _height = 9;
+        public const int cols = 11, rows = 9;
 
         private HashSet<GridPosition> _specialPieces;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using FendaDex;
 using FendaDex.Analytics;
 using UnityEngine.Networking;
-using Valroren.Extensions;
 using Valroren.Logger;
 using FendaDex.Persistence;
 using UnityEngine;

@@ -96,7 +96,7 @@ namespace Valroren.CityBuilding.ScreenFlow
                     true,
                     (assetBundle, status, requestInfo) =>
                     {
-                        if (status == DLCDownloader.CallbackStatus.SUCCESS)
+                        if (status == DLCDownloader.CallbackStatus.Done)
                         {
                             StoryDlcManager.LoadStoryDLC(assetBundle);
                             TPPlayerPrefs.Set("LAST_DOWNLOADED_CHAPTER", Match3.PlayerStatus.GetCurrentChapter() + 1);

@@ -241,7 +241,7 @@ namespace Valroren.CityBuilding.ScreenFlow
             {
                 FenleLix.LogError("MapScreenFlowController: Modular Bundle Popup is null!");
             }
-            modularPopup.Setup(null, () => { ShowCurrentModularBundleOffered(); });
+            modularPopup.Setup(null, () => { ShowCurrentModularBundleOffered(); }, null);
             return modularPopup;
         }
 
