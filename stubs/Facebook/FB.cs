@@ -1,4 +1,4 @@
-// Stand-in for Facebook.Unity's FB (sign-in: plain, a local test user): Init and login succeed at once with the test user (kept in $GAME_DATA_DIR/Facebook), Graph "me" answers that user, lists are empty, dialogs (requests, invites) come back cancelled; every call is logged.
+// Stand-in for Facebook.Unity's FB (sign-in: plain, a local test user): Init and login succeed at once with the test user (kept in $GAME_DATA_DIR/Facebook), Graph "me" answers that user, "me/friends" and "me/apprequests" answer its local friends and pending requests (FacebookGraphData), DELETE of a pending request removes it; a request dialog to local friends is sent at once, a dialog without recipients and the invite dialog come back cancelled; every call is logged.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,6 +10,13 @@ namespace Facebook.Unity
 {
     public static class FB
     {
+        static long sentRequests;
+
+        static FB()
+        {
+            Engine.OnReset += () => sentRequests = 0;
+        }
+
         public static bool IsInitialized
         {
             get { return FacebookSession.Initialized; }
@@ -110,9 +117,32 @@ namespace Facebook.Unity
         static void Request(string message, string actionType, string objectId, IEnumerable<string> to, string data, string title, FacebookDelegate<IAppRequestResult> callback)
         {
             RequireInit();
-            Debug.Log("[Facebook] AppRequest '" + title + "' '" + message + "' action=" + actionType + " object=" + objectId
-                + " to=" + (to == null ? "" : string.Join(",", to)) + " data=" + data + ": the dialog is cancelled");
-            var result = new FacebookResult("{\"cancelled\":true}", null, true);
+            var recipients = to == null ? new List<string>() : to.ToList();
+            var log = "[Facebook] AppRequest '" + title + "' '" + message + "' action=" + actionType + " object=" + objectId
+                + " to=" + string.Join(",", recipients) + " data=" + data;
+            FacebookResult result;
+            if (recipients.Count == 0)
+            {
+                Debug.Log(log + ": the dialog is cancelled");
+                result = new FacebookResult("{\"cancelled\":true}", null, true);
+            }
+            else if (AccessToken.CurrentAccessToken == null)
+            {
+                Debug.Log(log + ": not logged in");
+                result = Failure("An active access token must be used to send requests.");
+            }
+            else if (recipients.Any(id => FacebookGraphData.Friend(id) == null))
+            {
+                Debug.Log(log + ": a recipient is not a friend");
+                result = Failure("(#100) Invalid recipient: every recipient must be a friend of the user.");
+            }
+            else
+            {
+                var requestId = (++sentRequests + 3000000000000000L).ToString();
+                Debug.Log(log + ": sent as request " + requestId);
+                var raw = new JObject { { "request", requestId }, { "to", new JArray(recipients) } };
+                result = new FacebookResult(raw.ToString(), null, false) { RequestID = requestId, To = recipients };
+            }
             if (callback != null)
             {
                 callback(result);
@@ -142,24 +172,70 @@ namespace Facebook.Unity
             }
             if (method == HttpMethod.DELETE)
             {
-                return new FacebookResult("{\"success\":true}", null, false);
+                if (segments.Length == 1 && FacebookGraphData.DeleteRequest(segments[0]))
+                {
+                    return new FacebookResult("{\"success\":true}", null, false);
+                }
+                return Failure("Unsupported delete request.");
             }
             bool self = segments[0] == "me" || segments[0] == token.UserId;
             if (self && segments.Length == 1)
             {
-                var me = new JObject { { "id", FacebookSession.TestUserId }, { "name", FacebookSession.TestUserName } };
-                if (fields.Contains("picture"))
-                {
-                    me["picture"] = new JObject { { "data", new JObject { { "is_silhouette", true }, { "url", "" } } } };
-                }
-                return new FacebookResult(me.ToString(), null, false);
+                return new FacebookResult(User(FacebookSession.TestUserId, FacebookSession.TestUserName, "", fields).ToString(), null, false);
             }
             if (self && segments.Length == 2)
             {
-                var list = new JObject { { "data", new JArray() }, { "summary", new JObject { { "total_count", 0 } } } };
+                var items = new JArray();
+                switch (segments[1])
+                {
+                    case "friends":
+                        foreach (var friend in FacebookGraphData.Friends())
+                        {
+                            items.Add(User((string)friend["id"], (string)friend["name"], (string)friend["picture"], fields));
+                        }
+                        break;
+                    case "apprequests":
+                        foreach (var request in FacebookGraphData.PendingRequests())
+                        {
+                            var from = FacebookGraphData.Friend((string)request["from"]);
+                            items.Add(new JObject
+                            {
+                                { "id", request["id"] },
+                                { "from", new JObject { { "id", request["from"] }, { "name", from == null ? "" : from["name"] } } },
+                                { "to", new JObject { { "id", FacebookSession.TestUserId }, { "name", FacebookSession.TestUserName } } },
+                                { "action_type", request["action_type"] },
+                                { "object", new JObject { { "id", request["object"] } } },
+                                { "data", request["data"] },
+                                { "message", request["message"] }
+                            });
+                        }
+                        break;
+                    case "permissions":
+                        foreach (var permission in token.Permissions)
+                        {
+                            items.Add(new JObject { { "permission", permission }, { "status", "granted" } });
+                        }
+                        break;
+                }
+                var list = new JObject { { "data", items }, { "summary", new JObject { { "total_count", items.Count } } } };
                 return new FacebookResult(list.ToString(), null, false);
             }
+            var known = segments.Length == 1 ? FacebookGraphData.Friend(segments[0]) : null;
+            if (known != null && method == HttpMethod.GET)
+            {
+                return new FacebookResult(User((string)known["id"], (string)known["name"], (string)known["picture"], fields).ToString(), null, false);
+            }
             return Failure("Unsupported " + method.ToString().ToLowerInvariant() + " request.");
+        }
+
+        static JObject User(string id, string name, string pictureUrl, string fields)
+        {
+            var user = new JObject { { "id", id }, { "name", name } };
+            if (fields.Contains("picture"))
+            {
+                user["picture"] = new JObject { { "data", new JObject { { "is_silhouette", string.IsNullOrEmpty(pictureUrl) }, { "url", pictureUrl ?? "" } } } };
+            }
+            return user;
         }
 
         static FacebookResult Failure(string message)

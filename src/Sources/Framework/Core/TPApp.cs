@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using FendaDex.Ads;
 using FendaDex.Fixture;
+using FendaDex.Rating;
 using FendaDex.InteractionAndInterface;
 using FendaDex.Persistence;
 using FendaDex.SaveArchive;
@@ -11,7 +13,7 @@ using UnityEngine;
 
 namespace FendaDex
 {
-    public static class TPApp
+    public static partial class TPApp
     {
         #region Constants
         private const string GAME_FIX_VERSION_KEY = "GameFixVersion";
@@ -38,6 +40,8 @@ namespace FendaDex
         public static ICredits Credits { get; private set; }
         public static ITPLocalSave LocalSave { get; private set; }
         public static IShop Shop { get; private set; }
+        public static TPAds Ads { get; private set; }
+        public static TPRating Rating { get; private set; }
         internal static IIAPManager IAP { get; private set; }
         internal static ISaveArchive SaveArchive { get; private set; }
         internal static ISaveFileEncoder SaveFileEncoder { get; private set; }
@@ -110,6 +114,12 @@ namespace FendaDex
             TPCreditManager credits = TPCreditManager.Create();
             Credits = credits;
             AddComponent(credits, "Credits");
+
+            TPSession session = new TPSession();
+            Ads = new TPAds(session);
+            AddComponent(session, "Session");
+            Ads.RegisterNetworks();
+            Rating = new TPRating();
 
             TPIAPManager iap = new TPIAPManager();
             IAP = iap;
@@ -238,6 +248,8 @@ namespace FendaDex
             Credits = null;
             LocalSave = null;
             Shop = null;
+            Ads = null;
+            Rating = null;
             IAP = null;
             SaveArchive = null;
             SaveFileEncoder = null;
