@@ -57,6 +57,7 @@ namespace Match3
         #region Private Attributes
 
         private const string MOVES_SEPARATOR = ",";
+        private const string MATCH3_REWARD_SOURCE = "kMatch3Reward";
 
         private LogicalBoard _logicalBoard;
         private VisualBoard _visualBoard;
@@ -415,7 +416,13 @@ namespace Match3
 
             _endGameWinRaised = true;
             _isBonusRunning = false;
+
+            if (CoinsCounter > 0)
+            {
+                PlayerStatus.IncrementSC(CoinsCounter, MATCH3_REWARD_SOURCE);
+            }
             Match3Statistics.Instance.GameLevelFinishedEvent.softCurrencyEarned = CoinsCounter;
+
             RaiseEvent(OnEndGameWin);
         }
 

@@ -38,12 +38,6 @@ namespace FendaDex
                 }, Providers.Firebase);
             }
         }
-
-        internal static void ResetSocialComponents()
-        {
-            Login = null;
-            Social = null;
-        }
         #endregion
     }
 }

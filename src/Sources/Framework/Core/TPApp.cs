@@ -131,6 +131,7 @@ namespace FendaDex
             SaveArchive = saveArchive;
             AddComponent(saveArchive, "SaveArchive");
             SaveFileEncoder = new SaveFileEncoder();
+            CreateSocialComponents(arguments.GameSaveManager, saveArchive, SaveFileEncoder);
 
             TPLocalSave localSave = new TPLocalSave(saveArchive, SaveFileEncoder, Path.Combine(Application.persistentDataPath, SAVE_FILES_FOLDER));
             LocalSave = localSave;

@@ -130,6 +130,11 @@ namespace Match3
                     }
 
                     var target = new GridPosition(x, y);
+                    if (IsFedFromAbove(target))
+                    {
+                        continue;
+                    }
+
                     var left = new GridPosition(x - 1, y - 1);
                     var right = new GridPosition(x + 1, y - 1);
 
@@ -148,6 +153,42 @@ namespace Match3
             return boardChanged;
         }
 
+        private bool IsFedFromAbove(GridPosition position)
+        {
+            var visited = new HashSet<GridPosition>();
+            while (visited.Add(position))
+            {
+                if (_logicalBoard.GetTileAtPosition(position.x, position.y).isSpawner)
+                {
+                    return true;
+                }
+
+                GridPosition source;
+                if (!_teleportInByOut.TryGetValue(position, out source))
+                {
+                    source = new GridPosition(position.x, position.y - 1);
+                }
+
+                if (LogicalBoard.IsOutOfBounds(source))
+                {
+                    return false;
+                }
+
+                if (IsFallingPiece(source))
+                {
+                    return true;
+                }
+
+                if (!IsEmptyTile(source.x, source.y))
+                {
+                    return false;
+                }
+
+                position = source;
+            }
+            return false;
+        }
+
         private bool IsEmptyTile(int x, int y)
         {
             Tile tile = _logicalBoard.GetTileAtPosition(x, y);
@@ -157,11 +198,11 @@ namespace Match3
 
         private bool CanMovePiece(GridPosition position)
         {
-            if (LogicalBoard.IsOutOfBounds(position) || _movedThisTick.Contains(position))
-            {
-                return false;
-            }
+            return !LogicalBoard.IsOutOfBounds(position) && !_movedThisTick.Contains(position) && IsFallingPiece(position);
+        }
 
+        private bool IsFallingPiece(GridPosition position)
+        {
             Tile tile = _logicalBoard.GetTileAtPosition(position.x, position.y);
             int pieceId = tile.layers[Match3Constants.MATCHABLE_LAYER];
             if (pieceId == Match3Constants.EMPTY_TILE || tile.layers[Match3Constants.CHAIN_LAYER] != Match3Constants.EMPTY_TILE)

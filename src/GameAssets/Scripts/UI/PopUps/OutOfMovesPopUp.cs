@@ -225,7 +225,7 @@ namespace Match3 {
 
             if (_isSpecialOffer) {
 
-                float discount = GenericRemoteConfig<MoreMovesSpecialOfferRemoteConfig>.GetConfig().discountPercentage;
+                float discount = (float)GenericRemoteConfig<MoreMovesSpecialOfferRemoteConfig>.GetConfig().discountPercentage;
                 _discountOffered = discount * 100;
                 bestPrice = (int)Mathf.Floor(basePrice * discount);
 
