@@ -208,7 +208,17 @@ namespace UnityEngine
         }
 
         public Vector3 right { get { return rotation * Vector3.right; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
+        public Vector3 up
+        {
+            get { return rotation * Vector3.up; }
+            set
+            {
+                var to = value.normalized;
+                var axis = Vector3.Cross(Vector3.up, to);
+                float angle = Mathf.Atan2(axis.magnitude, Vector3.Dot(Vector3.up, to)) * Mathf.Rad2Deg;
+                rotation = axis.sqrMagnitude < 1e-12f ? (angle > 90f ? Quaternion.AngleAxis(180f, Vector3.forward) : Quaternion.identity) : Quaternion.AngleAxis(angle, axis);
+            }
+        }
         public Vector3 forward { get { return rotation * Vector3.forward; } }
 
         public Vector3 TransformPoint(Vector3 p)

@@ -7,6 +7,7 @@ using DG.Tweening;
 using JsonFx.Json;
 using Match3.Config;
 using FendaDex;
+using GarroNor = FendaDex.GarroNor;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
@@ -230,7 +231,7 @@ namespace Match3.StageEditor
             PlayerPrefs.SetString("currentStage", StageFName);
             stage = Resources.Load("Configs/Match3/Stages/" + StageFName, typeof(StageConfig)) as StageConfig;
 
-            if (stage == null) {
+            if (stage == null && File.Exists(Application.persistentDataPath + "/Stages/" + StageFName + ".json")) {
                 var streamReader = new StreamReader(Application.persistentDataPath + "/Stages/" + StageFName + ".json");
                 var data = streamReader.ReadToEnd();
                 stage = JsonReader.Deserialize<StageConfig>(data);
