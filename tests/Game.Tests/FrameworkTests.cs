@@ -112,5 +112,30 @@ namespace Game.Tests
                 Assert.Equal("broken", states["pier"]);
             }
         }
+
+        [Fact]
+        public void LegacyEconomyPlayersReadTheLegacyRemoteConfigKeys()
+        {
+            StartApp();
+            Assert.Equal("true", Valroren.RemoteConfig.ValrorenEconomyRemoteConfig.GetBoosterRemoteConfig().enableNewBoosters);
+            TPPlayerPrefs.Set("LegacyEconomy", 2);
+            Assert.Equal("false", Valroren.RemoteConfig.ValrorenEconomyRemoteConfig.GetBoosterRemoteConfig().enableNewBoosters);
+        }
+
+        [Fact]
+        public void TheMuteSettingPicksTheMixerSnapshot()
+        {
+            StartApp();
+            var mixer = Resources.Load<UnityEngine.Audio.AudioMixer>("TPAudio/Mixer");
+            Match3.PlayerStatus.SetMuteStatus(Match3.MuteSettings.MuteSFX);
+            AudioManager.TransitionToPopupSnapshot();
+            Assert.Equal("On_Popup_Shown_Mute_SFX", mixer.currentSnapshotName);
+            Match3.PlayerStatus.SetMuteStatus(Match3.MuteSettings.MuteAll);
+            AudioManager.TransitionToDefaultSnapshot();
+            Assert.Equal("Mute_All", mixer.currentSnapshotName);
+            Match3.PlayerStatus.SetMuteStatus((Match3.MuteSettings)0);
+            AudioManager.TransitionToDefaultSnapshot();
+            Assert.Equal("Default", mixer.currentSnapshotName);
+        }
 }
 }
