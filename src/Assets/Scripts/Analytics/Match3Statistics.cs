@@ -57,6 +57,18 @@ namespace Valroren.Analytics
             drinkProgressInitialized = true;
         }
 
+        public void CountDestroyedPieces(List<DestroyedPiece> destroyedPieces, int juiceId)
+        {
+            foreach (DestroyedPiece destroyed in destroyedPieces)
+            {
+                MultiLevelStatisticsHelper.GrassAnalyticsHelper.DestroyGrassOverTreasure(destroyed.piece);
+                if (destroyed.piece.id == juiceId)
+                {
+                    DrinkGoalProgress.CollectDrink(new GridPosition(destroyed.piece.x, destroyed.piece.y));
+                }
+            }
+        }
+
         public void SetLevelFinishedStatus(bool won)
         {
             string finishStatus = won ? FINISH_STATUS_WIN : FINISH_STATUS_LOSE;

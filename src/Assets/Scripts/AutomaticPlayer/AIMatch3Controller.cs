@@ -241,17 +241,7 @@ namespace Match3.StageEditor
         private void UpdateGoals()
         {
             _goalsManager.UpdateGoals(_destroyedPieces, _discoveredTreasures);
-
-            Match3Statistics statistics = Match3Statistics.Instance;
-            int juiceId = _pieceConfig.JuiceId;
-            foreach (DestroyedPiece destroyed in _destroyedPieces)
-            {
-                statistics.MultiLevelStatisticsHelper.GrassAnalyticsHelper.DestroyGrassOverTreasure(destroyed.piece);
-                if (destroyed.piece.id == juiceId)
-                {
-                    statistics.DrinkGoalProgress.CollectDrink(new GridPosition(destroyed.piece.x, destroyed.piece.y));
-                }
-            }
+            Match3Statistics.Instance.CountDestroyedPieces(_destroyedPieces, _pieceConfig.JuiceId);
         }
 
         private bool HasBubbles()

@@ -278,17 +278,7 @@ namespace Match3
         private void UpdateGoals(List<DestroyedPiece> destroyedPieces, List<int> discoveredTreasures)
         {
             _goalsManager.UpdateGoals(destroyedPieces, discoveredTreasures);
-
-            Match3Statistics statistics = Match3Statistics.Instance;
-            int juiceId = pieceConfig.JuiceId;
-            foreach (DestroyedPiece destroyed in destroyedPieces)
-            {
-                statistics.MultiLevelStatisticsHelper.GrassAnalyticsHelper.DestroyGrassOverTreasure(destroyed.piece);
-                if (destroyed.piece.id == juiceId)
-                {
-                    statistics.DrinkGoalProgress.CollectDrink(new GridPosition(destroyed.piece.x, destroyed.piece.y));
-                }
-            }
+            Match3Statistics.Instance.CountDestroyedPieces(destroyedPieces, pieceConfig.JuiceId);
         }
 
         private void UpdateDynamicBalancing()
