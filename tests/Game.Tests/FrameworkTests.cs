@@ -137,5 +137,25 @@ namespace Game.Tests
             AudioManager.TransitionToDefaultSnapshot();
             Assert.Equal("Default", mixer.currentSnapshotName);
         }
+
+        [Fact]
+        public void AnUnpaidPurchaseFailsAndLeavesTheWalletAloneWhileAPaidOneAddsItsCoinsOnce()
+        {
+            StartApp();
+            Engine.Frame();
+            var product = TPApp.Shop.GetProduct("coinBundle1");
+            var results = new List<bool>();
+            TPApp.Shop.BuyWithIAP(product, (succeeded, reason) => results.Add(succeeded));
+            for (int i = 0; i < 5; i++) Engine.Frame();
+            Assert.Equal(new[] { false }, results);
+            Assert.Equal(0, TPApp.Credits.GetCreditValue(TPCreditType.playerSC));
+
+            UnityEngine.Purchasing.FakeStore.PayNextPurchase = true;
+            TPApp.Shop.BuyWithIAP(product, (succeeded, reason) => results.Add(succeeded));
+            for (int i = 0; i < 5; i++) Engine.Frame();
+            Assert.Equal(new[] { false, true }, results);
+            Assert.Equal(100, TPApp.Credits.GetCreditValue(TPCreditType.playerSC));
+            Assert.Equal(1, product.PurchaseCount);
+        }
 }
 }
