@@ -4,6 +4,7 @@ using System;
 using Valroren.Analytics;
 using UnityEngine;
 using FendaDex;
+using Match3.StageEditor;
 
 namespace Match3
 {

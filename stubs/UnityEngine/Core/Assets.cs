@@ -235,6 +235,7 @@ namespace UnityEngine
         public void SetTexture(string property, Texture value) { properties[property] = value; }
         public void SetVector(string property, Vector4 value) { properties[property] = value; }
         public bool HasProperty(string property) { return true; }
+        public bool SetPass(int pass) { return true; }
         public void EnableKeyword(string keyword) { properties["kw:" + keyword] = true; }
         public void DisableKeyword(string keyword) { properties.Remove("kw:" + keyword); }
     }

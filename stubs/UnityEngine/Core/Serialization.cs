@@ -205,7 +205,12 @@ namespace UnityEngine
         {
             foreach (var f in SerializedFields.Of(from.GetType()))
             {
-                if (SerializedFields.IsUnityEvent(f.FieldType)) continue;
+                if (SerializedFields.IsUnityEvent(f.FieldType))
+                {
+                    var fromEvent = f.GetValue(from) as Events.UnityEventBase;
+                    if (fromEvent != null) fromEvent.CopyPersistentCallsTo(f.GetValue(to) as Events.UnityEventBase, o => { Object m; return o != null && map.TryGetValue(o, out m) ? m : o; });
+                    continue;
+                }
                 var value = f.GetValue(from);
                 object copied;
                 if (TryCopy(value, f.FieldType, map, 0, out copied)) f.SetValue(to, copied);
@@ -383,7 +388,7 @@ namespace UnityEngine
             var f = SerializedFields.Named(target.GetType(), name);
             if (f != null)
             {
-                if (SerializedFields.IsUnityEvent(f.FieldType)) return;
+                if (SerializedFields.IsUnityEvent(f.FieldType) && !(value is JObject)) return;
                 f.SetValue(target, Convert(value, f.FieldType, ctx));
                 return;
             }
@@ -449,7 +454,7 @@ namespace UnityEngine
                     var f = SerializedFields.Named(type, prop.Name);
                     if (f != null)
                     {
-                        if (!SerializedFields.IsUnityEvent(f.FieldType)) f.SetValue(instance, Convert(prop.Value, f.FieldType, ctx));
+                        if (!SerializedFields.IsUnityEvent(f.FieldType) || prop.Value is JObject) f.SetValue(instance, Convert(prop.Value, f.FieldType, ctx));
                         continue;
                     }
                     var p = SerializedFields.Property(type, prop.Name);

@@ -608,12 +608,11 @@ namespace Match3
             _matchHints = new List<MatchHint>();
             _goalsManager = new GoalsManager();
             SpawnerManager = new SpawnerManager();
-
-            LoadStage();
         }
 
         private void Start()
         {
+            LoadStage();
             InitBoard();
 
             if (!string.IsNullOrEmpty(bgmLoopSound))

@@ -9,5 +9,17 @@ namespace Valroren.Skins
         public bool EnableShadowSkin;
         public Color OutlineColor = Color.white;
         public Color ShadowColor = Color.black;
+
+        public bool GetOutlineColor(out Color colorOutput)
+        {
+            colorOutput = OutlineColor;
+            return EnableOutlineSkin;
+        }
+
+        public bool GetShadowColor(out Color colorOutput)
+        {
+            colorOutput = ShadowColor;
+            return EnableShadowSkin;
+        }
     }
 }

@@ -9,6 +9,12 @@ namespace Valroren.Skins
         public string localeKey; //localized string key
         public Color color = Color.white;
 
+        public bool GetColor(out Color colorOutput)
+        {
+            colorOutput = color;
+            return true;
+        }
+
         public bool Validate(out string errorMessage)
         {
             if (string.IsNullOrEmpty(skinnableId))

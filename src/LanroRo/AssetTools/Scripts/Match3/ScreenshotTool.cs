@@ -25,7 +25,7 @@ namespace Match3
     using UnityEngine.SceneManagement;
     using UnityEngine.UI;
     using Debug = UnityEngine.Debug;
-    using ProgressionController = CityBuilding.Match3.ProgressionController;
+    using ProgressionController = global::ProgressionController;
     #endregion
 
 
@@ -236,12 +236,12 @@ namespace Match3
             yield return new WaitForEndOfFrame();
             CaptureScreenshot("ShopPopup");
             yield return new WaitForSeconds(1);
-            var shopFeedbackPopupYes = ShopScreenFlow.instance.ShowShopFeedback(true);
+            var shopFeedbackPopupYes = ShopScreenFlow.instance.ShowShopFeedback(true, null);
             yield return new WaitForSeconds(1);
             CaptureScreenshot("ShopPopup_Feedback_PurchaseSuccesful");
             yield return new WaitForSeconds(1);
             RemovePopup(shopFeedbackPopupYes.gameObject);
-            var shopFeedbackPopupNo = ShopScreenFlow.instance.ShowShopFeedback(false);
+            var shopFeedbackPopupNo = ShopScreenFlow.instance.ShowShopFeedback(false, null);
             yield return new WaitForSeconds(1);
             CaptureScreenshot("ShopPopup_Feedback_PurchaseFailure");
             yield return new WaitForSeconds(1);
@@ -345,7 +345,7 @@ namespace Match3
         {
             foreach (BoosterInfo.PreGameBoosters booster in Enum.GetValues(typeof(BoosterInfo.PreGameBoosters)))
             {
-                if (booster == BoosterInfo.PreGameBoosters.INVALID || booster == BoosterInfo.PreGameBoosters.ALL)
+                if (booster == BoosterInfo.PreGameBoosters.NONE || booster == BoosterInfo.PreGameBoosters.ALL)
                 {
                     continue;
                 }
@@ -618,7 +618,7 @@ namespace Match3
         {
             foreach (BoosterInfo.InGameBoosters booster in Enum.GetValues(typeof(BoosterInfo.InGameBoosters)))
             {
-                if (booster == BoosterInfo.InGameBoosters.INVALID)
+                if (booster == BoosterInfo.InGameBoosters.NONE)
                 {
                     continue;
                 }
@@ -706,7 +706,7 @@ namespace Match3
 
         private IEnumerator TakeGoalsCompletedBannerScreenshot()
         {
-            var banner = Match3ScreenFlowController.instance.ShowGoalsCompletedBanner();
+            var banner = Match3ScreenFlowController.instance.ShowGoalsCompletedBanner(null);
             yield return new WaitForSecondsRealtime(1);
             CaptureScreenshot("GoalsCompletedBanner");
             yield return new WaitForEndOfFrame();
