@@ -198,7 +198,6 @@ namespace UnityEngine
         internal static void QueueDestroy(Object obj)
         {
             if (!destroyQueue.Contains(obj)) destroyQueue.Add(obj);
-            if (!inFrame) FlushDestroys();
         }
 
         internal static void DestroyLater(Object obj, float t)

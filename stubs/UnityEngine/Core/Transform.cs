@@ -38,6 +38,7 @@ namespace UnityEngine
             var worldScale = lossyScale;
             bool wasActive = gameObject.activeInHierarchy;
             var go = gameObject;
+            var oldRoot = root.gameObject;
             if (parentRef != null) parentRef.children.Remove(this);
             else Engine.UnregisterRoot(go);
             parentRef = p;
@@ -48,6 +49,8 @@ namespace UnityEngine
             }
             else if (!go.isAsset)
             {
+                go.sceneRef = oldRoot.sceneRef;
+                go.dontDestroyOnLoad = oldRoot.dontDestroyOnLoad;
                 Engine.RegisterRoot(go);
             }
             if (worldPositionStays)

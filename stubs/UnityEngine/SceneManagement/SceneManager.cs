@@ -76,6 +76,9 @@ namespace UnityEngine.SceneManagement
             active = default(Scene);
             pending.Clear();
             buildScenes = null;
+            sceneLoaded = null;
+            sceneUnloaded = null;
+            activeSceneChanged = null;
         }
 
         public static Scene GetActiveScene()
@@ -211,6 +214,16 @@ namespace UnityEngine.SceneManagement
             }
         }
 
+        static void Raise(Delegate handlers, Action<Delegate> call)
+        {
+            if (handlers == null) return;
+            foreach (var handler in handlers.GetInvocationList())
+            {
+                try { call(handler); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+
         static void Unload(Scene scene)
         {
             foreach (var root in Engine.Roots().Where(g => g.sceneRef.handle == scene.handle && !g.dontDestroyOnLoad).ToList()) Engine.DestroyNow(root);
@@ -249,8 +262,8 @@ namespace UnityEngine.SceneManagement
                 if (!root.destroyed && root.activeInHierarchy) Engine.HierarchyActivationChanged(root, true);
             }
             Debug.Log("[SceneManager] Loaded scene " + sceneName);
-            if (sceneLoaded != null) sceneLoaded(scene, mode);
-            if (mode == LoadSceneMode.Single && activeSceneChanged != null) activeSceneChanged(old, scene);
+            Raise(sceneLoaded, h => ((UnityAction<Scene, LoadSceneMode>)h)(scene, mode));
+            if (mode == LoadSceneMode.Single) Raise(activeSceneChanged, h => ((UnityAction<Scene, Scene>)h)(old, scene));
         }
     }
 }

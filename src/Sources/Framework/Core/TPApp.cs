@@ -238,6 +238,7 @@ namespace FendaDex
 
         internal static void Reset()
         {
+            TPBackKeyManager.Reset();
             components.Clear();
             host = null;
             IsInitialized = false;

@@ -40,6 +40,14 @@ namespace FendaDex
             defaultActionEnabled = enable;
         }
 
+        internal static void Reset()
+        {
+            backKeyEvents.Clear();
+            defaultAction = null;
+            handleBackKey = true;
+            defaultActionEnabled = true;
+        }
+
         internal static void Update()
         {
             if (Input.GetKeyDown(KeyCode.Escape))

@@ -597,7 +597,7 @@ namespace FendaDex.InteractionAndInterface
 			{
 				var handlesQueue = activeHandles[key];
 
-				foreach (var handle in handlesQueue)
+				foreach (var handle in handlesQueue.ToArray())
 				{
 					handle.Stop();
 				}
