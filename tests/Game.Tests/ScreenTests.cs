@@ -61,5 +61,23 @@ namespace Game.Tests
             host.Run("tap ConfirmButton");
             Assert.True(Engine.QuitRequested);
         }
-    }
+    
+        [Fact]
+        public void AScheduledPopupWaitsUntilTheShownOneIsClosed()
+        {
+            StartToTheMap();
+            var screens = Valroren.ScreenFlow.ScreenManager.instance;
+            screens.ShowPopup("settingsPopup");
+            host.Run("wait 1");
+            screens.SchedulePopup("quitGamePopup");
+            host.Run("wait 1");
+            Assert.True(screens.IsScreenScheduled("quitGamePopup"));
+            Assert.Null(screens.GetShownPopup("quitGamePopup"));
+            host.Run("tap CloseButton");
+            host.Run("wait 2");
+            Assert.Null(screens.GetShownPopup("settingsPopup"));
+            Assert.NotNull(screens.GetShownPopup("quitGamePopup"));
+            Assert.False(screens.IsScreenScheduled("quitGamePopup"));
+        }
+}
 }
