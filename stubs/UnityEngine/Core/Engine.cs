@@ -350,6 +350,7 @@ namespace UnityEngine
             Coroutines.Clear();
             QuitRequested = false;
             Time.Reset();
+            Random.InitState(0);
             Input.EndFrame();
             Resources.ClearCache();
             PlayerPrefs.Reload();
