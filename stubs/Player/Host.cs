@@ -83,10 +83,12 @@ namespace Player
         public static GameObject FindObject(string path)
         {
             if (string.IsNullOrEmpty(path)) return null;
-            var go = GameObject.Find(path);
+            int nth = 0, open = path.EndsWith("]") ? path.LastIndexOf('[') : -1;
+            if (open > 0 && int.TryParse(path.Substring(open + 1, path.Length - open - 2), out nth)) path = path.Substring(0, open);
+            var go = nth == 0 ? GameObject.Find(path) : null;
             if (go != null) return go;
             var suffix = "/" + path.Trim('/');
-            return Engine.Roots().SelectMany(Walk).FirstOrDefault(g => g.activeInHierarchy && PathOf(g).EndsWith(suffix));
+            return Engine.Roots().SelectMany(Walk).Where(g => g.activeInHierarchy && PathOf(g).EndsWith(suffix)).ElementAtOrDefault(nth);
         }
 
         static GameObject Require(string path)

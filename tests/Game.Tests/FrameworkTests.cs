@@ -62,7 +62,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void BackKeyRunsTheLastRegisteredEventElseTheDefaultAction()
+        public void BackKeyRunsAndDropsTheLastRegisteredEventElseTheDefaultAction()
         {
             StartApp();
             var calls = new List<string>();
@@ -70,7 +70,6 @@ namespace Game.Tests
             TPBackKeyManager.RegisterBackKeyEvent(() => calls.Add("popup"));
             Input.PressKey(KeyCode.Escape);
             Engine.Frame();
-            TPBackKeyManager.DeRegisterBackKeyEvent();
             Input.PressKey(KeyCode.Escape);
             Engine.Frame();
             TPBackKeyManager.EnableHandleBackKey(false);

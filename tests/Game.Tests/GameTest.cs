@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 namespace Game.Tests
@@ -14,6 +15,21 @@ namespace Game.Tests
             Directory.CreateDirectory(DataDir);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
             Engine.Reset();
+            ForgetSingletons();
+        }
+
+        static void ForgetSingletons()
+        {
+            const BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            foreach (var type in typeof(FendaDex.TPApp).Assembly.GetTypes())
+            {
+                if (type.IsGenericTypeDefinition) continue;
+                foreach (var field in type.GetFields(flags))
+                {
+                    if (field.IsLiteral || field.IsInitOnly || field.FieldType != type) continue;
+                    field.SetValue(null, null);
+                }
+            }
         }
 
         public virtual void Dispose()

@@ -79,5 +79,19 @@ namespace Game.Tests
             Assert.NotNull(screens.GetShownPopup("quitGamePopup"));
             Assert.False(screens.IsScreenScheduled("quitGamePopup"));
         }
+
+        [Fact]
+        public void TheSkinOfTheHighestActiveGroupApplies()
+        {
+            StartToTheMap();
+            var background = Player.Host.FindObject("TopBar(Clone)/Background").GetComponent<UnityEngine.UI.Image>();
+            Assert.Equal("TopBarBackground", background.sprite.name);
+            Valroren.Skins.SkinManager.instance.ActivateSkinGroup("HardLevel");
+            host.Run("wait 0.1");
+            Assert.Equal("TopBarBackgroundHard", background.sprite.name);
+            Valroren.Skins.SkinManager.instance.DeactivateSkinGroup("HardLevel");
+            host.Run("wait 0.1");
+            Assert.Equal("TopBarBackground", background.sprite.name);
+        }
 }
 }

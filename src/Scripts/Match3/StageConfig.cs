@@ -28,6 +28,9 @@ namespace Match3
         [SerializeField]
         string _uniqueId;
 
+        public bool isHardLevel { get { return _isHardLevel; } set { _isHardLevel = value; } }
+        public string uniqueId { get { return _uniqueId; } set { _uniqueId = value; } }
+
         List<TileEntry> _fullGridTiles;
         public List<TileEntry> fullGridTiles
         {
@@ -53,7 +56,7 @@ namespace Match3
         
         public string GetStageHash()
         {
-            return _uniqueId;
+            return GetGameLevelConfigId();
         }
         
         public bool HasDoubleFruit()

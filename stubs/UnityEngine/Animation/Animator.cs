@@ -410,7 +410,9 @@ namespace UnityEngine
                 Call(current, "OnStateEnter");
                 return;
             }
+            float before = timeInState;
             timeInState += deltaTime * speedValue;
+            FireEvents(current, before, timeInState);
             var transition = FindTransition();
             if (transition != null)
             {
@@ -425,6 +427,18 @@ namespace UnityEngine
                 return;
             }
             Call(current, "OnStateUpdate");
+        }
+
+        // The state's clip events (AnimationEvent): each is sent to the object's components when its time is passed.
+        void FireEvents(StateRuntime state, float from, float to)
+        {
+            if (state.data.events == null) return;
+            foreach (var e in state.data.events)
+            {
+                if (e.time < from || e.time >= to || (e.time == from && from > 0f) || string.IsNullOrEmpty(e.functionName)) continue;
+                if (!string.IsNullOrEmpty(e.stringParameter)) gameObject.SendMessage(e.functionName, e.stringParameter, SendMessageOptions.DontRequireReceiver);
+                else gameObject.SendMessage(e.functionName, null, SendMessageOptions.DontRequireReceiver);
+            }
         }
 
         void ChangeState(StateRuntime target, float time)

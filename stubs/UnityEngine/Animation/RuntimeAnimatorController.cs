@@ -24,6 +24,7 @@ namespace UnityEngine
             public float length = 1f;
             public string next;
             public string tag;
+            public AnimationEvent[] events;
             [SerializeField] internal JArray behaviours;
         }
 

@@ -253,6 +253,17 @@ namespace UnityEngine
         public float length { get { return 1f; } }
     }
 
+    // A clip's event: at "time" (seconds into the state) the Animator sends "functionName" to its object's components.
+    [Serializable]
+    public class AnimationEvent
+    {
+        public float time;
+        public string functionName;
+        public string stringParameter;
+        public float floatParameter;
+        public int intParameter;
+    }
+
     public class PhysicsMaterial2D : Object
     {
     }

@@ -234,6 +234,7 @@ namespace Match3.StageEditor
             if (stage == null && File.Exists(Application.persistentDataPath + "/Stages/" + StageFName + ".json")) {
                 var streamReader = new StreamReader(Application.persistentDataPath + "/Stages/" + StageFName + ".json");
                 var data = streamReader.ReadToEnd();
+                streamReader.Close();
                 stage = JsonReader.Deserialize<StageConfig>(data);
             }
             if (stage != null) {

@@ -64,7 +64,7 @@ namespace FendaDex
             }
             if (backKeyEvents.Count > 0)
             {
-                backKeyEvents.Peek()();
+                backKeyEvents.Pop()();
             }
             else if (defaultActionEnabled && defaultAction != null)
             {

@@ -127,7 +127,7 @@ namespace Match3
         void StartTimer(float extraRemainingTime = 0)
         {
             FenleLix.Assert(extraRemainingTime <= _lifeRefillTime, "LivesManager: extraRemainingTime > _lifeRefillTime");
-            _livesClock = extraRemainingTime > 0 ? TPApp.Clocks.SetClock(LIVES_CLOCK_KEY, _lifeRefillTime - extraRemainingTime) : TPApp.Clocks.SetClock(LIVES_CLOCK_KEY, _lifeRefillTime);
+            _livesClock = extraRemainingTime > 0 ? TPApp.Clocks.SetClock(LIVES_CLOCK_KEY, DateTime.UtcNow.AddSeconds(-extraRemainingTime), DateTime.UtcNow.AddSeconds(_lifeRefillTime - extraRemainingTime)) : TPApp.Clocks.SetClock(LIVES_CLOCK_KEY, _lifeRefillTime);
             _stopTimer = false;
             StartCoroutine(LifeTimeUp());
         }

@@ -8,6 +8,22 @@ namespace Valroren.CityBuilding
     {
         public Transform shellTransformReference;
 
+        /// <summary>
+        /// The coins button: opens the shop.
+        /// </summary>
+        public void ShowShop()
+        {
+            Valroren.ScreenFlow.ShopScreenFlow.instance.ShowShopPopup();
+        }
+
+        /// <summary>
+        /// The lives button: opens the refill lives popup.
+        /// </summary>
+        public void ShowLives()
+        {
+            Valroren.ScreenFlow.LivesScreenFlow.instance.ShowLivesPopup(false);
+        }
+
         public void DisableButtons()
         {
             foreach (Button button in GetComponentsInChildren<Button>(true))

@@ -72,7 +72,7 @@ public class ShopPopup : PopupBase
             int credits = 0;
             foreach (var creditaux in product.CreditsToReceive)
             {
-                if (creditaux.Key == TPCreditType.SC)
+                if (creditaux.Key == TPCreditType.playerSC)
                 {
                     credits = (int)creditaux.Value;
                     break;

@@ -57,6 +57,7 @@ namespace FendaDex.Ads
 
 		void INativeAdNetworkWrapper.PrepareAd(AdContextKey context)
 		{
+			if (nativeAd == null) return;
 			LoadAssetsAsync(context,
 				nativeAd.AdObject.LoadIconImage(nativeAd.AdObject.IconImageURL),
 				nativeAd.AdObject.LoadCoverImage(nativeAd.AdObject.CoverImageURL),

@@ -89,7 +89,7 @@ namespace Match3
             else
             {
                 LogTutorialStepAnalytics();
-                base.Hide();
+                base.Hide(0,true);
                 TPEventManager.DispatchEvent(new Event.Match3HideTutorialPopupEvent(_tutorialType));
             }
         }

@@ -158,7 +158,7 @@ namespace Match3.StageEditor
             
             var writer = new StreamWriter(path, true);
             writer.Write("Stage name, Number of attempts, Original number of moves, Number of moves to test, Player inteligence, Player profile, " +
-                         "Double fruit, Missing fruit, 10 more moves, Moves threshold, Delayed moves, Min spawn prob, \n");
+                         "Double fruit, Missing fruit, 10 more moves, Moves threshold, Delayed moves, Min spawn prob\n");
             var stages = CollectPanelChoosen.GetComponentsInChildren(typeof(BatchSelectedStage));
             foreach (var selectedStage in stages)
             {

@@ -243,7 +243,7 @@ namespace Match3.StageEditor
                 IEnumerable<GoalStatus> goalsListFailedAttempt = failedAttempt.goals.Where(goal => !goal.goalName.Equals("object_drink_collected") && !goal.goalName.Equals("Seahorse"));
                 double goalsCollectedSum = goalsListFailedAttempt.Sum(goal => goal.collected <= goal.goal ? goal.collected : goal.goal);
 
-                if (goalsCollectedSum / totalGoalsToCollect > FUU_FACTOR_THRESHOLD)
+                if (goalsCollectedSum / totalGoalsToCollect >= FUU_FACTOR_THRESHOLD)
                     fuuTotal++;
 
                 if (tenMoreMoves.isOn)

@@ -29,8 +29,8 @@ namespace Match3
             var goal2 = attemptResult.goals.Count < 2 ? new GoalStatus() : attemptResult.goals[1];
             double drinkGoal = attemptResult.DrinkGoalStatus == null ? 0 : attemptResult.DrinkGoalStatus.goal;
             double drinkCollected = attemptResult.DrinkGoalStatus == null ? 0 : attemptResult.DrinkGoalStatus.collected;
-            double goal1Distance = goal1.collected > 0 ? goal1.goal - goal1.collected : 0;
-            double goal2Distance = goal2.collected > 0 ? goal2.goal - goal2.collected : 0;
+            double goal1Distance = goal1.goal - goal1.collected;
+            double goal2Distance = goal2.goal - goal2.collected;
 
             sw.Write(settings.PlayerProfile.name + ",");
             sw.Write(settings.Intelligence + ",");
