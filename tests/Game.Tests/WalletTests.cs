@@ -32,5 +32,40 @@ namespace Game.Tests
             Assert.Equal(1, PlayerStatus.GetCurrentLives());
             Assert.InRange(lives.LivesTimer(), 14 * 60, 15 * 60);
         }
-    }
+    
+        static Player.Host StartToTheMap()
+        {
+            var host = new Player.Host(new System.IO.StringWriter());
+            UnityEngine.SceneManagement.SceneManager.LoadScene(0);
+            host.Run("wait 12");
+            Assert.Equal("MapScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            return host;
+        }
+
+        [Fact]
+        public void TheShopShowsItsFailureWhenBillingDoesNotPayAndTheRefillTakesCoinsForLives()
+        {
+            FendaDex.Persistence.TPObjectSerializer.Instance.SerializeAndSave("_TPCreditManager", new System.Collections.Generic.Dictionary<string, double> { { "playerLives", 0 }, { "playerSC", 200 } });
+            PlayerPrefs.SetInt("FixtureVersion", 14);
+            var host = StartToTheMap();
+            host.Run("tap ShopButton");
+            host.Run("wait 1");
+            host.Run("tap BuyButton");
+            host.Run("wait 2");
+            Assert.NotNull(Player.Host.FindObject("ShopFeedbackPopup(Clone)"));
+            Assert.Equal(200, PlayerStatus.GetCurrentSC());
+            host.Run("tap OkButton");
+            host.Run("wait 1");
+            host.Run("tap CloseButton");
+            host.Run("wait 1");
+
+            Assert.Equal(0, PlayerStatus.GetCurrentLives());
+            host.Run("tap LivesButton");
+            host.Run("wait 2");
+            host.Run("tap RefillButton");
+            host.Run("wait 2");
+            Assert.Equal(5, PlayerStatus.GetCurrentLives());
+            Assert.Equal(110, PlayerStatus.GetCurrentSC());
+        }
+}
 }
