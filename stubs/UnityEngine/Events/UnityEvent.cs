@@ -25,7 +25,12 @@ namespace UnityEngine.Events
         {
             switch (mode)
             {
-                case PersistentListenerMode.Object: return m_ObjectArgument;
+                case PersistentListenerMode.Object:
+                    // A view names the object; the argument is its component of m_ObjectArgumentAssemblyTypeName, as Unity serializes it.
+                    var go = m_ObjectArgument as GameObject;
+                    var type = go == null || string.IsNullOrEmpty(m_ObjectArgumentAssemblyTypeName) ? null : Types.Find(m_ObjectArgumentAssemblyTypeName.Split(',')[0].Trim());
+                    if (type != null && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
+                    return m_ObjectArgument;
                 case PersistentListenerMode.Int: return m_IntArgument;
                 case PersistentListenerMode.Float: return m_FloatArgument;
                 case PersistentListenerMode.String: return m_StringArgument;

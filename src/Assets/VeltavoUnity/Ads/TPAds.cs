@@ -32,6 +32,7 @@ namespace FendaDex.Ads
         internal void RegisterNetworks()
         {
             TPDummyWrapper dummyNetwork = new TPDummyWrapper();
+            dummyNetwork.Init();
             IAdConfigProvider configProvider = new JsonFileAdConfigProvider(new ResourcesJsonFileProvider());
             configProvider.GetConfigAsync(config =>
             {

@@ -57,7 +57,6 @@ namespace FendaDex.Ads
 
 		void INativeAdNetworkWrapper.PrepareAd(AdContextKey context)
 		{
-			if (nativeAd == null) return;
 			LoadAssetsAsync(context,
 				nativeAd.AdObject.LoadIconImage(nativeAd.AdObject.IconImageURL),
 				nativeAd.AdObject.LoadCoverImage(nativeAd.AdObject.CoverImageURL),

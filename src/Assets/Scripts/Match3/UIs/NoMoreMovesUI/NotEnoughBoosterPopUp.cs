@@ -189,7 +189,7 @@ namespace Match3
 
         public void OnDecline()
         {
-            OnDeclineEventHandler();
+            OnDeclineEventHandler?.Invoke();
             Hide();
         }
 

@@ -158,7 +158,7 @@ namespace Match3
 
         void PickRandomBooster()
         {
-            BoosterInfo.PreGameBoosters rndBooster = BoosterInfo.PreGameBoosters.ALL;
+            BoosterInfo.PreGameBoosters rndBooster = BoosterInfo.PreGameBoosters.ALL_LEGACY;
 
             BoosterInfo.PreGameBoosters baseBooster = BoosterInfo.PreGameBoosters.MORE_MOVES;
 

@@ -44,7 +44,7 @@ public class PreIdleState : StateMachineBehaviour
         _actualToInitialPositions.Clear();
     }
 
-    private void OnStateEnter(Animator animator, AnimatorStateInfo animatorStateInfo, int layerIndex)
+    public override void OnStateEnter(Animator animator, AnimatorStateInfo animatorStateInfo, int layerIndex)
     {
         _animationSequence = DOTween.Sequence();
 

@@ -1,0 +1,88 @@
+using System.IO;
+using Match3;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Engine")]
+    public class StageFlowTests : GameTest
+    {
+        static Player.Host Play(params string[] commands)
+        {
+            var host = new Player.Host(new StringWriter());
+            SceneManager.LoadScene(0);
+            foreach (var command in commands) host.Run(command);
+            return host;
+        }
+
+        [Fact]
+        public void WinningTheFirstStageGoesBackToTheMapOnTheNextStageWithTheRewards()
+        {
+            Play(
+            "wait 8",
+            "tap PlayButton",
+            "wait 2",
+            "tap Popup/PlayButton",
+            "wait 6",
+            "tap OkButton",
+            "wait 1",
+            "flick Board/Green(Clone) 0 -100",
+            "wait 5",
+            "flick Board/Yellow(Clone) 0 -100",
+            "wait 5",
+            "flick Board/Green(Clone) -100 0",
+            "wait 5",
+            "flick Board/Green(Clone) 100 0",
+            "wait 5",
+            "flick Board/Green(Clone) 100 0",
+            "wait 5",
+            "flick Board/Rainbow(Clone) 100 0",
+            "wait 5",
+            "flick Board/Yellow(Clone) 100 0",
+            "wait 5",
+            "flick Board/Blue(Clone) 100 0",
+            "wait 5",
+            "flick Board/Red(Clone) 0 100",
+            "wait 5",
+            "flick Board/Yellow(Clone) 100 0",
+            "wait 5",
+            "flick Board/YellowColumn(Clone) 0 100",
+            "wait 5",
+            "flick Board/BlueColumn(Clone) -100 0",
+            "wait 5",
+            "wait 60",
+            "tap TapButton",
+            "wait 6");
+            Assert.Equal("MapScene", SceneManager.GetActiveScene().name);
+            Assert.Equal("2", Player.Host.FindObject("Stage").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal(5, PlayerStatus.GetCurrentLives());
+            Assert.Equal(20, PlayerStatus.GetCurrentSC());
+            Assert.Equal(1, PlayerStatus.GetCurrentShells());
+        }
+
+        [Fact]
+        public void GivingUpCountsAsALossTakesOneLifeAndEndsOnTheMap()
+        {
+            Play(
+            "wait 8",
+            "tap PlayButton",
+            "wait 2",
+            "tap Popup/PlayButton",
+            "wait 6",
+            "tap OkButton",
+            "wait 1",
+            "key escape",
+            "wait 2",
+            "tap GiveUpButton",
+            "wait 5",
+            "tap Popup/CloseButton",
+            "wait 3",
+            "tap Popup/CloseButton",
+            "wait 6");
+            Assert.Equal("MapScene", SceneManager.GetActiveScene().name);
+            Assert.Equal(4, PlayerStatus.GetCurrentLives());
+            Assert.Equal("1", Player.Host.FindObject("Stage").GetComponent<UnityEngine.UI.Text>().text);
+        }
+    }
+}
