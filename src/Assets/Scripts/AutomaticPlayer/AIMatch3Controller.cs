@@ -198,11 +198,11 @@ namespace Match3.StageEditor
                     continue;
                 }
 
-                if (_shouldUpdateBubbles && HasBubbles())
+                if (_shouldUpdateBubbles && Match3Controller.HasBubbles(_logicalBoard))
                 {
                     _shouldUpdateBubbles = false;
 
-                    if (IsAnyBubbleOnVanishTile())
+                    if (Match3Controller.IsAnyBubbleOnVanishTile(_logicalBoard))
                     {
                         _bubbleEscaped = true;
                         return;
@@ -242,23 +242,6 @@ namespace Match3.StageEditor
         {
             _goalsManager.UpdateGoals(_destroyedPieces, _discoveredTreasures);
             Match3Statistics.Instance.CountDestroyedPieces(_destroyedPieces, _pieceConfig.JuiceId);
-        }
-
-        private bool HasBubbles()
-        {
-            return _logicalBoard.bubbles.Count > 0 || _logicalBoard.bubbleSpawnerPoints.Count > 0;
-        }
-
-        private bool IsAnyBubbleOnVanishTile()
-        {
-            foreach (GridPosition vanishPoint in _logicalBoard.bubbleVanishPoints)
-            {
-                if (_logicalBoard.bubbles.Contains(vanishPoint))
-                {
-                    return true;
-                }
-            }
-            return false;
         }
 
         private void FinishGame(bool won)

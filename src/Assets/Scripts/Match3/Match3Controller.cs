@@ -157,11 +157,11 @@ namespace Match3
                 return;
             }
 
-            if (_shouldUpdateBubbles && HasBubbles())
+            if (_shouldUpdateBubbles && HasBubbles(_logicalBoard))
             {
                 _shouldUpdateBubbles = false;
 
-                if (IsAnyBubbleOnVanishTile())
+                if (IsAnyBubbleOnVanishTile(_logicalBoard))
                 {
                     _bubbleEscaped = true;
                     _boardAnimationController.ConfigureStabilize();
@@ -258,16 +258,16 @@ namespace Match3
                    _boardAnimationController.IsStateMachineInState(Match3AnimationState.Hint);
         }
 
-        private bool HasBubbles()
+        internal static bool HasBubbles(LogicalBoard logicalBoard)
         {
-            return _logicalBoard.bubbles.Count > 0 || _logicalBoard.bubbleSpawnerPoints.Count > 0;
+            return logicalBoard.bubbles.Count > 0 || logicalBoard.bubbleSpawnerPoints.Count > 0;
         }
 
-        private bool IsAnyBubbleOnVanishTile()
+        internal static bool IsAnyBubbleOnVanishTile(LogicalBoard logicalBoard)
         {
-            foreach (GridPosition vanishPoint in _logicalBoard.bubbleVanishPoints)
+            foreach (GridPosition vanishPoint in logicalBoard.bubbleVanishPoints)
             {
-                if (_logicalBoard.bubbles.Contains(vanishPoint))
+                if (logicalBoard.bubbles.Contains(vanishPoint))
                 {
                     return true;
                 }
