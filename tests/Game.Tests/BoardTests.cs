@@ -60,5 +60,34 @@ namespace Game.Tests
             Assert.NotNull(Player.Host.FindObject("Board/YellowLine(Clone)"));
             Assert.Equal(49, Player.Host.FindObject("Board").GetComponentsInChildren<VisualPieceBehaviour>().Length);
         }
-    }
+    
+        [Fact]
+        public void AHintShowsAfterTheBoardIsLeftIdle()
+        {
+            OpenStage();
+            var animation = Object.FindObjectOfType<BoardAnimationController>();
+            host.Run("wait 1");
+            Assert.True(animation.IsStateMachineInState(Match3AnimationState.Idle));
+            host.Run("wait 6");
+            Assert.True(animation.IsStateMachineInState(Match3AnimationState.Hint));
+        }
+
+        [Fact]
+        public void TheLastMoveEndsInTheOutOfMovesPath()
+        {
+            OpenStage();
+            host.Run("wait 1");
+            Match3Controller.instance.MoveCounter = 1;
+            var outOfMoves = 0;
+            Match3Controller.instance.OnOutOfMoves += () => outOfMoves++;
+            host.Run("flick Board/Red(Clone) 0 -100");
+            host.Run("wait 2");
+            Assert.Equal(0, outOfMoves);
+            host.Run("flick Board/Yellow(Clone) 100 0");
+            host.Run("wait 6");
+            Assert.Equal(0, Match3Controller.instance.MoveCounter);
+            Assert.Equal(1, outOfMoves);
+            Assert.True(Match3Controller.instance.gameOver);
+        }
+}
 }
