@@ -84,5 +84,43 @@ namespace Game.Tests
             Assert.Equal(4, PlayerStatus.GetCurrentLives());
             Assert.Equal("1", Player.Host.FindObject("Stage").GetComponent<UnityEngine.UI.Text>().text);
         }
-    }
+    
+        static Player.Host OutOfMoves()
+        {
+            var host = new Player.Host(new StringWriter());
+            SceneManager.LoadScene("Match3");
+            host.Run("wait 1");
+            PlayerStatus.SetCurrentSC(200, "test");
+            Match3Controller.instance.MoveCounter = 1;
+            host.Run("flick Board/Red(Clone) 0 -100");
+            host.Run("wait 2");
+            host.Run("flick Board/Yellow(Clone) 100 0");
+            host.Run("wait 8");
+            Assert.NotNull(Player.Host.FindObject("OutOfMovesPopUp(Clone)"));
+            return host;
+        }
+
+        [Fact]
+        public void BuyingExtraMovesWhenOutOfMovesAddsMovesForCoinsAndPlayGoesOn()
+        {
+            var host = OutOfMoves();
+            host.Run("tap BuyButton");
+            host.Run("wait 3");
+            Assert.Equal(5, Match3Controller.instance.MoveCounter);
+            Assert.Equal(110, PlayerStatus.GetCurrentSC());
+            Assert.False(Match3Controller.instance.gameOver);
+        }
+
+        [Fact]
+        public void DecliningExtraMovesLosesTheStageAndTakesOneLife()
+        {
+            var host = OutOfMoves();
+            host.Run("tap DeclineButton");
+            host.Run("wait 6");
+            Assert.Equal(4, PlayerStatus.GetCurrentLives());
+            Assert.True(Match3Controller.instance.gameOver);
+            Assert.Null(Player.Host.FindObject("OutOfMovesPopUp(Clone)"));
+            Assert.NotNull(Player.Host.FindObject("SuggestionBoosterPopup(Clone)") ?? Player.Host.FindObject("GameOverPopup(Clone)"));
+        }
+}
 }

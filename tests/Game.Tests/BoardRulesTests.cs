@@ -1,0 +1,163 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Match3;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Engine")]
+    public class BoardRulesTests : GameTest
+    {
+        readonly StringWriter output = new StringWriter();
+        Player.Host host;
+
+        void OpenStage(int stage = 1)
+        {
+            host = new Player.Host(output);
+            if (stage != 1) ProgressionController.SetCurrentStageIndex(stage);
+            SceneManager.LoadScene("Match3");
+            host.Run("wait 1");
+            Assert.NotNull(Match3Controller.instance);
+        }
+
+        static LogicalBoard Board { get { return LogicalBoard.Instance; } }
+
+        static PieceConfigEntry ConfigAt(int x, int y)
+        {
+            int id = Board.GetPieceIdAtPosition(x, y);
+            return id < 0 ? null : Board.piecesConfig.knownPieces[id];
+        }
+
+        static bool IsPlayable(int x, int y)
+        {
+            if (x < 0 || y < 0 || x >= LogicalBoard.cols || y >= LogicalBoard.rows) return false;
+            var config = ConfigAt(x, y);
+            return config != null && config.matchable && config.swappable;
+        }
+
+        // Where a piece of matchable id `colour` would end a 3-in-a-row if it stood at (x, y), with (fromX, fromY) emptied by the swap.
+        static bool WouldMatch(int colour, int x, int y, int fromX, int fromY)
+        {
+            System.Func<int, int, bool> same = (cx, cy) =>
+                !(cx == fromX && cy == fromY) && IsPlayable(cx, cy) && Board.GetMatchableIdAtPosition(cx, cy) == colour;
+            int h = 1, v = 1;
+            for (int i = 1; same(x - i, y); i++) h++;
+            for (int i = 1; same(x + i, y); i++) h++;
+            for (int i = 1; same(x, y - i); i++) v++;
+            for (int i = 1; same(x, y + i); i++) v++;
+            return h >= 3 || v >= 3;
+        }
+
+        static Piece PieceAt(int x, int y)
+        {
+            return new Piece(x, y, Board.GetPieceIdAtPosition(x, y));
+        }
+
+        [Fact]
+        public void SwappingALineSpecialIntoAMatchDestroysItsWholeRow()
+        {
+            OpenStage();
+            host.Run("flick Board/Red(Clone) 0 -100");
+            host.Run("wait 2");
+            host.Run("flick Board/Yellow(Clone) 100 0");
+            host.Run("wait 5");
+            host.Run("flick Board/Yellow(Clone) 0 100");
+            host.Run("wait 2");
+            host.Run("flick Board/Blue(Clone) -100 0");
+            host.Run("wait 5");
+
+            var visual = VisualBoard.Instance;
+            var line = visual.GetComponentsInChildren<VisualPieceBehaviour>().Single(p => p.name == "YellowLine(Clone)");
+            Assert.Equal(DestroyMethod.Line, ConfigAt(line.x, line.y).destroyMethod);
+            int colour = Board.GetMatchableIdAtPosition(line.x, line.y);
+
+            var targets = new[] { new[] { 1, 0 }, new[] { -1, 0 }, new[] { 0, 1 }, new[] { 0, -1 } }
+                .Select(d => new { x = line.x + d[0], y = line.y + d[1] })
+                .Where(t => IsPlayable(t.x, t.y) && WouldMatch(colour, t.x, t.y, line.x, line.y));
+            var target = targets.First();
+
+            var row = Enumerable.Range(0, LogicalBoard.cols)
+                .Where(x => x != line.x && IsPlayable(x, target.y))
+                .Select(x => visual.GetVisualPiece(x, target.y))
+                .ToList();
+            Assert.True(row.Count >= 6);
+
+            Match3Controller.instance.BoardChangedByPlayer(PieceAt(line.x, line.y), PieceAt(target.x, target.y));
+            host.Run("wait 6");
+
+            Assert.Equal(17, Match3Controller.instance.MoveCounter);
+            var onBoard = new HashSet<VisualPieceBehaviour>(visual.GetComponentsInChildren<VisualPieceBehaviour>());
+            Assert.DoesNotContain(row, onBoard.Contains);
+            Assert.Null(Player.Host.FindObject("Board/YellowLine(Clone)"));
+        }
+
+        // A board with no possible move: alternating rows ABAB... / CDCD...
+        static void LeaveNoMove()
+        {
+            var colours = new[] { 2, 3, 4, 5 };
+            for (int x = 0; x < LogicalBoard.cols; x++)
+                for (int y = 0; y < LogicalBoard.rows; y++)
+                    if (IsPlayable(x, y)) Board.SetPiece(x, y, 1, colours[(y % 2) * 2 + x % 2]);
+        }
+
+        [Fact]
+        public void ABoardWithNoMoveShufflesAndTheThirdDeadBoardEndsTheGame()
+        {
+            OpenStage();
+            host.Run("wait 1");
+            int shuffles = 0, gameOvers = 0;
+            var controller = Match3Controller.instance;
+            controller.OnShuffle += () => { shuffles++; LeaveNoMove(); };
+            controller.OnGameOverByShuffle += () => gameOvers++;
+
+            LeaveNoMove();
+            var hints = new List<MatchHint>();
+            Board.GetMatchHints(ref hints, 5, true);
+            Assert.Empty(hints);
+
+            controller.Stabilize();
+            host.Run("wait 10");
+
+            Assert.Equal(Match3Constants.SHUFFLES_TO_GAMEOVER, shuffles);
+            Assert.Equal(1, gameOvers);
+            Assert.True(controller.gameOver);
+        }
+
+        static bool MakeHintedMove()
+        {
+            var hints = new List<MatchHint>();
+            Board.GetMatchHints(ref hints);
+            if (hints.Count == 0) return false;
+            var from = hints[0].pieceToSwap;
+            var to = from + hints[0].direction;
+            Match3Controller.instance.BoardChangedByPlayer(PieceAt(from.x, from.y), PieceAt(to.x, to.y));
+            return true;
+        }
+
+        [Fact]
+        public void ABubbleRisesOneRowPerMoveAndEndsTheGameAtABubbleExit()
+        {
+            OpenStage(3);
+            var controller = Match3Controller.instance;
+            int escaped = 0;
+            controller.OnBubbleEscaped += () => escaped++;
+            var exit = Board.bubbleVanishPoints.OrderBy(p => p.x).First();
+            var below = exit + Direction.Down;
+            Board.SetPiece(below.x, below.y, 1, Board.piecesConfig.GetBubblePieceId(Board.GetMatchableIdAtPosition(below.x, below.y)));
+            Assert.Contains(below, Board.bubbles);
+
+            Assert.True(MakeHintedMove());
+            host.Run("wait 6");
+            Assert.Contains(exit, Board.bubbles);
+            Assert.Equal(0, escaped);
+            Assert.False(controller.gameOver);
+
+            Assert.True(MakeHintedMove());
+            host.Run("wait 6");
+            Assert.Equal(1, escaped);
+            Assert.True(controller.gameOver);
+        }
+    }
+}
