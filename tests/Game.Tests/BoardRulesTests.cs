@@ -16,7 +16,13 @@ namespace Game.Tests
         void OpenStage(int stage = 1)
         {
             host = new Player.Host(output);
-            if (stage != 1) ProgressionController.SetCurrentStageIndex(stage);
+            if (stage != 1)
+            {
+                FendaDex.TPApp.Initialize(new FendaDex.TPArguments { GameSaveManager = new Valroren.ValrorenGameSaveContentProvider() }, null);
+                for (int i = 0; i < 600 && !FendaDex.TPApp.IsInitialized; i++) UnityEngine.Engine.Frame();
+                ProgressionController.SetCurrentStageIndex(stage);
+                Assert.Equal(stage, PlayerStatus.GetCurrentStageIndex());
+            }
             SceneManager.LoadScene("Match3");
             host.Run("wait 1");
             Assert.NotNull(Match3Controller.instance);
@@ -37,7 +43,7 @@ namespace Game.Tests
             return config != null && config.matchable && config.swappable;
         }
 
-        // Where a piece of matchable id `colour` would end a 3-in-a-row if it stood at (x, y), with (fromX, fromY) emptied by the swap.
+        // Whether a piece of matchable id `colour` would make a 3-in-a-row if it stood at (x, y), with (fromX, fromY) emptied by the swap.
         static bool WouldMatch(int colour, int x, int y, int fromX, int fromY)
         {
             System.Func<int, int, bool> same = (cx, cy) =>
@@ -73,10 +79,12 @@ namespace Game.Tests
             Assert.Equal(DestroyMethod.Line, ConfigAt(line.x, line.y).destroyMethod);
             int colour = Board.GetMatchableIdAtPosition(line.x, line.y);
 
-            var targets = new[] { new[] { 1, 0 }, new[] { -1, 0 }, new[] { 0, 1 }, new[] { 0, -1 } }
-                .Select(d => new { x = line.x + d[0], y = line.y + d[1] })
-                .Where(t => IsPlayable(t.x, t.y) && WouldMatch(colour, t.x, t.y, line.x, line.y));
-            var target = targets.First();
+            // The deterministic board leaves the line no match: recolour one piece so that moving it down lines up three.
+            var target = new { x = line.x, y = line.y + 1 };
+            int side = Board.GetMatchableIdAtPosition(line.x + 1, target.y) == colour ? 1 : -1;
+            Assert.Equal(colour, Board.GetMatchableIdAtPosition(line.x + side, target.y));
+            Board.SetPiece(line.x + 2 * side, target.y, 1, colour);
+            Assert.True(WouldMatch(colour, target.x, target.y, line.x, line.y));
 
             var row = Enumerable.Range(0, LogicalBoard.cols)
                 .Where(x => x != line.x && IsPlayable(x, target.y))
@@ -125,38 +133,44 @@ namespace Game.Tests
             Assert.True(controller.gameOver);
         }
 
-        static bool MakeHintedMove()
+        // Makes the hinted move farthest from `away`, as the player would by flicking the hinted piece.
+        static bool MakeHintedMove(GridPosition away)
         {
             var hints = new List<MatchHint>();
-            Board.GetMatchHints(ref hints);
+            Board.GetMatchHints(ref hints, 50, true);
             if (hints.Count == 0) return false;
-            var from = hints[0].pieceToSwap;
-            var to = from + hints[0].direction;
+            var hint = hints.OrderByDescending(h => h.positions.Min(p => System.Math.Abs(p.x - away.x) + System.Math.Abs(p.y - away.y))).First();
+            var from = hint.pieceToSwap;
+            var to = from + hint.direction;
             Match3Controller.instance.BoardChangedByPlayer(PieceAt(from.x, from.y), PieceAt(to.x, to.y));
             return true;
         }
 
         [Fact]
-        public void ABubbleRisesOneRowPerMoveAndEndsTheGameAtABubbleExit()
+        public void ABubbleRisesAfterEachMoveAndEscapingEndsTheGame()
         {
             OpenStage(3);
             var controller = Match3Controller.instance;
-            int escaped = 0;
+            int escaped = 0, outOfMoves = 0;
             controller.OnBubbleEscaped += () => escaped++;
-            var exit = Board.bubbleVanishPoints.OrderBy(p => p.x).First();
-            var below = exit + Direction.Down;
+            controller.OnOutOfMoves += () => outOfMoves++;
+            var exit = Board.bubbleVanishPoints.OrderBy(p => p.x).Last();
+            var below = new GridPosition(exit.x, exit.y + 1);
             Board.SetPiece(below.x, below.y, 1, Board.piecesConfig.GetBubblePieceId(Board.GetMatchableIdAtPosition(below.x, below.y)));
             Assert.Contains(below, Board.bubbles);
+            host.Run("wait 2");
 
-            Assert.True(MakeHintedMove());
+            Assert.True(MakeHintedMove(exit));
             host.Run("wait 6");
             Assert.Contains(exit, Board.bubbles);
             Assert.Equal(0, escaped);
             Assert.False(controller.gameOver);
 
-            Assert.True(MakeHintedMove());
+            Assert.True(MakeHintedMove(exit));
             host.Run("wait 6");
+            Assert.Equal(23, controller.MoveCounter);
             Assert.Equal(1, escaped);
+            Assert.Equal(0, outOfMoves);
             Assert.True(controller.gameOver);
         }
     }
