@@ -32,6 +32,25 @@ namespace Game.Tests
             }
         }
 
+        protected static Player.Host StartToTheMap(TextWriter output = null)
+        {
+            var host = new Player.Host(output ?? new StringWriter());
+            UnityEngine.SceneManagement.SceneManager.LoadScene(0);
+            for (int i = 0; i < 60 * 30 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "MapScene"; i++) Engine.Frame();
+            host.Run("wait 2");
+            FinishTheDialog(host);
+            return host;
+        }
+
+        protected static void FinishTheDialog(Player.Host host)
+        {
+            for (int i = 0; i < 20 && Player.Host.FindObject("SayDialog/ContinueButton") != null; i++)
+            {
+                host.Run("tap SayDialog/ContinueButton");
+                host.Run("wait 1");
+            }
+        }
+
         public virtual void Dispose()
         {
             Engine.Reset();

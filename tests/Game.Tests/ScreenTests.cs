@@ -16,9 +16,7 @@ namespace Game.Tests
 
         void StartToTheMap()
         {
-            host = new Player.Host(output);
-            SceneManager.LoadScene(0);
-            host.Run("wait 12");
+            host = StartToTheMap(output);
             Assert.Equal("MapScene", SceneManager.GetActiveScene().name);
         }
 

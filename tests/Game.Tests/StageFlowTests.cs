@@ -10,8 +10,7 @@ namespace Game.Tests
     {
         static Player.Host Play(params string[] commands)
         {
-            var host = new Player.Host(new StringWriter());
-            SceneManager.LoadScene(0);
+            var host = StartToTheMap();
             foreach (var command in commands) host.Run(command);
             return host;
         }
@@ -20,7 +19,6 @@ namespace Game.Tests
         public void WinningTheFirstStageGoesBackToTheMapOnTheNextStageWithTheRewards()
         {
             Play(
-            "wait 8",
             "tap PlayButton",
             "wait 2",
             "tap Popup/PlayButton",
@@ -65,7 +63,6 @@ namespace Game.Tests
         public void GivingUpCountsAsALossTakesOneLifeAndEndsOnTheMap()
         {
             Play(
-            "wait 8",
             "tap PlayButton",
             "wait 2",
             "tap Popup/PlayButton",

@@ -33,15 +33,6 @@ namespace Game.Tests
             Assert.InRange(lives.LivesTimer(), 14 * 60, 15 * 60);
         }
     
-        static Player.Host StartToTheMap()
-        {
-            var host = new Player.Host(new System.IO.StringWriter());
-            UnityEngine.SceneManagement.SceneManager.LoadScene(0);
-            host.Run("wait 12");
-            Assert.Equal("MapScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-            return host;
-        }
-
         [Fact]
         public void TheShopShowsItsFailureWhenBillingDoesNotPayAndTheRefillTakesCoinsForLives()
         {

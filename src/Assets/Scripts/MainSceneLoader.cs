@@ -12,8 +12,10 @@ namespace Valroren
 
     private void Start()
     {
-      TPSingleton<InitializationProgressBar>.Instance.InitializationProgress = 0.75f;
-      TPLoadingScreenManager.LoadScene(mainSceneName, loadingPrefab, minLoadTime);
+      InitializationProgressBar progressBar = TPSingleton<InitializationProgressBar>.Instance;
+      progressBar.InitializationProgress = 0.75f;
+      new HomeInitializationManager(() => TPLoadingScreenManager.LoadScene(mainSceneName, loadingPrefab, minLoadTime));
+      TPTimer.RunWhenCondition(() => TPApp.IsInitialized, () => progressBar.InitializationProgress = 1);
     }
   }
 
