@@ -35,6 +35,11 @@ namespace Game.Tests
         protected static Player.Host StartToTheMap(TextWriter output = null)
         {
             var host = new Player.Host(output ?? new StringWriter());
+            if (!PlayerPrefs.HasKey("_HasPlayedMatch3"))
+            {
+                PlayerPrefs.SetInt("_HasPlayedMatch3", 2);
+                PlayerPrefs.SetString("completedNarratives", "100");
+            }
             UnityEngine.SceneManagement.SceneManager.LoadScene(0);
             for (int i = 0; i < 60 * 30 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "MapScene"; i++) Engine.Frame();
             host.Run("wait 2");

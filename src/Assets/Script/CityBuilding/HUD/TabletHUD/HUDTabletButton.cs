@@ -18,6 +18,11 @@ namespace CityBuilding
             warningIcon.SetActive(isActive);
         }
 
+        public void ShowMissionTablet()
+        {
+            Valroren.CityBuilding.Map.ScreenFlowController.ShowMissionTablet();
+        }
+
         private void HandleWarningSignUpdate()
         {
             UpdateWarningIcon(MissionManager.Instance.WarningSignActive);
