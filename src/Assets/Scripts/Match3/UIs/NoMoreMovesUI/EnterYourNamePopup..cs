@@ -20,7 +20,7 @@ namespace Match3
 
             var playerName = inputNameFieldUI.text;
 
-            if(playerName.Equals(string.Empty))
+            if(playerName.Equals(string.Empty) || badWordsDetector.IsBadWord(playerName))
             {
                 PlayNegativeFeedback();
                 _popupCanvasGroup.interactable = true;
