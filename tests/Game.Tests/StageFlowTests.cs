@@ -18,6 +18,7 @@ namespace Game.Tests
         [Fact]
         public void WinningTheFirstStageGoesBackToTheMapOnTheNextStageWithTheRewards()
         {
+            SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Match3") UnityEngine.Random.InitState(1); };
             Play(
             "tap PlayButton",
             "wait 2",
@@ -25,29 +26,19 @@ namespace Game.Tests
             "wait 6",
             "tap OkButton",
             "wait 1",
-            "flick Board/Green(Clone) 0 -100",
+            "flick Board/Red(Clone)[11] 100 0",
             "wait 5",
-            "flick Board/Yellow(Clone) 0 -100",
+            "flick Board/Blue(Clone)[13] 100 0",
             "wait 5",
-            "flick Board/Green(Clone) -100 0",
+            "flick Board/Yellow(Clone)[6] 0 -100",
             "wait 5",
-            "flick Board/Green(Clone) 100 0",
+            "flick Board/Green(Clone)[9] 0 -100",
             "wait 5",
-            "flick Board/Green(Clone) 100 0",
+            "flick Board/Blue(Clone)[1] 0 -100",
+            "wait 10",
+            "flick Board/Green(Clone)[5] 0 -100",
             "wait 5",
-            "flick Board/Rainbow(Clone) 100 0",
-            "wait 5",
-            "flick Board/Yellow(Clone) 100 0",
-            "wait 5",
-            "flick Board/Blue(Clone) 100 0",
-            "wait 5",
-            "flick Board/Red(Clone) 0 100",
-            "wait 5",
-            "flick Board/Yellow(Clone) 100 0",
-            "wait 5",
-            "flick Board/YellowColumn(Clone) 0 100",
-            "wait 5",
-            "flick Board/BlueColumn(Clone) -100 0",
+            "flick Board/Blue(Clone)[12] 0 -100",
             "wait 5",
             "wait 60",
             "tap TapButton",
@@ -55,7 +46,7 @@ namespace Game.Tests
             Assert.Equal("MapScene", SceneManager.GetActiveScene().name);
             Assert.Equal("2", Player.Host.FindObject("Stage").GetComponent<UnityEngine.UI.Text>().text);
             Assert.Equal(5, PlayerStatus.GetCurrentLives());
-            Assert.Equal(20, PlayerStatus.GetCurrentSC());
+            Assert.Equal(22, PlayerStatus.GetCurrentSC());
             Assert.Equal(1, PlayerStatus.GetCurrentShells());
         }
 
