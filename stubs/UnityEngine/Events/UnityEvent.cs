@@ -21,6 +21,13 @@ namespace UnityEngine.Events
         [SerializeField] string m_StringArgument;
         [SerializeField] bool m_BoolArgument;
 
+        internal ArgumentCache Remapped(Func<Object, Object> remap)
+        {
+            var copy = (ArgumentCache)MemberwiseClone();
+            copy.m_ObjectArgument = remap(m_ObjectArgument);
+            return copy;
+        }
+
         internal object Value(PersistentListenerMode mode)
         {
             switch (mode)
@@ -173,7 +180,7 @@ namespace UnityEngine.Events
                     m_TargetAssemblyTypeName = call.m_TargetAssemblyTypeName,
                     m_MethodName = call.m_MethodName,
                     m_Mode = call.m_Mode,
-                    m_Arguments = call.m_Arguments,
+                    m_Arguments = call.m_Arguments == null ? null : call.m_Arguments.Remapped(remap),
                     m_CallState = call.m_CallState
                 });
             }

@@ -1,0 +1,71 @@
+using System.IO;
+using Match3;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Engine")]
+    public class BoosterTests : GameTest
+    {
+        [Fact]
+        public void APreGameBoosterBoughtInThePreGamePopupIsAppliedOnTheBoardAndTakenFromTheStock()
+        {
+            var host = StartToTheMap();
+            PlayerStatus.SetCurrentSC(500, "test");
+            host.Run("tap PlayButton");
+            host.Run("wait 2");
+            host.Run("tap Popup/Boosters/MoreMoves");
+            host.Run("wait 2");
+            host.Run("tap BuyButton");
+            host.Run("wait 2");
+            Assert.True(Player.Host.FindObject("Popup/Boosters/MoreMoves").GetComponent<UnityEngine.UI.Toggle>().isOn);
+            host.Run("tap Popup/PlayButton");
+            host.Run("wait 6");
+            Assert.Equal(25, Match3Controller.instance.MoveCounter);
+            Assert.Equal(450, PlayerStatus.GetCurrentSC());
+            Assert.Equal(2, PlayerStatus.GetPreGameBoosterAmount(BoosterInfo.PreGameBoosters.MORE_MOVES));
+        }
+
+        static Player.Host OpenStage(int coins)
+        {
+            var host = new Player.Host(new StringWriter());
+            SceneManager.LoadScene("Match3");
+            host.Run("wait 1");
+            host.Run("tap OkButton");
+            host.Run("wait 1");
+            PlayerStatus.SetCurrentSC(coins, "test");
+            host.Run("tap Boosters/Popsicle");
+            host.Run("wait 2");
+            host.Run("tap BuyButton");
+            host.Run("wait 2");
+            return host;
+        }
+
+        [Fact]
+        public void AnInGameBoosterBoughtWithCoinsDestroysTheTappedPieceAndTheStockGoesDown()
+        {
+            var host = OpenStage(500);
+            Assert.Equal(420, PlayerStatus.GetCurrentSC());
+            Assert.Equal(3, PlayerStatus.GetInGameBoosterAmount(BoosterInfo.InGameBoosters.POPSICLE));
+            host.Run("tap Boosters/Popsicle");
+            host.Run("wait 1");
+            host.Run("tap Board/Green(Clone)");
+            host.Run("wait 4");
+            Assert.Equal(2, PlayerStatus.GetInGameBoosterAmount(BoosterInfo.InGameBoosters.POPSICLE));
+            Assert.Equal(1, GoalsManager.instance.GetNumberOfCollectedPieces(3));
+            Assert.Equal(20, Match3Controller.instance.MoveCounter);
+            Assert.Equal(BoosterInfo.InGameBoosters.NONE, BoosterController.Instance.GetSelectedInGameBooster());
+        }
+
+        [Fact]
+        public void WithTooFewCoinsTheBoosterIsNotBoughtAndTheShopOpens()
+        {
+            OpenStage(10);
+            Assert.Equal(10, PlayerStatus.GetCurrentSC());
+            Assert.Equal(0, PlayerStatus.GetInGameBoosterAmount(BoosterInfo.InGameBoosters.POPSICLE));
+            Assert.NotNull(Player.Host.FindObject("ShopPopup(Clone)"));
+            Assert.False(Player.Host.FindObject("Boosters/Popsicle").GetComponent<UnityEngine.UI.Toggle>().isOn);
+        }
+    }
+}
