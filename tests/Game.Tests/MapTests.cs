@@ -65,6 +65,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AfterTheFirstStageIsWonTheTutorialDialogEndsAndTheHUDAndTheFirstMissionUnlock()
+        {
+            StageFlowTests.SeedTheMatch3Board();
+            var host = NewGame();
+            FinishTheDialog(host);
+            host.Run("wait 5");
+            foreach (var command in StageFlowTests.WinStageOneOnItsSeededBoard) host.Run(command);
+            Assert.Equal("MapScene", SceneManager.GetActiveScene().name);
+            Assert.StartsWith("You did it", StoryText());
+            Assert.Null(Player.Host.FindObject("TopBar(Clone)/ShopButton"));
+            FinishTheDialog(host);
+            host.Run("wait 2");
+            Assert.NotNull(Player.Host.FindObject("TopBar(Clone)/ShopButton"));
+            Assert.Equal(1, CityBuilding.MissionManager.Instance.ActiveMissions[0].id);
+            Assert.Equal(1, PlayerStatus.GetCurrentShells());
+        }
+
+        [Fact]
         public void AMissionStepPaysShellsChangesTheElementUnlocksTheNextMissionAndIsKeptAfterARestart()
         {
             GiveShells(5);

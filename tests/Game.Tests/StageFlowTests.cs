@@ -15,15 +15,7 @@ namespace Game.Tests
             return host;
         }
 
-        [Fact]
-        public void WinningTheFirstStageGoesBackToTheMapOnTheNextStageWithTheRewards()
-        {
-            SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Match3") UnityEngine.Random.InitState(1); };
-            Play(
-            "tap PlayButton",
-            "wait 2",
-            "tap Popup/PlayButton",
-            "wait 6",
+        internal static readonly string[] WinStageOneOnItsSeededBoard = {
             "tap OkButton",
             "wait 1",
             "flick Board/Red(Clone)[11] 100 0",
@@ -42,7 +34,24 @@ namespace Game.Tests
             "wait 5",
             "wait 60",
             "tap TapButton",
+            "wait 6"
+        };
+
+        internal static void SeedTheMatch3Board()
+        {
+            SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Match3") UnityEngine.Random.InitState(1); };
+        }
+
+        [Fact]
+        public void WinningTheFirstStageGoesBackToTheMapOnTheNextStageWithTheRewards()
+        {
+            SeedTheMatch3Board();
+            var host = Play(
+            "tap PlayButton",
+            "wait 2",
+            "tap Popup/PlayButton",
             "wait 6");
+            foreach (var command in WinStageOneOnItsSeededBoard) host.Run(command);
             Assert.Equal("MapScene", SceneManager.GetActiveScene().name);
             Assert.Equal("2", Player.Host.FindObject("Stage").GetComponent<UnityEngine.UI.Text>().text);
             Assert.Equal(5, PlayerStatus.GetCurrentLives());
