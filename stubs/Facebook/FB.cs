@@ -317,6 +317,12 @@ namespace Facebook.Unity
             }
         }
 
+        // What Facebook's server says of an access token: the user it was given to, or null.
+        internal static string UserIdOfToken(string accessToken)
+        {
+            return accessToken == TestUserToken ? TestUserId : null;
+        }
+
         internal static AccessToken LogIn(List<string> permissions)
         {
             Sync();

@@ -1,4 +1,4 @@
-// Stand-in for Firebase.Auth (sign-in: plain, a local test user): anonymous sign-in gives the uid "local-test-user"; a custom token signs in the uid in its "uid" claim (or the token text itself when it is not a JWT); ID tokens are unsigned JWTs whose "sub"/"user_id" is the uid. The signed-in user is kept per app in $GAME_DATA_DIR/Firebase; tasks come back already completed.
+// Stand-in for Firebase.Auth (sign-in: plain, a local test user): anonymous sign-in gives a new uid "local-test-user-<8 hex digits>" (kept until sign-out, as a new installation's anonymous user); a custom token signs in the uid in its "uid" claim (or the token text itself when it is not a JWT); ID tokens are unsigned JWTs whose "sub"/"user_id" is the uid. The signed-in user is kept per app in $GAME_DATA_DIR/Firebase; tasks come back already completed.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -122,7 +122,7 @@ namespace Firebase.Auth
                 Load();
                 if (user == null || !user.IsAnonymous)
                 {
-                    user = new FirebaseUser(LocalTestUserId, true, app.Name);
+                    user = new FirebaseUser(LocalTestUserId + "-" + Guid.NewGuid().ToString("N").Substring(0, 8), true, app.Name);
                     Save();
                 }
                 Debug.Log("[Firebase Auth] " + app.Name + ": signed in anonymously as " + user.UserId);

@@ -1,4 +1,4 @@
-// Stand-in for Firebase.Storage (server: a bucket kept in $GAME_DATA_DIR/FirebaseStorage/default-bucket, objects under objects/, their metadata under metadata/); tasks come back already completed.
+// Stand-in for Firebase.Storage (server: a bucket kept in FirebaseStorage/default-bucket under the servers' state folder, $GAME_SERVER_DIR or else $GAME_DATA_DIR, objects under objects/, their metadata under metadata/); tasks come back already completed.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,7 +37,7 @@ namespace Firebase.Storage
 
         internal static string BucketFolder
         {
-            get { return Path.Combine(Application.persistentDataPath, "FirebaseStorage", BucketName); }
+            get { return Path.Combine(UnityEngine.Networking.WebServers.StateFolder, "FirebaseStorage", BucketName); }
         }
 
         internal static string Bucket

@@ -80,6 +80,23 @@ namespace UnityEngine.Networking
 
         static readonly Dictionary<string, Func<WebRequestData, WebResponseData>> servers = new Dictionary<string, Func<WebRequestData, WebResponseData>>(StringComparer.OrdinalIgnoreCase);
 
+        static WebServers()
+        {
+            TPServer.AuthServer.Register();
+        }
+
+        // Where the stand-in servers keep what they store: $GAME_SERVER_DIR, shared by the installs that name it, else the install's own $GAME_DATA_DIR.
+        public static string StateFolder
+        {
+            get
+            {
+                var dir = Environment.GetEnvironmentVariable("GAME_SERVER_DIR");
+                if (string.IsNullOrEmpty(dir)) return Application.persistentDataPath;
+                System.IO.Directory.CreateDirectory(dir);
+                return dir;
+            }
+        }
+
         public static void Register(string host, Func<WebRequestData, WebResponseData> handler)
         {
             if (string.IsNullOrEmpty(host)) throw new ArgumentException("host");

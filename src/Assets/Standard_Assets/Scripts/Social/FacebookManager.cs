@@ -130,7 +130,7 @@ namespace Valroren.Social
 
         public void Logout()
         {
-            TPApp.Login.Logout(OnLogOutMethod, Providers.Facebook);
+            TPApp.Login.Logout(null, Providers.Facebook);
         }
 
         public bool IsLoggedIn()
