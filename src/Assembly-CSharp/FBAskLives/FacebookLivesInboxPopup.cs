@@ -237,7 +237,7 @@ namespace CityBuilding
             LoadLivesRequests();
         }
 
-        void Destroy()
+        void OnDestroy()
         {
             _livesController.RemoveLoadFriendsRequestsListener(OnRequestsFetched);
             _livesController.RemoveSolveFriendsRequestsListener(OnRequestsSolved);

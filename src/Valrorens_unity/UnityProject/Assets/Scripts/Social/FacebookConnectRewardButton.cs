@@ -12,6 +12,9 @@ namespace Valroren.Social
     {
         void Start()
         {
+            gameObject.SetActive(FacebookManager.instance.IsRewardedConnectionAvailable());
+            FacebookManager.instance.AddLogInListener(OnLogInFinished);
+
             Button button = gameObject.GetComponent<Button>();
             button.onClick.AddListener(delegate
             {
@@ -19,5 +22,17 @@ namespace Valroren.Social
             });
         }
 
+        void OnLogInFinished(FacebookLogInOutResult result)
+        {
+            if (result.success)
+            {
+                gameObject.SetActive(false);
+            }
+        }
+
+        void OnDestroy()
+        {
+            FacebookManager.instance.RemoveLogInListener(OnLogInFinished);
+        }
     }
 }
