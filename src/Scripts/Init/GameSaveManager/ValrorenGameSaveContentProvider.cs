@@ -9,6 +9,8 @@ namespace Valroren
 {
   public class ValrorenGameSaveContentProvider : IGameSaveManager
   {
+    private const string CONFLICT_VIEW_PATH = "CloudSaveAssets/DefaultCloudSaveConflictView";
+
     public string GetGameInformation()
     {
       return string.Empty;
@@ -21,9 +23,8 @@ namespace Valroren
 
     public Promise<CloudSaveConflictResult> ResolveSaveConflict(ISaveFileHeader local, ISaveFileHeader remote)
     {
-      var promise = new Promise<CloudSaveConflictResult>();
-      promise.Reject(new NotSupportedException("Save conflict resolution is not supported."));
-      return promise;
+      var view = UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<UnityEngine.GameObject>(CONFLICT_VIEW_PATH));
+      return view.GetComponent<CloudSaveConflictManualSolver>().RequestSolution(local, remote);
     }
   }
 }

@@ -8,6 +8,10 @@ namespace FendaDex
 {
     public static partial class TPApp
     {
+        #region Social Constants
+        private const int CLOUD_AUTO_SAVE_SECONDS = 60;
+        #endregion
+
         #region Social Properties
         public static ITPLogin Login { get; private set; }
         public static TPSocial Social { get; private set; }
@@ -21,6 +25,7 @@ namespace FendaDex
 
             ICloudStorage cloudStorage = CloudStorageFactory.Create(auth);
             ICloudSaveServices cloudSave = CloudSaveFactory.Create(saveManager, cloudStorage, saveArchive, fileEncoder);
+            cloudSave.EnableAutoSave(CLOUD_AUTO_SAVE_SECONDS);
 
             TPFacebookSocialNetwork facebook = new TPFacebookSocialNetwork();
             TPLogin login = new TPLogin(auth, facebook, cloudSave);

@@ -130,6 +130,7 @@ namespace FendaDex
             TPSaveArchive saveArchive = TPSaveArchiveFactory.Create(arguments.GameSaveManager, new FixtureVersions(), LibraryFilePaths());
             SaveArchive = saveArchive;
             AddComponent(saveArchive, "SaveArchive");
+            saveArchive.SaveRestored += credits.Reload;
             SaveFileEncoder = new SaveFileEncoder();
             CreateSocialComponents(arguments.GameSaveManager, saveArchive, SaveFileEncoder);
 

@@ -16,7 +16,7 @@ namespace FendaDex.SaveArchive
         private const int ARCHIVE_ENCODE_VERSION = 2;
 
         private static readonly Encoding FILE_ENCODING = Encoding.UTF8;
-        private static readonly string FILES_ROOT_DIRECTORY = Path.GetFullPath(Application.persistentDataPath);
+        private static string FILES_ROOT_DIRECTORY { get { return Path.GetFullPath(Application.persistentDataPath); } }
 
         public byte[] Encode(SaveFile saveFile)
         {
