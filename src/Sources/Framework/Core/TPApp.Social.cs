@@ -9,7 +9,7 @@ namespace FendaDex
     public static partial class TPApp
     {
         #region Social Constants
-        private const int CLOUD_AUTO_SAVE_SECONDS = 60;
+        private const int CLOUD_AUTO_SAVE_SECONDS = 300;
         #endregion
 
         #region Social Properties
