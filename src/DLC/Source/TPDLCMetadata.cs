@@ -128,7 +128,7 @@ namespace FendaDex.DLC
                     callback(dlcMetadata);
                 }
 
-                SendMetadataAnalytics(dlcFilename, DateTime.UtcNow.TimeOfDay - startRequestTime, response.responseCode.ToString(), response.error ?? response.downloadHandler.text);
+                SendMetadataAnalytics(dlcFilename, DateTime.UtcNow.TimeOfDay - startRequestTime, response.error ?? response.downloadHandler.text, response.responseCode.ToString());
             }, TPBuildInfo.GetBuildInfo().debug, TIMEOUT_LIMIT);
         }
 
@@ -219,6 +219,7 @@ namespace FendaDex.DLC
 
         public void PersistInDataPath()
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(GetPersistentFilePath()));
             File.WriteAllText(GetPersistentFilePath(), TPObjectSerializer.Instance.SerializeToJson(this));
         }
 
@@ -255,7 +256,7 @@ namespace FendaDex.DLC
 
         private string GetPersistentFilePath()
         {
-            return TPFile.GetPersistentFilePath(string.Format("{0}{1}", DlcName, METADATA_EXTENSION));
+            return TPFile.GetPersistentFilePath(Path.Combine(TPBuildInfo.GetCurrentStore().ToString(), string.Format("{0}{1}", DlcName, METADATA_EXTENSION)));
         }
     }
 }

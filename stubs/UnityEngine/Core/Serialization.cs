@@ -276,6 +276,7 @@ namespace UnityEngine
         internal readonly List<GameObject> roots = new List<GameObject>();
         internal readonly List<Action> pending = new List<Action>();
         internal string source;
+        internal AssetBundle bundle;
     }
 
     internal static class ViewLoader
@@ -286,9 +287,9 @@ namespace UnityEngine
             return o != null && (o["components"] != null || o["children"] != null);
         }
 
-        internal static GameObject BuildAsset(JObject json, string source)
+        internal static GameObject BuildAsset(JObject json, string source, AssetBundle bundle = null)
         {
-            var ctx = new ViewContext { source = source };
+            var ctx = new ViewContext { source = source, bundle = bundle };
             bool building = Engine.BuildingAsset;
             Engine.BuildingAsset = true;
             try
@@ -472,6 +473,12 @@ namespace UnityEngine
             if (s.StartsWith("@"))
             {
                 var path = s.Substring(1);
+                var inBundle = ctx.bundle == null ? null : ctx.bundle.Build(path, type);
+                if (inBundle != null)
+                {
+                    var go = inBundle as GameObject;
+                    return go != null && typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : inBundle;
+                }
                 if (typeof(Component).IsAssignableFrom(type))
                 {
                     var prefab = Resources.Load(path, typeof(GameObject)) as GameObject;
@@ -513,9 +520,9 @@ namespace UnityEngine
             return null;
         }
 
-        internal static ScriptableObject BuildScriptableObject(JObject json, Type type, string source)
+        internal static ScriptableObject BuildScriptableObject(JObject json, Type type, string source, AssetBundle bundle = null)
         {
-            var ctx = new ViewContext { source = source };
+            var ctx = new ViewContext { source = source, bundle = bundle };
             var so = (ScriptableObject)SerializedFields.NewInstance(type);
             SerializedFields.FillDefaults(so, 0);
             foreach (var prop in json.Properties())

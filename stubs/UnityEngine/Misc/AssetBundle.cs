@@ -1,8 +1,11 @@
-// Stand-in for UnityEngine.AssetBundle and its requests (headless, plain for now: a named bundle holding the assets put in it; a loaded file or download holds none yet).
+// Stand-in for UnityEngine.AssetBundle and its requests (headless: a bundle's bytes are a zip of views and ScriptableObjects as JSON, built when first asked for, with "@path" naming an asset of the same bundle first).
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
+using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
@@ -21,6 +24,7 @@ namespace UnityEngine
     public class AssetBundle : Object
     {
         internal readonly List<KeyValuePair<string, Object>> entries = new List<KeyValuePair<string, Object>>();
+        internal readonly Dictionary<string, string> sources = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         internal byte[] source;
         bool unloaded;
 
@@ -30,7 +34,52 @@ namespace UnityEngine
 
         internal static AssetBundle FromBytes(byte[] bytes, string bundleName)
         {
-            return new AssetBundle { name = bundleName ?? "", source = bytes };
+            var bundle = new AssetBundle { name = bundleName ?? "", source = bytes };
+            try
+            {
+                using (var zip = new ZipArchive(new MemoryStream(bytes), ZipArchiveMode.Read))
+                {
+                    foreach (var entry in zip.Entries)
+                    {
+                        if (entry.FullName.EndsWith("/")) continue;
+                        using (var reader = new StreamReader(entry.Open(), Encoding.UTF8)) bundle.sources[entry.FullName] = reader.ReadToEnd();
+                    }
+                }
+            }
+            catch (InvalidDataException)
+            {
+                Debug.LogError("The AssetBundle '" + bundle.name + "' can't be loaded: its data is not an archive.");
+                return null;
+            }
+            return bundle;
+        }
+
+        internal Object Build(string assetName, Type type)
+        {
+            var path = sources.Keys.FirstOrDefault(p => NameMatches(p, assetName) || string.Equals(StripExtension(p), assetName, StringComparison.OrdinalIgnoreCase));
+            if (path == null) return null;
+            var built = entries.FirstOrDefault(e => e.Key == path && (type == null || type.IsInstanceOfType(e.Value) || e.Value is GameObject)).Value;
+            if (built != null) return built;
+            JToken json = null;
+            try { json = JToken.Parse(sources[path]); } catch (Exception) { }
+            Object asset;
+            if (json != null && ViewLoader.IsView(json)) asset = ViewLoader.BuildAsset((JObject)json, name + "/" + path, this);
+            else if (json is JObject && ((type != null && typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) || json["$type"] != null))
+            {
+                var soType = json["$type"] != null ? Types.Find((string)json["$type"]) : type;
+                if (soType == null || !typeof(ScriptableObject).IsAssignableFrom(soType)) return null;
+                asset = ViewLoader.BuildScriptableObject((JObject)json, soType, name + "/" + path, this);
+            }
+            else asset = new TextAsset(sources[path]);
+            asset.name = Path.GetFileNameWithoutExtension(path);
+            entries.Add(new KeyValuePair<string, Object>(path, asset));
+            return asset;
+        }
+
+        static string StripExtension(string path)
+        {
+            var dot = path.LastIndexOf('.');
+            return dot > path.LastIndexOf('/') ? path.Substring(0, dot) : path;
         }
 
         #region Loading bundles
@@ -122,12 +171,12 @@ namespace UnityEngine
 
         public bool Contains(string name)
         {
-            return name != null && Matching(name, null).Any();
+            return name != null && (Matching(name, null).Any() || (!unloaded && sources.Keys.Any(p => NameMatches(p, name))));
         }
 
         public string[] GetAllAssetNames()
         {
-            return unloaded ? new string[0] : entries.Select(e => e.Key.ToLowerInvariant()).ToArray();
+            return unloaded ? new string[0] : entries.Select(e => e.Key).Concat(sources.Keys).Select(k => k.ToLowerInvariant()).Distinct().ToArray();
         }
 
         public Object LoadAsset(string name)
@@ -143,6 +192,7 @@ namespace UnityEngine
         public Object LoadAsset(string name, Type type)
         {
             if (name == null) throw new NullReferenceException("The input asset name cannot be null.");
+            if (!unloaded) Build(name, type);
             var found = Matching(name, type).Select(e => e.Value).FirstOrDefault();
             return found == null ? null : Fit(found, type);
         }
@@ -175,6 +225,10 @@ namespace UnityEngine
 
         public Object[] LoadAllAssets(Type type)
         {
+            if (!unloaded)
+            {
+                foreach (var path in sources.Keys.ToArray()) Build(path, type);
+            }
             return Matching(null, type).Select(e => Fit(e.Value, type)).Where(a => a != null).ToArray();
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Networking's download and upload handlers (headless: byte buffers; an asset bundle download yields a plain AssetBundle).
+// Stand-in for UnityEngine.Networking's download and upload handlers (headless: byte buffers; an asset bundle download yields an AssetBundle, kept in the engine's cache under $GAME_DATA_DIR when asked for by version hash).
 using System;
 using System.Text;
 
@@ -58,6 +58,7 @@ namespace UnityEngine.Networking
     public sealed class DownloadHandlerAssetBundle : DownloadHandler
     {
         readonly string url;
+        Hash128 hash;
 
         public DownloadHandlerAssetBundle(string url, uint crc)
         {
@@ -70,6 +71,12 @@ namespace UnityEngine.Networking
 
         public DownloadHandlerAssetBundle(string url, Hash128 hash, uint crc) : this(url, crc)
         {
+            this.hash = hash;
+        }
+
+        internal string CachedFile
+        {
+            get { return hash.isValid ? System.IO.Path.Combine(Application.persistentDataPath, "UnityCache", BundleName(url), hash.ToString(), "__data") : null; }
         }
 
         public AssetBundle assetBundle { get; private set; }
@@ -78,6 +85,12 @@ namespace UnityEngine.Networking
         {
             if (request.isNetworkError || request.isHttpError || bytes == null) return;
             assetBundle = AssetBundle.FromBytes(bytes, BundleName(url));
+            var cached = CachedFile;
+            if (assetBundle != null && cached != null && !System.IO.File.Exists(cached))
+            {
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(cached));
+                System.IO.File.WriteAllBytes(cached, bytes);
+            }
         }
 
         protected override string GetText()

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Networking.UnityWebRequest and its async operation (headless: answered by WebServers in process on the next frame; file:// reads a local file).
+// Stand-in for UnityEngine.Networking.UnityWebRequest and its async operation (headless: answered by WebServers in process on the next frame; file:// reads a local file; an asset bundle cached under its version hash is read from the cache).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -167,7 +167,7 @@ namespace UnityEngine.Networking
 
         public static UnityWebRequest GetAssetBundle(string uri, Hash128 hash, uint crc)
         {
-            return GetAssetBundle(uri, crc);
+            return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerAssetBundle(uri, hash, crc), null);
         }
 
         static string FormEncode(string text)
@@ -248,6 +248,13 @@ namespace UnityEngine.Networking
 
         void Perform()
         {
+            var bundle = downloadHandler as DownloadHandlerAssetBundle;
+            var cached = bundle == null ? null : bundle.CachedFile;
+            if (cached != null && File.Exists(cached))
+            {
+                Succeed(200, File.ReadAllBytes(cached), new Dictionary<string, string>());
+                return;
+            }
             var local = WebServers.LocalFile(url);
             if (local != null)
             {

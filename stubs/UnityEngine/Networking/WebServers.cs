@@ -80,6 +80,11 @@ namespace UnityEngine.Networking
 
         static readonly Dictionary<string, Func<WebRequestData, WebResponseData>> servers = new Dictionary<string, Func<WebRequestData, WebResponseData>>(StringComparer.OrdinalIgnoreCase);
 
+        static WebServers()
+        {
+            FendaDex.Server.DLCServer.Register();
+        }
+
         public static void Register(string host, Func<WebRequestData, WebResponseData> handler)
         {
             if (string.IsNullOrEmpty(host)) throw new ArgumentException("host");

@@ -68,7 +68,7 @@ namespace Valroren.CityBuilding
         {
             if (!loadedAssets.ContainsKey(path))
             {
-                var handle = Resources.LoadAsync<MapElementConfigsList>(path);
+                var handle = Resources.LoadAsync<T>(path);
                 FendaDex.TPTimer.RunWhenCondition(
                     () => handle.isDone,
                     () =>

@@ -46,7 +46,7 @@ namespace Valroren.CityBuilding
       InitProgressBar.InitializationBarVisibility = true;
       InitProgressBar.ResetProgress();
       InitProgressBar.InitializationBarDurationAnimation = DOWNLOAD_PROGRESS_ANIMATION_DURATION;
-      ProgressBarUpdateTimer = FendaDex.TPTimer.RunWithDelay(DOWNLOAD_UPDATE_PROGRESS_RATE, SetProgressBarStatus);
+      ProgressBarUpdateTimer = FendaDex.TPTimer.RunWithDelay(DOWNLOAD_UPDATE_PROGRESS_RATE, SetProgressBarStatus, -1);
     }
 
     public void ResetWithoutTimer(float downloadDuration)

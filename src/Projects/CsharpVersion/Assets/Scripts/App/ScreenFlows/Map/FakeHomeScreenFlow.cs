@@ -136,7 +136,7 @@ namespace Valroren.CityBuilding.ScreenFlow
             StatusHandler.InitProgressBar.InitializationBarVisibility = false;
             HideFakeHome();
 
-            ScreenManager.instance.LoadScene("mapScene", 3f);
+            ScreenManager.instance.LoadScene("MapScene", 3f);
         }
 
         void HideFakeHome(Action onHide = null)
