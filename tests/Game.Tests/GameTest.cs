@@ -18,7 +18,7 @@ namespace Game.Tests
             ForgetSingletons();
         }
 
-        static void ForgetSingletons()
+        protected static void ForgetSingletons()
         {
             const BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             foreach (var type in typeof(FendaDex.TPApp).Assembly.GetTypes())
