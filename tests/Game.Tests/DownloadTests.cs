@@ -142,6 +142,10 @@ namespace Game.Tests
             Assert.NotNull(Player.Host.FindObject("FakeHomeScreenPopup(Clone)"));
             host.Run("wait 10");
             AssertTheMapReloadedWithChapterTwo(map);
+            Restart();
+            StartTheGame();
+            Assert.Equal("MapScene", SceneManager.GetActiveScene().name);
+            Assert.Equal(2, StoryDLCManager.Instance.LoadedDLCs.Count);
         }
 
         [Fact]
