@@ -83,6 +83,7 @@ namespace UnityEngine.Networking
         static WebServers()
         {
             TPServer.AuthServer.Register();
+            FendaDex.Server.DLCServer.Register();
         }
 
         // Where the stand-in servers keep what they store: $GAME_SERVER_DIR, shared by the installs that name it, else the install's own $GAME_DATA_DIR.
