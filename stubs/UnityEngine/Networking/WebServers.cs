@@ -102,6 +102,17 @@ namespace UnityEngine.Networking
         {
             if (string.IsNullOrEmpty(host)) throw new ArgumentException("host");
             if (handler == null) throw new ArgumentNullException("handler");
+            Func<WebRequestData, WebResponseData> other;
+            if (servers.TryGetValue(host, out other))
+            {
+                // Another service on the same host answers the paths this one does not know.
+                var own = handler;
+                handler = request =>
+                {
+                    var response = own(request);
+                    return response != null && (response.status == 404 || response.status == 405) ? other(request) : response;
+                };
+            }
             servers[host] = handler;
         }
 
