@@ -24,7 +24,7 @@ namespace CityBuilding
             double maxReward = mapRemote.mapVideoAdRewardAmountMax;
             double minReward = mapRemote.mapVideoAdRewardAmountMin;
 
-            int randomValue = UnityEngine.Random.Range((int)minReward, (int)maxReward);
+            int randomValue = UnityEngine.Random.Range((int)minReward, (int)maxReward + 1);
 
             PlayerStatus.IncrementSC(randomValue, "map_video_ad");
 

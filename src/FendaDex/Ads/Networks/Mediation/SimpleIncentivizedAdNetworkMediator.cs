@@ -90,6 +90,7 @@ namespace FendaDex.Ads.Networks.Mediation
             if (availableNetwork == null)
             {
                 SendLostImpressionAnalytics(contextKey.Placement);
+                callback(false);
                 return;
             }
 
