@@ -28,7 +28,7 @@ namespace Valroren.Utils
             var seed = (int) DateTime.Now.Ticks;
             var result = random.GetItem(seed);
 
-            if (result.Equals(default(int)))
+            if (result == null)
             {
                 return null;
             }
