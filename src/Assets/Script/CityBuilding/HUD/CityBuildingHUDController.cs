@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Fungus;
 using Match3;
+using ModularBundle;
 using FendaDex;
 using UnityEngine;
 using Valroren.HUD;
@@ -16,6 +17,7 @@ namespace CityBuilding
         private const string MAP_HUD_GROUP = "MapHUD";
         private const string TOPBAR_ELEMENT_ID = "TopBar";
         private const string MISSION_TABLET_ELEMENT_ID = "MissionTablet";
+        private const string BUNDLE_BUTTON_ELEMENT_ID = "ModularBundleButton";
 
         private HUDController _hudController;
 
@@ -36,6 +38,8 @@ namespace CityBuilding
             instance = this;
             _hudController = HUDController.instance;
             _isLocked = IsTutorialPending();
+            ModularBundleManager.instance.OnBundleStart += SetupBundleButton;
+            ModularBundleManager.instance.OnBundleStop += LockBundleButton;
 
             EnableHUD();
         }
@@ -54,7 +58,13 @@ namespace CityBuilding
                 return;
             }
 
+            ActiveBundleOfferConfig offer = ModularBundleManager.instance.GetActiveOffer();
+            _hudController.SetElementUnlock(BUNDLE_BUTTON_ELEMENT_ID, offer != null);
             _hudController.SetDefaultHUDState(ref _defaultHUDState, _defaultCanvasLayer, true);
+            if (offer != null && offer.HasStarted())
+            {
+                SetupBundleButton();
+            }
         }
 
         public void DisableHUD()
@@ -96,6 +106,17 @@ namespace CityBuilding
 
         #region Private methods
 
+        private void SetupBundleButton()
+        {
+            HUDElement bundleButton = _hudController.GetInstantiatedElement(BUNDLE_BUTTON_ELEMENT_ID);
+            bundleButton.GetComponent<ModularBundleButton>().SetupBundle(ModularBundleManager.instance.GetActiveModularBundleConfig());
+        }
+
+        private void LockBundleButton(bool transactionSucceeded)
+        {
+            _hudController.LockElement(BUNDLE_BUTTON_ELEMENT_ID);
+        }
+
         private bool IsTutorialPending()
         {
             MissionManager missionManager = MissionManager.Instance;
@@ -124,6 +145,9 @@ namespace CityBuilding
             {
                 instance = null;
             }
+
+            ModularBundleManager.instance.OnBundleStart -= SetupBundleButton;
+            ModularBundleManager.instance.OnBundleStop -= LockBundleButton;
         }
 
         #endregion
