@@ -5,6 +5,8 @@ using FendaDex;
 using FendaDex.Ads;
 using FendaDex.Persistence;
 using Match3;
+using ModularBundle;
+using Valroren.HUD;
 using Valroren;
 using Valroren.DailyReward;
 using UnityEngine;
@@ -88,6 +90,64 @@ namespace Game.Tests
             Assert.Equal(4, manager.GetLostRewardDay());
             manager.CleanLostDayFlag();
             Assert.False(manager.DidLoseRewardDay());
+        }
+
+        static bool BundleButtonShown()
+        {
+            var button = Player.Host.FindObject("ModularBundleButton(Clone)");
+            return button != null && button.GetComponent<HUDElement>().IsShown();
+        }
+
+        [Fact]
+        public void TheBundleOfferShowsFromItsButtonAndAnUnpaidPurchaseFails()
+        {
+            var host = StartToTheMap();
+            host.Run("wait 2");
+            Assert.True(BundleButtonShown());
+            host.Run("tap ModularBundleButton(Clone)");
+            host.Run("wait 2");
+            Assert.NotNull(Player.Host.FindObject("defaultBundle(Clone)"));
+            Assert.True(System.IO.File.Exists(Application.persistentDataPath + "/activeBundleOffer.json"));
+            host.Run("tap BuyButton");
+            host.Run("wait 2");
+            Assert.Equal("Purchase failed", Player.Host.FindObject("ModularBundleFeedbackPopup(Clone)/Popup/Title").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal(0, PlayerStatus.GetCurrentSC());
+            host.Run("tap OkButton");
+            host.Run("wait 2");
+            Assert.NotNull(Player.Host.FindObject("ModularBundlePopup(Clone)"));
+            Assert.NotNull(ModularBundleManager.instance.GetActiveOffer());
+        }
+
+        [Fact]
+        public void TheBundleOfferWaitsForItsDaysOutTrigger()
+        {
+            PlayerStatus.UpdateLastApplicationPauseDate();
+            var host = StartToTheMap();
+            host.Run("wait 2");
+            Assert.Null(ModularBundleManager.instance.GetActiveOffer());
+            Assert.False(BundleButtonShown());
+        }
+
+        [Fact]
+        public void ASavedBundleOfferIsKeptAcrossARestartAndEndsOnItsClock()
+        {
+            PlayerStatus.UpdateLastApplicationPauseDate();
+            string start = DateTime.Now.AddHours(-24).AddSeconds(3).ToString();
+            System.IO.File.WriteAllText(Application.persistentDataPath + "/activeBundleOffer.json",
+                "{\"startTimeString\": \"" + start + "\", \"duration\": 24, \"bundle\": {\"bundleID\": \"defaultBundle\", \"productID\": \"defaultBundleOffer\", " +
+                "\"productIDRaw\": \"defaultBundleOfferRaw\", \"discountAmount\": 0.5, \"bundleRewards\": {\"sc1\": 500}}}");
+            var host = StartToTheMap();
+            host.Run("wait 1");
+            Assert.True(BundleButtonShown());
+            for (int i = 0; i < 40 && ModularBundleManager.instance.GetActiveOffer() != null; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                host.Run("wait 0.2");
+            }
+            host.Run("wait 1");
+            Assert.Null(ModularBundleManager.instance.GetActiveOffer());
+            Assert.False(BundleButtonShown());
+            Assert.False(System.IO.File.Exists(Application.persistentDataPath + "/activeBundleOffer.json"));
         }
     }
 }

@@ -20,6 +20,7 @@ namespace CityBuilding
         private const string BUNDLE_BUTTON_ELEMENT_ID = "ModularBundleButton";
 
         private HUDController _hudController;
+        private ModularBundleManager _bundleManager;
 
         private List<string> _defaultHUDState = new List<string> { MAP_HUD_GROUP, TOPBAR_ELEMENT_ID, MISSION_TABLET_ELEMENT_ID };
         private CanvasLayer _defaultCanvasLayer = CanvasLayer.POPUP;
@@ -38,8 +39,9 @@ namespace CityBuilding
             instance = this;
             _hudController = HUDController.instance;
             _isLocked = IsTutorialPending();
-            ModularBundleManager.instance.OnBundleStart += SetupBundleButton;
-            ModularBundleManager.instance.OnBundleStop += LockBundleButton;
+            _bundleManager = ModularBundleManager.instance;
+            _bundleManager.OnBundleStart += SetupBundleButton;
+            _bundleManager.OnBundleStop += LockBundleButton;
 
             EnableHUD();
         }
@@ -58,7 +60,7 @@ namespace CityBuilding
                 return;
             }
 
-            ActiveBundleOfferConfig offer = ModularBundleManager.instance.GetActiveOffer();
+            ActiveBundleOfferConfig offer = _bundleManager.GetActiveOffer();
             _hudController.SetElementUnlock(BUNDLE_BUTTON_ELEMENT_ID, offer != null);
             _hudController.SetDefaultHUDState(ref _defaultHUDState, _defaultCanvasLayer, true);
             if (offer != null && offer.HasStarted())
@@ -109,7 +111,7 @@ namespace CityBuilding
         private void SetupBundleButton()
         {
             HUDElement bundleButton = _hudController.GetInstantiatedElement(BUNDLE_BUTTON_ELEMENT_ID);
-            bundleButton.GetComponent<ModularBundleButton>().SetupBundle(ModularBundleManager.instance.GetActiveModularBundleConfig());
+            bundleButton.GetComponent<ModularBundleButton>().SetupBundle(_bundleManager.GetActiveModularBundleConfig());
         }
 
         private void LockBundleButton(bool transactionSucceeded)
@@ -146,8 +148,11 @@ namespace CityBuilding
                 instance = null;
             }
 
-            ModularBundleManager.instance.OnBundleStart -= SetupBundleButton;
-            ModularBundleManager.instance.OnBundleStop -= LockBundleButton;
+            if (_bundleManager != null)
+            {
+                _bundleManager.OnBundleStart -= SetupBundleButton;
+                _bundleManager.OnBundleStop -= LockBundleButton;
+            }
         }
 
         #endregion
