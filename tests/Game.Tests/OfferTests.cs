@@ -149,5 +149,23 @@ namespace Game.Tests
             Assert.False(BundleButtonShown());
             Assert.False(System.IO.File.Exists(Application.persistentDataPath + "/activeBundleOffer.json"));
         }
+
+        [Fact]
+        public void AfterWinningARatingStageTheRatingDialogKeepsTheRating()
+        {
+            var host = StartToTheMap();
+            PlayerPrefs.SetInt("stageIndex", 8);
+            TPSingleton<PlayerStatus>.Instance.wonMatch3Stage = true;
+            UnityEngine.SceneManagement.SceneManager.LoadScene("MapScene");
+            host.Run("wait 3");
+            Assert.NotNull(Player.Host.FindObject("RatingPopup(Clone)"));
+            Assert.False(Valroren.RatingPopup.HasAlreadyRated());
+            host.Run("tap RateButton");
+            host.Run("wait 2");
+            Assert.True(TPApp.Rating.HasRated);
+            Assert.True(Valroren.RatingPopup.HasAlreadyRated());
+            Assert.Null(Player.Host.FindObject("RatingPopup(Clone)"));
+            Assert.Null(Player.Host.FindObject("RateButton"));
+        }
     }
 }

@@ -20,7 +20,7 @@ namespace Valroren
 			var flowchart = popup.gameObject.GetComponentInChildren<Flowchart>();
 			var saveKey = SetSaveProfile.saveProfile + "_" + flowchart.SubstituteVariables(HAS_RATED_KEY);
 
-			return PlayerPrefs.GetInt(saveKey) == 0;
+			return PlayerPrefs.GetInt(saveKey) == 1;
 		}
 
 		public override void Show(Action callback = null)
@@ -38,8 +38,7 @@ namespace Valroren
 
 		public override void Hide(Action callback = null)
 		{
-			TPApp.InstanceManager.Destroy(this.gameObject);
-			base.Hide();
+			base.Hide(callback);
 		}
 
 		private GameObject GetRatingDialog()
