@@ -167,5 +167,29 @@ namespace Game.Tests
             Assert.Null(Player.Host.FindObject("RatingPopup(Clone)"));
             Assert.Null(Player.Host.FindObject("RateButton"));
         }
+
+        [Fact]
+        public void OnPauseTheLivesDaysOutAndDailyRewardNotificationsAreScheduledAndOnResumeCleared()
+        {
+            var host = StartToTheMap();
+            LivesManager.instance.IncreaseLives(-2, "test");
+            host.Run("pause");
+            var pending = new Dictionary<string, long>();
+            foreach (var notification in NativeNotifications.LocalNotificationCenter.Pending) pending[notification.tag] = notification.secondsToTrigger;
+            Assert.InRange(pending["livesRefilledNotification"], 3590, 3600);
+            var now = DateTime.Now;
+            foreach (var days in new[] { 2, 5, 10, 21, 30, 60 })
+            {
+                var at = now.Date.AddDays(days).AddHours(19);
+                Assert.InRange(pending["daysOutNotification_" + days], (long)(at - now).TotalSeconds - 5, (long)(at - now).TotalSeconds + 5);
+            }
+            var reward = now.Date.AddHours(19);
+            if (reward <= now) reward = reward.AddDays(1);
+            Assert.InRange(pending["dailyRewardNotification"], (long)(reward - now).TotalSeconds - 5, (long)(reward - now).TotalSeconds + 5);
+            Assert.Equal(8, pending.Count);
+
+            host.Run("resume");
+            Assert.Empty(NativeNotifications.LocalNotificationCenter.Pending);
+        }
     }
 }
