@@ -191,5 +191,41 @@ namespace Game.Tests
             host.Run("resume");
             Assert.Empty(NativeNotifications.LocalNotificationCenter.Pending);
         }
+
+        [Fact]
+        public void ThePreGamePopupShowsANativeAdOnceOneIsLoaded()
+        {
+            var host = StartToTheMap();
+            host.Run("tap PlayButton");
+            host.Run("wait 2");
+            host.Run("tap Popup/CloseButton");
+            host.Run("wait 2");
+            host.Run("tap PlayButton");
+            host.Run("wait 2");
+            Assert.NotNull(Player.Host.FindObject("PreGamePopup(Clone)/Popup/NativeAdSpace/AdParent/NativeAd(Clone)"));
+        }
+
+        static void GiveUp(Player.Host host)
+        {
+            foreach (var command in new[] { "tap PlayButton", "wait 2", "tap Popup/PlayButton", "wait 6", "tap OkButton", "wait 1", "key escape", "wait 2", "tap GiveUpButton", "wait 5" })
+            {
+                host.Run(command);
+            }
+        }
+
+        [Fact]
+        public void EveryFourthTryOnAStageEndsWithTheBoosterSuggestion()
+        {
+            PlayerPrefs.SetInt(PlayerStatus.NUMBER_OF_TIMES_ON_LEVEL_KEY, 2);
+            var host = StartToTheMap();
+            GiveUp(host);
+            Assert.NotNull(Player.Host.FindObject("GameOverPopup(Clone)"));
+            Assert.Null(Player.Host.FindObject("SuggestionBoosterPopup(Clone)"));
+            host.Run("tap GameOverPopup(Clone)/Popup/CloseButton");
+            host.Run("wait 8");
+            GiveUp(host);
+            Assert.NotNull(Player.Host.FindObject("SuggestionBoosterPopup(Clone)"));
+            Assert.Equal(4, PlayerStatus.GetNumberOfTimesOnActualLevel());
+        }
     }
 }
