@@ -7,6 +7,7 @@ using FendaDex.Persistence;
 using Match3;
 using ModularBundle;
 using Valroren.HUD;
+using Valroren.Utils;
 using Valroren;
 using Valroren.DailyReward;
 using UnityEngine;
@@ -226,6 +227,44 @@ namespace Game.Tests
             GiveUp(host);
             Assert.NotNull(Player.Host.FindObject("SuggestionBoosterPopup(Clone)"));
             Assert.Equal(4, PlayerStatus.GetNumberOfTimesOnActualLevel());
+        }
+
+        [Fact]
+        public void LifeAndInfiniteLivesRewardsAreLockedSoAPackGivesOnlyItsCoins()
+        {
+            StartApp();
+            PlayerStatus.SetCurrentLives(3, "test");
+            var pack = new RewardPack { itens = new List<RewardItem> {
+                new RewardItem { type = RewardType.INFINITE_LIVES_TIME, amount = 60 },
+                new RewardItem { type = RewardType.LIFE, amount = 2 },
+                new RewardItem { type = RewardType.COIN_SMALL, amount = 10 } } };
+            Assert.False(RewardPackUtil.ClaimRewardPack(pack, "test"));
+
+            var unlocked = RewardPackUtil.ConvertToUnlockedRewardPack(pack);
+            Assert.Equal(RewardType.COIN_SMALL, Assert.Single(unlocked.itens).type);
+            Assert.True(RewardPackUtil.ClaimRewardPack(unlocked, "test"));
+            Assert.Equal(10, PlayerStatus.GetCurrentSC());
+            Assert.Equal(3, PlayerStatus.GetCurrentLives());
+        }
+
+        [Fact]
+        public void TheGameOverVideoGivesABoosterForTheRetry()
+        {
+            var host = new Player.Host(new System.IO.StringWriter());
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Match3");
+            host.Run("wait 1");
+            PlayerStatus.SetCurrentLives(3, "test");
+            Match3Controller.instance.MoveCounter = 1;
+            host.Run("flick Board/Red(Clone) 0 -100");
+            host.Run("wait 2");
+            host.Run("flick Board/Yellow(Clone) 100 0");
+            host.Run("wait 8");
+            host.Run("tap DeclineButton");
+            host.Run("wait 6");
+            host.Run("tap RewardVideoButton");
+            host.Run("wait 7");
+            Assert.NotEqual(BoosterInfo.PreGameBoosters.NONE, TPSingleton<PlayerStatus>.Instance.rewardedBooster);
+            Assert.True(Valroren.Analytics.PlayerPreGameParameters.IsRetry);
         }
     }
 }
