@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Fungus;
 using Match3;
+using ModularBundle;
 using FendaDex;
 using UnityEngine;
 using Valroren.HUD;
@@ -16,8 +17,10 @@ namespace CityBuilding
         private const string MAP_HUD_GROUP = "MapHUD";
         private const string TOPBAR_ELEMENT_ID = "TopBar";
         private const string MISSION_TABLET_ELEMENT_ID = "MissionTablet";
+        private const string BUNDLE_BUTTON_ELEMENT_ID = "ModularBundleButton";
 
         private HUDController _hudController;
+        private ModularBundleManager _bundleManager;
 
         private List<string> _defaultHUDState = new List<string> { MAP_HUD_GROUP, TOPBAR_ELEMENT_ID, MISSION_TABLET_ELEMENT_ID };
         private CanvasLayer _defaultCanvasLayer = CanvasLayer.POPUP;
@@ -36,6 +39,9 @@ namespace CityBuilding
             instance = this;
             _hudController = HUDController.instance;
             _isLocked = IsTutorialPending();
+            _bundleManager = ModularBundleManager.instance;
+            _bundleManager.OnBundleStart += SetupBundleButton;
+            _bundleManager.OnBundleStop += LockBundleButton;
 
             EnableHUD();
         }
@@ -54,7 +60,13 @@ namespace CityBuilding
                 return;
             }
 
+            ActiveBundleOfferConfig offer = _bundleManager.GetActiveOffer();
+            _hudController.SetElementUnlock(BUNDLE_BUTTON_ELEMENT_ID, offer != null);
             _hudController.SetDefaultHUDState(ref _defaultHUDState, _defaultCanvasLayer, true);
+            if (offer != null && offer.HasStarted())
+            {
+                SetupBundleButton();
+            }
         }
 
         public void DisableHUD()
@@ -96,6 +108,17 @@ namespace CityBuilding
 
         #region Private methods
 
+        private void SetupBundleButton()
+        {
+            HUDElement bundleButton = _hudController.GetInstantiatedElement(BUNDLE_BUTTON_ELEMENT_ID);
+            bundleButton.GetComponent<ModularBundleButton>().SetupBundle(_bundleManager.GetActiveModularBundleConfig());
+        }
+
+        private void LockBundleButton(bool transactionSucceeded)
+        {
+            _hudController.LockElement(BUNDLE_BUTTON_ELEMENT_ID);
+        }
+
         private bool IsTutorialPending()
         {
             MissionManager missionManager = MissionManager.Instance;
@@ -123,6 +146,12 @@ namespace CityBuilding
             if (instance == this)
             {
                 instance = null;
+            }
+
+            if (_bundleManager != null)
+            {
+                _bundleManager.OnBundleStart -= SetupBundleButton;
+                _bundleManager.OnBundleStop -= LockBundleButton;
             }
         }
 
