@@ -46,6 +46,7 @@ namespace Game.Tests
             Assert.NotNull(Player.Host.FindObject("Sea(Clone)"));
             Assert.StartsWith("Welcome to Valroren", StoryText());
             Assert.Null(Player.Host.FindObject("TopBar(Clone)/ShopButton"));
+            Assert.Contains(Object.FindObjectsOfType<AudioSource>(), source => source.isPlaying && source.loop && source.clip.name == "mus_tropicalmatch3_map_loop");
         }
 
         [Fact]
