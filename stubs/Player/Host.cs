@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Player
@@ -136,6 +137,7 @@ namespace Player
                 return;
             }
             if (Gestures.Raise(go, "TapGesture")) return;
+            if (Pointer.Tap(go)) return;
             bool pressed = Gestures.Raise(go, "PressGesture");
             bool released = Gestures.Raise(go, "ReleaseGesture");
             if (!pressed && !released) throw new ArgumentException("nothing to tap at '" + go.name + "'");
@@ -147,7 +149,7 @@ namespace Player
             if (parts.Length != 3) throw new ArgumentException("usage: flick PATH DX DY");
             var go = Require(parts[0]);
             var vector = new Vector2(Number(parts[1]), Number(parts[2]));
-            if (!Gestures.Raise(go, "FlickGesture", vector)) throw new ArgumentException("nothing to flick at '" + parts[0] + "'");
+            if (!Gestures.Raise(go, "FlickGesture", vector) && !Pointer.Drag(go, vector)) throw new ArgumentException("nothing to flick at '" + parts[0] + "'");
         }
 
         static void Hold(string rest)

@@ -55,7 +55,7 @@ namespace UnityEngine
         {
             string key = path + "|" + file;
             Object cached;
-            if (cache.TryGetValue(key, out cached))
+            if (cache.TryGetValue(key, out cached) && !(cached is TextAsset && typeof(ScriptableObject).IsAssignableFrom(type)))
             {
                 return Fit(cached, type);
             }

@@ -1,11 +1,12 @@
-// Stand-in for UnityEngine.UI.Dropdown (headless: holds options and the chosen value, shows it in captionText, raises onValueChanged; the list never opens).
+// Stand-in for UnityEngine.UI.Dropdown (headless: holds options and the chosen value, shows it in captionText, raises onValueChanged; a click opens the list as "Dropdown List" with one toggle "Item N: text" an option).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Dropdown : Selectable
+    public class Dropdown : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class OptionData
@@ -37,6 +38,7 @@ namespace UnityEngine.UI
         [SerializeField] int m_Value;
         [SerializeField] List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
+        GameObject m_Dropdown;
 
         public Text captionText
         {
@@ -109,6 +111,40 @@ namespace UnityEngine.UI
             m_Options.Clear();
             m_Value = 0;
             RefreshShownValue();
+        }
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            Show();
+        }
+
+        public void Show()
+        {
+            if (!IsActive() || !IsInteractable() || m_Dropdown != null) return;
+            m_Dropdown = new GameObject("Dropdown List", false, true);
+            m_Dropdown.transform.SetParent(transform, false);
+            for (int i = 0; i < m_Options.Count; i++)
+            {
+                var item = new GameObject("Item " + i + ": " + m_Options[i].text, false, true);
+                item.transform.SetParent(m_Dropdown.transform, false);
+                var toggle = item.AddComponent<Toggle>();
+                toggle.SetIsOnWithoutNotify(i == m_Value);
+                int index = i;
+                toggle.onValueChanged.AddListener(on => OnSelectItem(index));
+            }
+        }
+
+        void OnSelectItem(int index)
+        {
+            Hide();
+            value = index;
+        }
+
+        public void Hide()
+        {
+            if (m_Dropdown == null) return;
+            Destroy(m_Dropdown);
+            m_Dropdown = null;
         }
     }
 }

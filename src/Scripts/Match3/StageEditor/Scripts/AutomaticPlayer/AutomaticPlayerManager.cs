@@ -258,11 +258,11 @@ namespace Match3.StageEditor
                     }
                 }
             }
-            stringToWrite += string.Format("\n<b>Fuu factor:</b> {0:0.00}%", ((double)fuuTotal / (double)failCollectDrink.Count * 100));
+            stringToWrite += string.Format("\n<b>Fuu factor:</b> {0:0.00}%", ((double)fuuTotal / (double)Mathf.Max(1, failCollectDrink.Count) * 100));
             if(tenMoreMoves.isOn)
             {
-                stringToWrite += string.Format("\n<b>Used +5 moves:</b> {0:0.00}%", ((double)used5Moves / (double)failCollectDrink.Count * 100));
-                stringToWrite += string.Format("\n<b>Used +10 moves:</b> {0:0.00}%", ((double)used10Moves / (double)failCollectDrink.Count * 100));
+                stringToWrite += string.Format("\n<b>Used +5 moves:</b> {0:0.00}%", ((double)used5Moves / (double)Mathf.Max(1, failCollectDrink.Count) * 100));
+                stringToWrite += string.Format("\n<b>Used +10 moves:</b> {0:0.00}%", ((double)used10Moves / (double)Mathf.Max(1, failCollectDrink.Count) * 100));
             }
 
             outputUI.text = stringToWrite;
