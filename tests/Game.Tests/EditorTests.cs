@@ -40,5 +40,81 @@ namespace Game.Tests
             Assert.Contains("Win: ", output.ToString());
             Assert.Contains("/5 (", output.ToString());
         }
+
+        [Fact]
+        public void ATeleportIsDraggedSavedAndPickedFromTheStageMenu()
+        {
+            var host = new Player.Host(new StringWriter());
+            SceneManager.LoadScene("StageEditor");
+            host.Run("wait 1");
+            host.Run("tap Canvas/Brushes/Teleport");
+            host.Run("flick Canvas/Grid/T2_3 192 -128");
+            host.Run("tap Canvas/SaveButton");
+            var saved = Directory.GetFiles(Path.Combine(Application.persistentDataPath, "Stages"), "Stage*.json").Single();
+            Assert.Contains("\"teleportEntries\":[{\"teleportIn\":{\"x\":2.0,\"y\":3.0},\"teleportOut\":{\"x\":5.0,\"y\":5.0}}]", File.ReadAllText(saved).Replace(" ", ""));
+
+            host.Run("tap Canvas/Brushes/BubbleSpawner");
+            host.Run("tap Canvas/Grid/T8_8");
+            var json = File.ReadAllText(saved);
+            host.Run("tap Canvas/SaveButton");
+            Assert.Equal(json, File.ReadAllText(saved));
+
+            host.Run("tap Canvas/ClearButton");
+            host.Run("tap Canvas/AreYouSure/Yes");
+            Assert.Null(Player.Host.FindObject("Canvas/Grid/T5_5/Teleport/Out"));
+            host.Run("tap Canvas/StageMenu");
+            host.Run("tap Canvas/StageMenu/Dropdown List/Item 1: Stage1");
+            host.Run("tap Canvas/LoadButton");
+            Assert.Equal("20", Player.Host.FindObject("Canvas/Goals/Moves").GetComponent<UnityEngine.UI.InputField>().text);
+            host.Run("tap Canvas/StageMenu");
+            host.Run("tap Canvas/StageMenu/Dropdown List/Item 4: " + Path.GetFileNameWithoutExtension(saved));
+            host.Run("tap Canvas/LoadButton");
+            Assert.NotNull(Player.Host.FindObject("Canvas/Grid/T2_3/Teleport/In"));
+            Assert.NotNull(Player.Host.FindObject("Canvas/Grid/T5_5/Teleport/Out"));
+        }
+
+        [Fact]
+        public void EveryFieldSurvivesALoadAndASave()
+        {
+            var host = new Player.Host(new StringWriter());
+            SceneManager.LoadScene("StageEditor");
+            host.Run("wait 1");
+            foreach (var brush in new[] { "Spawner:T0_0", "NoDrinkSpawner:T1_0", "Vanish:T2_8", "Empty:T3_8", "SpotlightVisual:T4_4", "SpotlightInput:T5_4" })
+            {
+                host.Run("tap Canvas/Brushes/" + brush.Split(':')[0]);
+                host.Run("tap Canvas/Grid/" + brush.Split(':')[1]);
+            }
+            host.Run("tap Canvas/Brushes/SpotlightStep/Inc");
+            host.Run("tap Canvas/Grid/T4_5");
+            host.Run("tap Canvas/Brushes/Teleport");
+            host.Run("flick Canvas/Grid/T6_2 0 -192");
+            host.Run("tap Canvas/Pieces/Content/PieceBrush(Clone)[0]");
+            host.Run("tap Canvas/Grid/T10_8");
+            host.Run("tap Canvas/Pieces/Content/PieceBrush(Clone)[36]");
+            host.Run("tap Canvas/Grid/T9_8");
+            host.Run("tap Canvas/Treasures/TreasureButton(Clone)");
+            host.Run("flick Canvas/Grid/T7_6 64 0");
+            host.Run("type Canvas/Goals/Moves 12");
+            host.Run("type Canvas/Goals/Scroll/Content/GoalRow(Clone)/Amount[5] 15");
+            host.Run("tap Canvas/Goals/HardLevel");
+            host.Run("type Canvas/Probabilities/ProbabilityRow(Clone)/Limit[1] 4");
+            host.Run("tap Canvas/Balance/DoubleFruit");
+            host.Run("type Canvas/Balance/MovesThreshold 5");
+            host.Run("type Canvas/Balance/DelayMoves 2");
+            host.Run("type Canvas/Balance/MinimumDropProbability 10");
+            host.Run("tap Canvas/SaveButton");
+            var saved = Directory.GetFiles(Path.Combine(Application.persistentDataPath, "Stages"), "Stage*.json").Single();
+            var json = File.ReadAllText(saved);
+            foreach (var field in new[] { "\"isNoDrinkSpawner\":true", "\"isVanish\":true", "\"isEmpty\":true", "\"isSpotlightVisual\":1", "\"isSpotlightInput\":1", "\"isSpotlightInput\":2", "\"teleportOut\":{\"x\":6.0,\"y\":5.0}", "\"treasureConfigId\":0", "\"limitOnBoard\":4", "\"numberOfMoves\":12", "\"DoubleFruitEnabled\":true", "\"DelayedMovesThreshold\":2", "\"MinimumDropProbability\":10", "\"isHardLevel\":true" })
+            {
+                Assert.Contains(field, json.Replace(" ", ""));
+            }
+
+            host.Run("tap Canvas/ClearButton");
+            host.Run("tap Canvas/AreYouSure/Yes");
+            host.Run("tap Canvas/LoadButton");
+            host.Run("tap Canvas/SaveButton");
+            Assert.Equal(json, File.ReadAllText(saved));
+        }
     }
 }

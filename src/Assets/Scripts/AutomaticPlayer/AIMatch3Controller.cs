@@ -60,6 +60,7 @@ namespace Match3.StageEditor
         private int _shuffles;
         private int _shufflesInARow;
         private int _specialPiecesCreated;
+        private int _easyZoneMoves;
         private bool _extraMovesUsed;
         private bool _shouldUpdateBubbles;
         private bool _bubbleEscaped;
@@ -174,7 +175,8 @@ namespace Match3.StageEditor
             _moveCounter--;
 
             UpdateGoals();
-            _balancingAnalyzer.TryActivateDynamicBalancing(_moveCounter);
+            if (_balancingAnalyzer.TryActivateDynamicBalancing(_moveCounter))
+                _easyZoneMoves++;
             _gravityController.ApplyGravity();
 
             CheckAllBoard();
@@ -272,8 +274,8 @@ namespace Match3.StageEditor
                 DrinkGoalStatus = goals.Find(goal => goal.GoalId == _pieceConfig.JuiceId)
             };
 
-            FenleLix.Log(string.Format("AIMatch3Controller: {0} {1} in {2} moves ({3} left), {4} special pieces, {5} shuffles",
-                _stageConfig.name, won ? "won" : "lost", _movesUsed, _moveCounter, _specialPiecesCreated, _shuffles));
+            FenleLix.Log(string.Format("AIMatch3Controller: {0} {1} in {2} moves ({3} left), {4} special pieces, {5} shuffles, {6} moves in the easy zone",
+                _stageConfig.name, won ? "won" : "lost", _movesUsed, _moveCounter, _specialPiecesCreated, _shuffles, _easyZoneMoves));
         }
 
         #endregion
