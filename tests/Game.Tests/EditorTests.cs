@@ -116,5 +116,61 @@ namespace Game.Tests
             host.Run("tap Canvas/SaveButton");
             Assert.Equal(json, File.ReadAllText(saved));
         }
+
+        [Fact]
+        public void WhenEveryRunWinsTheFuuFactorIsZero()
+        {
+            var output = new StringWriter();
+            var host = new Player.Host(output);
+            SceneManager.LoadScene("StageEditor");
+            host.Run("wait 1");
+            host.Run("tap Canvas/StageMenu");
+            host.Run("tap Canvas/StageMenu/Dropdown List/Item 1: Stage1");
+            host.Run("tap Canvas/LoadButton");
+            host.Run("tap Canvas/AutomaticPlayer/Profiles");
+            host.Run("tap Canvas/AutomaticPlayer/Profiles/Dropdown List/Item 1: GoalFocused");
+            host.Run("tap Canvas/AutomaticPlayer/RunButton");
+            host.Run("wait 20");
+            host.Run("screen");
+            Assert.Contains("Win: </b>5/5", output.ToString());
+            Assert.Contains("Fuu factor:</b> 0.00%", output.ToString());
+        }
+
+        [Fact]
+        public void ABatchIsSavedLoadedAndRunIntoBothReports()
+        {
+            var cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(DataDir);
+            try
+            {
+                var host = new Player.Host(new StringWriter());
+                SceneManager.LoadScene("BatchAutomaticPlayer");
+                host.Run("wait 1");
+                host.Run("tap OpenStageList");
+                host.Run("tap Canvas/StageList/Stages/Stage1");
+                host.Run("tap Canvas/Chosen/BatchSelectedStage(Clone)");
+                host.Run("type Canvas/Batch/Attempts 2");
+                host.Run("tap SaveBatchButton");
+                Assert.Equal("Stage1, 2, 20, 20, 0, Generalist, False, False, False, 0, 0, 0", File.ReadAllLines("SavedBatches/saved_batch_0.csv")[1]);
+
+                SceneManager.LoadScene("BatchAutomaticPlayer");
+                host.Run("wait 1");
+                host.Run("tap OpenStageList");
+                host.Run("tap SavedBatches");
+                host.Run("tap SavedBatches/Dropdown List/Item 1: saved_batch_0.csv");
+                host.Run("tap Canvas/Batch/RunButton");
+                for (int i = 0; i < 30 && !File.Exists("CSVReport/out_saved_batch_0_0.csv"); i++) host.Run("wait 1");
+                var summary = File.ReadAllLines("CSVReport/out_saved_batch_0_0.csv");
+                Assert.Equal(19, summary[0].Split(',').Length);
+                Assert.StartsWith("Stage1,dce3361f,Generalist,0,2,20,20,", summary[1]);
+                var attempts = File.ReadAllLines("CSVReport/Stage1.csv");
+                Assert.Equal(21, attempts[0].Split(',').Length);
+                Assert.Equal(3, attempts.Length);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+            }
+        }
     }
 }
