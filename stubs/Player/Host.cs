@@ -172,6 +172,7 @@ namespace Player
             var go = Require(parts[0]);
             var field = go.GetComponent<InputField>();
             if (field == null) throw new ArgumentException("no input field at '" + parts[0] + "'");
+            if (!field.IsInteractable()) throw new ArgumentException("the input field at '" + parts[0] + "' is not interactable");
             field.text = parts.Length > 1 ? parts[1] : "";
             field.onEndEdit.Invoke(field.text);
         }

@@ -44,7 +44,8 @@ namespace Game.Tests
         [Fact]
         public void ATeleportIsDraggedSavedAndPickedFromTheStageMenu()
         {
-            var host = new Player.Host(new StringWriter());
+            var output = new StringWriter();
+            var host = new Player.Host(output);
             SceneManager.LoadScene("StageEditor");
             host.Run("wait 1");
             host.Run("tap Canvas/Brushes/Teleport");
@@ -71,12 +72,14 @@ namespace Game.Tests
             host.Run("tap Canvas/LoadButton");
             Assert.NotNull(Player.Host.FindObject("Canvas/Grid/T2_3/Teleport/In"));
             Assert.NotNull(Player.Host.FindObject("Canvas/Grid/T5_5/Teleport/Out"));
+            Assert.DoesNotContain("error:", output.ToString());
         }
 
         [Fact]
         public void EveryFieldSurvivesALoadAndASave()
         {
-            var host = new Player.Host(new StringWriter());
+            var output = new StringWriter();
+            var host = new Player.Host(output);
             SceneManager.LoadScene("StageEditor");
             host.Run("wait 1");
             foreach (var brush in new[] { "Spawner:T0_0", "NoDrinkSpawner:T1_0", "Vanish:T2_8", "Empty:T3_8", "SpotlightVisual:T4_4", "SpotlightInput:T5_4" })
@@ -97,7 +100,8 @@ namespace Game.Tests
             host.Run("type Canvas/Goals/Moves 12");
             host.Run("type Canvas/Goals/Scroll/Content/GoalRow(Clone)/Amount[5] 15");
             host.Run("tap Canvas/Goals/HardLevel");
-            host.Run("type Canvas/Probabilities/ProbabilityRow(Clone)/Limit[1] 4");
+            host.Run("type Canvas/Probabilities/ProbabilityRow(Clone)/WeightInput[22] 10");
+            host.Run("type Canvas/Probabilities/ProbabilityRow(Clone)/Limit[22] 4");
             host.Run("tap Canvas/Balance/DoubleFruit");
             host.Run("type Canvas/Balance/MovesThreshold 5");
             host.Run("type Canvas/Balance/DelayMoves 2");
@@ -105,7 +109,7 @@ namespace Game.Tests
             host.Run("tap Canvas/SaveButton");
             var saved = Directory.GetFiles(Path.Combine(Application.persistentDataPath, "Stages"), "Stage*.json").Single();
             var json = File.ReadAllText(saved);
-            foreach (var field in new[] { "\"isNoDrinkSpawner\":true", "\"isVanish\":true", "\"isEmpty\":true", "\"isSpotlightVisual\":1", "\"isSpotlightInput\":1", "\"isSpotlightInput\":2", "\"teleportOut\":{\"x\":6.0,\"y\":5.0}", "\"treasureConfigId\":0", "\"limitOnBoard\":4", "\"numberOfMoves\":12", "\"DoubleFruitEnabled\":true", "\"DelayedMovesThreshold\":2", "\"MinimumDropProbability\":10", "\"isHardLevel\":true" })
+            foreach (var field in new[] { "\"isNoDrinkSpawner\":true", "\"isVanish\":true", "\"isEmpty\":true", "\"isSpotlightVisual\":1", "\"isSpotlightInput\":1", "\"isSpotlightInput\":2", "\"teleportOut\":{\"x\":6.0,\"y\":5.0}", "\"treasureConfigId\":0", "{\"pieceId\":41,\"probability\":10,\"limitOnBoard\":4", "\"numberOfMoves\":12", "\"DoubleFruitEnabled\":true", "\"DelayedMovesThreshold\":2", "\"MinimumDropProbability\":10", "\"isHardLevel\":true" })
             {
                 Assert.Contains(field, json.Replace(" ", ""));
             }
@@ -115,6 +119,7 @@ namespace Game.Tests
             host.Run("tap Canvas/LoadButton");
             host.Run("tap Canvas/SaveButton");
             Assert.Equal(json, File.ReadAllText(saved));
+            Assert.DoesNotContain("error:", output.ToString());
         }
 
         [Fact]
@@ -143,7 +148,8 @@ namespace Game.Tests
             Directory.SetCurrentDirectory(DataDir);
             try
             {
-                var host = new Player.Host(new StringWriter());
+                var output = new StringWriter();
+            var host = new Player.Host(output);
                 SceneManager.LoadScene("BatchAutomaticPlayer");
                 host.Run("wait 1");
                 host.Run("tap OpenStageList");
@@ -166,6 +172,7 @@ namespace Game.Tests
                 var attempts = File.ReadAllLines("CSVReport/Stage1.csv");
                 Assert.Equal(21, attempts[0].Split(',').Length);
                 Assert.Equal(3, attempts.Length);
+                Assert.DoesNotContain("error:", output.ToString());
             }
             finally
             {

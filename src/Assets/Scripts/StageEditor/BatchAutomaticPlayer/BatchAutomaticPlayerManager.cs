@@ -324,6 +324,7 @@ namespace Match3.StageEditor {
             parameterElements.Add(IntelligenceSlider);
             parameterElements.Add(TenMoreMovesToggle);
             parameterElements.Add(MinimumProbability);
+            parameterElements.Add(NumberOfMovesInput);
 
             NumberOfMovesInput.onValueChanged.AddListener((string a) => {
                 int.TryParse(NumberOfMovesInput.text, out SelectedStage.NumberOfMoves);
