@@ -156,11 +156,11 @@ namespace Player
             if (parts.Length != 2) throw new ArgumentException("usage: hold PATH SECONDS");
             var go = Require(parts[0]);
             var seconds = Number(parts[1]);
-            Gestures.Raise(go, "PressGesture");
+            bool pressed = Gestures.Raise(go, "PressGesture");
             Engine.RunSeconds(seconds);
             bool held = Gestures.Raise(go, "LongPressGesture");
             Gestures.Raise(go, "ReleaseGesture");
-            if (!held) throw new ArgumentException("nothing to hold at '" + parts[0] + "'");
+            if (!held && !pressed) throw new ArgumentException("nothing to hold at '" + parts[0] + "'");
         }
 
         static void TypeText(string rest)
