@@ -147,7 +147,8 @@ namespace Game.Tests
             host.Run("tap OkButton");
             host.Run("wait 2");
             Assert.Null(Player.Host.FindObject("EnterYourNamePopUp(Clone)"));
-            Assert.Equal("lighthouse_painted(Clone)", StateOf("lighthouse"));
+            host.Run("wait 2");
+            Assert.Equal("lighthouse_painted_red(Clone)", StateOf("lighthouse"));
         }
 
         [Fact]

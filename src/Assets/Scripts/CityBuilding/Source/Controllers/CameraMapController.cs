@@ -60,6 +60,7 @@ public class CameraMapController : MonoBehaviour
         {
             movementTween = null;
         });
+        movementTween.Play();
     }
 
     public void SetTouchScriptLayerEnabled(bool enabled)
