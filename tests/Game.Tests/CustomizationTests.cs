@@ -141,7 +141,7 @@ namespace Game.Tests
             host.Run("wait 1");
             host.Run("tap AcceptButton");
             host.Run("wait 2");
-            Assert.Equal("The lighthouse shines in red and white.", Player.Host.FindObject("SayDialog/StoryText").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal("The lighthouse shines in its new colours.", Player.Host.FindObject("SayDialog/StoryText").GetComponent<UnityEngine.UI.Text>().text);
             Assert.Equal("lighthouse_painted_yellow(Clone)", StateOf("lighthouse"));
             Assert.Equal("yellow", MapDB.GetDB().GetMapElement("lighthouse").CurrentOptionId);
             Assert.Equal(0, PlayerStatus.GetCurrentSC());
