@@ -31,6 +31,23 @@ namespace Game.Tests
             return Player.Host.FindObject("SayDialog/StoryText").GetComponent<UnityEngine.UI.Text>().text;
         }
 
+        static void DoTheMissionStep(Player.Host host)
+        {
+            host.Run("tap MissionTablet(Clone)");
+            host.Run("wait 3");
+            host.Run("tap DoActionButton");
+            host.Run("wait 5");
+        }
+
+        static Player.Host StartOnTheMission(int mission, string completedMissions, int day)
+        {
+            GiveShells(5);
+            PlayerPrefs.SetString("activeMissions", mission + "=0/1");
+            PlayerPrefs.SetString("completedMissions", completedMissions);
+            PlayerPrefs.SetInt("currentDay", day);
+            return StartToTheMap();
+        }
+
         static void GiveShells(int shells)
         {
             TPObjectSerializer.Instance.SerializeAndSave("_TPCreditManager", new Dictionary<string, double> { { "playerLives", 5 }, { "playerShells", shells } });
@@ -88,10 +105,7 @@ namespace Game.Tests
         {
             GiveShells(5);
             var host = StartToTheMap();
-            host.Run("tap MissionTablet(Clone)");
-            host.Run("wait 3");
-            host.Run("tap DoActionButton");
-            host.Run("wait 5");
+            DoTheMissionStep(host);
             Assert.Equal("lighthouse_repaired(Clone)", StateOf("lighthouse"));
             FinishTheDialog(host);
             Assert.Equal(4, PlayerStatus.GetCurrentShells());
@@ -125,14 +139,8 @@ namespace Game.Tests
         [Fact]
         public void TheLastMissionOfADayShowsTheNewDayAndTheNextDayBegins()
         {
-            GiveShells(5);
-            PlayerPrefs.SetString("activeMissions", "2=0/1");
-            PlayerPrefs.SetString("completedMissions", "1");
-            var host = StartToTheMap();
-            host.Run("tap MissionTablet(Clone)");
-            host.Run("wait 3");
-            host.Run("tap DoActionButton");
-            host.Run("wait 5");
+            var host = StartOnTheMission(2, "1", 0);
+            DoTheMissionStep(host);
             FinishTheDialog(host);
             Assert.Equal("- Chapter 0 Day 2 -", Player.Host.FindObject("NewDayTemplateAnimation(Clone)/ChapterDay").GetComponent<UnityEngine.UI.Text>().text);
             host.Run("tap NewDayTemplateAnimation(Clone)");
@@ -145,16 +153,33 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheNameIsRefusedWhenEmptyOrABadWord()
+        public void TheChaptersLastMissionDownloadsTheNextChapterFromTheTabletAndTheStoryGoesOnInIt()
         {
-            GiveShells(5);
-            PlayerPrefs.SetString("activeMissions", "3=0/1");
-            PlayerPrefs.SetInt("currentDay", 1);
-            var host = StartToTheMap();
+            var host = StartOnTheMission(4, "3", 1);
             host.Run("tap MissionTablet(Clone)");
             host.Run("wait 3");
-            host.Run("tap DoActionButton");
-            host.Run("wait 5");
+            host.Run("tap DownloadButton");
+            host.Run("wait 15");
+            Assert.NotNull(Player.Host.FindObject("Map/boat/boat_wreck(Clone)"));
+            Assert.Equal(1, TPPlayerPrefs.Get("LAST_DOWNLOADED_CHAPTER", 0));
+            DoTheMissionStep(host);
+            FinishTheDialog(host);
+            host.Run("tap NewChapterEffect(Clone)");
+            host.Run("wait 2");
+            Assert.Equal("- Chapter 1 Day 1 -", Player.Host.FindObject("NewDayTemplateAnimation(Clone)/ChapterDay").GetComponent<UnityEngine.UI.Text>().text);
+            host.Run("tap NewDayTemplateAnimation(Clone)");
+            host.Run("wait 3");
+            host.Run("tap MissionTablet(Clone)");
+            host.Run("wait 6");
+            Assert.Equal(1, PlayerStatus.GetCurrentChapter());
+            Assert.Equal("The sea is calm again. Time to sail!", StoryText());
+        }
+
+        [Fact]
+        public void TheNameIsRefusedWhenEmptyOrABadWord()
+        {
+            var host = StartOnTheMission(3, "", 1);
+            DoTheMissionStep(host);
             FinishTheDialog(host);
             host.Run("tap OkButton");
             host.Run("wait 1");
