@@ -42,8 +42,11 @@ namespace Game.Tests
             "wait 5",
             "wait 60",
             "tap TapButton",
-            "wait 6");
+            "wait 6",
+            "key escape",
+            "wait 2");
             Assert.Equal("MapScene", SceneManager.GetActiveScene().name);
+            Assert.NotNull(Player.Host.FindObject("QuitGamePopup(Clone)"));
             Assert.Equal("2", Player.Host.FindObject("Stage").GetComponent<UnityEngine.UI.Text>().text);
             Assert.Equal(5, PlayerStatus.GetCurrentLives());
             Assert.Equal(22, PlayerStatus.GetCurrentSC());
@@ -53,7 +56,7 @@ namespace Game.Tests
         [Fact]
         public void GivingUpCountsAsALossTakesOneLifeAndEndsOnTheMap()
         {
-            Play(
+            var host = Play(
             "tap PlayButton",
             "wait 2",
             "tap Popup/PlayButton",
@@ -63,11 +66,11 @@ namespace Game.Tests
             "key escape",
             "wait 2",
             "tap GiveUpButton",
-            "wait 5",
-            "tap Popup/CloseButton",
-            "wait 3",
-            "tap Popup/CloseButton",
-            "wait 6");
+            "wait 5");
+            Assert.NotNull(Player.Host.FindObject("GameOverPopup(Clone)"));
+            Assert.Equal(1, PlayerStatus.GetNumberOfTimesOnActualLevel());
+            host.Run("tap Popup/CloseButton");
+            host.Run("wait 6");
             Assert.Equal("MapScene", SceneManager.GetActiveScene().name);
             Assert.Equal(4, PlayerStatus.GetCurrentLives());
             Assert.Equal("1", Player.Host.FindObject("Stage").GetComponent<UnityEngine.UI.Text>().text);

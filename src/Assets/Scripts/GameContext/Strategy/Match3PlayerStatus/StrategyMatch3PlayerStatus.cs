@@ -11,6 +11,7 @@ namespace Match3
 		public virtual void Setup()
 		{
 			PlayerStatus.RegisterLifeToBeConsumed();
+			PlayerStatus.IncrementNumberOfTimesOnActualLevel();
 		}
 	}
 }

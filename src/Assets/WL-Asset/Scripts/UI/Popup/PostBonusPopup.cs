@@ -131,6 +131,7 @@ namespace Match3 {
 
         public void LoadMapScene()
         {
+            TPBackKeyManager.DeRegisterBackKeyEvent();
             Match3ScreenFlowController.instance.LoadMapScene();
         }
 
