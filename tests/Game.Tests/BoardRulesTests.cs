@@ -129,6 +129,7 @@ namespace Game.Tests
             host.Run("wait 10");
 
             Assert.Equal(Match3Constants.SHUFFLES_TO_GAMEOVER, shuffles);
+            Assert.Equal(900f, Player.Host.FindObject("ShuffleLabel").transform.localPosition.y);
             Assert.Equal(1, gameOvers);
             Assert.True(controller.gameOver);
         }

@@ -76,6 +76,11 @@ namespace Game.Tests
             Assert.Equal("1", Player.Host.FindObject("Stage").GetComponent<UnityEngine.UI.Text>().text);
         }
     
+        static string Mood()
+        {
+            return Player.Host.FindObject("Concierge(Clone)").GetComponent<Spine.Unity.SkeletonGraphic>().startingAnimation;
+        }
+
         static Player.Host OutOfMoves()
         {
             var host = new Player.Host(new StringWriter());
@@ -88,6 +93,7 @@ namespace Game.Tests
             host.Run("flick Board/Yellow(Clone) 100 0");
             host.Run("wait 8");
             Assert.NotNull(Player.Host.FindObject("OutOfMovesPopUp(Clone)"));
+            Assert.Equal("nomoremoves_animation", Mood());
             return host;
         }
 
@@ -111,7 +117,8 @@ namespace Game.Tests
             Assert.Equal(4, PlayerStatus.GetCurrentLives());
             Assert.True(Match3Controller.instance.gameOver);
             Assert.Null(Player.Host.FindObject("OutOfMovesPopUp(Clone)"));
-            Assert.NotNull(Player.Host.FindObject("SuggestionBoosterPopup(Clone)") ?? Player.Host.FindObject("GameOverPopup(Clone)"));
+            Assert.NotNull(Player.Host.FindObject("GameOverPopup(Clone)"));
+            Assert.Equal("sad_animation", Mood());
         }
 }
 }
