@@ -123,6 +123,8 @@ namespace Player
         #region Commands
         static void Tap(GameObject go)
         {
+            var graphics = go.GetComponentsInChildren<Graphic>();
+            if (graphics.Length > 0 && !graphics.Any(g => g.raycastTarget)) throw new ArgumentException("'" + go.name + "' takes no touch");
             var button = go.GetComponent<Button>();
             if (button != null)
             {

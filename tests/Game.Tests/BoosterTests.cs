@@ -27,6 +27,38 @@ namespace Game.Tests
             Assert.Equal(2, PlayerStatus.GetPreGameBoosterAmount(BoosterInfo.PreGameBoosters.MORE_MOVES));
         }
 
+        static bool IsOn(string path)
+        {
+            return Player.Host.FindObject(path).GetComponent<UnityEngine.UI.Toggle>().isOn;
+        }
+
+        [Fact]
+        public void AtABoostersUnlockStageThePreGameTutorialShowsOnceWithOnlyThatBoosterUsable()
+        {
+            UnityEngine.PlayerPrefs.SetInt("stageIndex", 10);
+            var host = StartToTheMap();
+            host.Run("tap PlayButton");
+            host.Run("wait 2");
+            Assert.NotNull(Player.Host.FindObject("PreGameBoosterTutorial(Clone)/DoubleAreaText"));
+            Assert.Null(Player.Host.FindObject("PreGameBoosterTutorial(Clone)/DoubleLineText"));
+            host.Run("tap Popup/Boosters/MoreMoves");
+            Assert.False(IsOn("Popup/Boosters/MoreMoves"));
+            host.Run("tap Popup/Boosters/DoubleArea");
+            host.Run("wait 2");
+            Assert.Null(Player.Host.FindObject("PreGameBoosterTutorial(Clone)"));
+            Assert.NotNull(Player.Host.FindObject("NotEnoughBoosterPopUp(Clone)"));
+            host.Run("tap NotEnoughBoosterPopUp(Clone)/Popup/CloseButton");
+            host.Run("wait 1");
+            host.Run("tap PreGamePopup(Clone)/Popup/CloseButton");
+            host.Run("wait 2");
+            host.Run("tap PlayButton");
+            host.Run("wait 2");
+            Assert.NotNull(Player.Host.FindObject("PreGamePopup(Clone)"));
+            Assert.Null(Player.Host.FindObject("PreGameBoosterTutorial(Clone)"));
+            host.Run("tap Popup/Boosters/MoreMoves");
+            Assert.NotNull(Player.Host.FindObject("NotEnoughBoosterPopUp(Clone)"));
+        }
+
         static Player.Host OpenStage(int coins)
         {
             var host = new Player.Host(new StringWriter());
