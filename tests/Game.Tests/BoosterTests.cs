@@ -53,7 +53,7 @@ namespace Game.Tests
             host.Run("wait 2");
             host.Run("tap PlayButton");
             host.Run("wait 2");
-            Assert.NotNull(Player.Host.FindObject("PreGamePopup(Clone)"));
+            Assert.Equal("10", Player.Host.FindObject("PreGamePopup(Clone)/Popup/Level").GetComponent<UnityEngine.UI.Text>().text);
             Assert.Null(Player.Host.FindObject("PreGameBoosterTutorial(Clone)"));
             host.Run("tap Popup/Boosters/MoreMoves");
             Assert.NotNull(Player.Host.FindObject("NotEnoughBoosterPopUp(Clone)"));
