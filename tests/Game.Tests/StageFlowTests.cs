@@ -76,6 +76,27 @@ namespace Game.Tests
             Assert.Equal("1", Player.Host.FindObject("Stage").GetComponent<UnityEngine.UI.Text>().text);
         }
     
+        [Fact]
+        public void TheFourthLossOnAStageSuggestsABoosterInsteadOfTheGameOverPopup()
+        {
+            UnityEngine.PlayerPrefs.SetInt(PlayerStatus.NUMBER_OF_TIMES_ON_LEVEL_KEY, 3);
+            Play(
+            "tap PlayButton",
+            "wait 2",
+            "tap Popup/PlayButton",
+            "wait 6",
+            "tap OkButton",
+            "wait 1",
+            "key escape",
+            "wait 2",
+            "tap GiveUpButton",
+            "wait 5");
+            Assert.Equal(4, PlayerStatus.GetNumberOfTimesOnActualLevel());
+            Assert.NotNull(Player.Host.FindObject("SuggestionBoosterPopup(Clone)"));
+            Assert.Null(Player.Host.FindObject("GameOverPopup(Clone)"));
+            Assert.Equal("thinking", Mood());
+        }
+
         static string Mood()
         {
             return Player.Host.FindObject("Concierge(Clone)").GetComponent<Spine.Unity.SkeletonGraphic>().startingAnimation;
