@@ -1,5 +1,6 @@
 using System.IO;
 using Match3;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -54,7 +55,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GivingUpCountsAsALossTakesOneLifeAndEndsOnTheMap()
+        public void GivingUpCountsAsALossTakesOneLifeOnceAndEndsOnTheMap()
         {
             var host = Play(
             "tap PlayButton",
@@ -74,6 +75,9 @@ namespace Game.Tests
             Assert.Equal("MapScene", SceneManager.GetActiveScene().name);
             Assert.Equal(4, PlayerStatus.GetCurrentLives());
             Assert.Equal("1", Player.Host.FindObject("Stage").GetComponent<UnityEngine.UI.Text>().text);
+            Engine.Reset();
+            Play();
+            Assert.Equal(4, PlayerStatus.GetCurrentLives());
         }
     
         [Fact]
