@@ -9,7 +9,7 @@ namespace Game.Tests
     public class BoosterTests : GameTest
     {
         [Fact]
-        public void APreGameBoosterBoughtInThePreGamePopupIsAppliedOnTheBoardAndTakenFromTheStock()
+        public void PreGameBoostersBoughtInThePreGamePopupAreAppliedOnTheBoardAndTakenFromTheStock()
         {
             var host = StartToTheMap();
             PlayerStatus.SetCurrentSC(500, "test");
@@ -19,12 +19,27 @@ namespace Game.Tests
             host.Run("wait 2");
             host.Run("tap BuyButton");
             host.Run("wait 2");
-            Assert.True(Player.Host.FindObject("Popup/Boosters/MoreMoves").GetComponent<UnityEngine.UI.Toggle>().isOn);
+            host.Run("tap Popup/Boosters/DoubleArea");
+            host.Run("wait 2");
+            host.Run("tap BuyButton");
+            host.Run("wait 2");
+            Assert.True(IsOn("Popup/Boosters/MoreMoves"));
+            Assert.True(IsOn("Popup/Boosters/DoubleArea"));
             host.Run("tap Popup/PlayButton");
             host.Run("wait 6");
             Assert.Equal(25, Match3Controller.instance.MoveCounter);
-            Assert.Equal(450, PlayerStatus.GetCurrentSC());
+            var pieces = Match3Controller.instance.pieceConfig.knownPieces;
+            int areas = 0;
+            for (int x = 0; x < LogicalBoard.cols; x++)
+                for (int y = 0; y < LogicalBoard.rows; y++)
+                {
+                    int id = LogicalBoard.Instance.GetPieceIdAtPosition(x, y);
+                    if (id >= 0 && pieces[id].destroyMethod == DestroyMethod.Area) areas++;
+                }
+            Assert.Equal(2, areas);
+            Assert.Equal(360, PlayerStatus.GetCurrentSC());
             Assert.Equal(2, PlayerStatus.GetPreGameBoosterAmount(BoosterInfo.PreGameBoosters.MORE_MOVES));
+            Assert.Equal(2, PlayerStatus.GetPreGameBoosterAmount(BoosterInfo.PreGameBoosters.DOUBLE_AREA));
         }
 
         static bool IsOn(string path)
