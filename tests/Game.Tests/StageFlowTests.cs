@@ -1,5 +1,6 @@
 using System.IO;
 using Match3;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -52,7 +53,10 @@ namespace Game.Tests
             "tap Popup/PlayButton",
             "wait 6");
             foreach (var command in WinStageOneOnItsSeededBoard) host.Run(command);
+            host.Run("key escape");
+            host.Run("wait 2");
             Assert.Equal("MapScene", SceneManager.GetActiveScene().name);
+            Assert.NotNull(Player.Host.FindObject("QuitGamePopup(Clone)"));
             Assert.Equal("2", Player.Host.FindObject("Stage").GetComponent<UnityEngine.UI.Text>().text);
             Assert.Equal(5, PlayerStatus.GetCurrentLives());
             Assert.Equal(22, PlayerStatus.GetCurrentSC());
@@ -60,8 +64,35 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GivingUpCountsAsALossTakesOneLifeAndEndsOnTheMap()
+        public void GivingUpCountsAsALossTakesOneLifeOnceAndEndsOnTheMap()
         {
+            var host = Play(
+            "tap PlayButton",
+            "wait 2",
+            "tap Popup/PlayButton",
+            "wait 6",
+            "tap OkButton",
+            "wait 1",
+            "key escape",
+            "wait 2",
+            "tap GiveUpButton",
+            "wait 5");
+            Assert.NotNull(Player.Host.FindObject("GameOverPopup(Clone)"));
+            Assert.Equal(1, PlayerStatus.GetNumberOfTimesOnActualLevel());
+            host.Run("tap Popup/CloseButton");
+            host.Run("wait 6");
+            Assert.Equal("MapScene", SceneManager.GetActiveScene().name);
+            Assert.Equal(4, PlayerStatus.GetCurrentLives());
+            Assert.Equal("1", Player.Host.FindObject("Stage").GetComponent<UnityEngine.UI.Text>().text);
+            Engine.Reset();
+            Play();
+            Assert.Equal(4, PlayerStatus.GetCurrentLives());
+        }
+    
+        [Fact]
+        public void TheFourthLossOnAStageSuggestsABoosterInsteadOfTheGameOverPopup()
+        {
+            UnityEngine.PlayerPrefs.SetInt(PlayerStatus.NUMBER_OF_TIMES_ON_LEVEL_KEY, 3);
             Play(
             "tap PlayButton",
             "wait 2",
@@ -72,16 +103,18 @@ namespace Game.Tests
             "key escape",
             "wait 2",
             "tap GiveUpButton",
-            "wait 5",
-            "tap Popup/CloseButton",
-            "wait 3",
-            "tap Popup/CloseButton",
-            "wait 6");
-            Assert.Equal("MapScene", SceneManager.GetActiveScene().name);
-            Assert.Equal(4, PlayerStatus.GetCurrentLives());
-            Assert.Equal("1", Player.Host.FindObject("Stage").GetComponent<UnityEngine.UI.Text>().text);
+            "wait 5");
+            Assert.Equal(4, PlayerStatus.GetNumberOfTimesOnActualLevel());
+            Assert.NotNull(Player.Host.FindObject("SuggestionBoosterPopup(Clone)"));
+            Assert.Null(Player.Host.FindObject("GameOverPopup(Clone)"));
+            Assert.Equal("thinking", Mood());
         }
-    
+
+        static string Mood()
+        {
+            return Player.Host.FindObject("Concierge(Clone)").GetComponent<Spine.Unity.SkeletonGraphic>().startingAnimation;
+        }
+
         static Player.Host OutOfMoves()
         {
             var host = new Player.Host(new StringWriter());
@@ -94,6 +127,7 @@ namespace Game.Tests
             host.Run("flick Board/Yellow(Clone) 100 0");
             host.Run("wait 8");
             Assert.NotNull(Player.Host.FindObject("OutOfMovesPopUp(Clone)"));
+            Assert.Equal("nomoremoves_animation", Mood());
             return host;
         }
 
@@ -117,7 +151,8 @@ namespace Game.Tests
             Assert.Equal(4, PlayerStatus.GetCurrentLives());
             Assert.True(Match3Controller.instance.gameOver);
             Assert.Null(Player.Host.FindObject("OutOfMovesPopUp(Clone)"));
-            Assert.NotNull(Player.Host.FindObject("SuggestionBoosterPopup(Clone)") ?? Player.Host.FindObject("GameOverPopup(Clone)"));
+            Assert.NotNull(Player.Host.FindObject("GameOverPopup(Clone)"));
+            Assert.Equal("sad_animation", Mood());
         }
 }
 }
