@@ -68,7 +68,9 @@ namespace Game.Tests
             host.Run("tap Canvas/LoadButton");
             Assert.Equal("20", Player.Host.FindObject("Canvas/Goals/Moves").GetComponent<UnityEngine.UI.InputField>().text);
             host.Run("tap Canvas/StageMenu");
-            host.Run("tap Canvas/StageMenu/Dropdown List/Item 4: " + Path.GetFileNameWithoutExtension(saved));
+            var stage = Path.GetFileNameWithoutExtension(saved);
+            var menu = Player.Host.FindObject("Canvas/StageMenu").GetComponent<UnityEngine.UI.Dropdown>();
+            host.Run("tap Canvas/StageMenu/Dropdown List/Item " + menu.options.FindIndex(option => option.text == stage) + ": " + stage);
             host.Run("tap Canvas/LoadButton");
             Assert.NotNull(Player.Host.FindObject("Canvas/Grid/T2_3/Teleport/In"));
             Assert.NotNull(Player.Host.FindObject("Canvas/Grid/T5_5/Teleport/Out"));
