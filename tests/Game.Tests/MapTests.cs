@@ -98,6 +98,7 @@ namespace Game.Tests
             Assert.NotNull(Player.Host.FindObject("TopBar(Clone)/ShopButton"));
             Assert.Equal(1, CityBuilding.MissionManager.Instance.ActiveMissions[0].id);
             Assert.Equal(1, PlayerStatus.GetCurrentShells());
+            Assert.Equal(5, PlayerStatus.GetCurrentLives());
         }
 
         [Fact]

@@ -15,7 +15,11 @@ namespace Valroren
       InitializationProgressBar progressBar = TPSingleton<InitializationProgressBar>.Instance;
       progressBar.InitializationProgress = 0.75f;
       new HomeInitializationManager(() => TPLoadingScreenManager.LoadScene(mainSceneName, loadingPrefab, minLoadTime));
-      TPTimer.RunWhenCondition(() => TPApp.IsInitialized, () => progressBar.InitializationProgress = 1);
+      TPTimer.RunWhenCondition(() => TPApp.IsInitialized, () =>
+      {
+        FenleLix.Log("[MainSceneLoader] Lives: " + Match3.LivesManager.instance.CurrentLives);
+        progressBar.InitializationProgress = 1;
+      });
     }
   }
 
