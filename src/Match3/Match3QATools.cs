@@ -134,6 +134,10 @@ namespace Match3
             {
                 PlayerPrefs.SetFloat(prefKey, weight);
             }
+            else
+            {
+                weight = 1;
+            }
             return weight;
         }
 

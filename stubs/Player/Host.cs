@@ -168,6 +168,14 @@ namespace Player
             var parts = rest.Split(new[] { ' ' }, 2);
             if (parts.Length < 1 || parts[0].Length == 0) throw new ArgumentException("usage: type PATH TEXT");
             var go = Require(parts[0]);
+            var dropdown = go.GetComponent<Dropdown>();
+            if (dropdown != null)
+            {
+                int index = dropdown.options.FindIndex(o => o.text == (parts.Length > 1 ? parts[1] : ""));
+                if (index < 0) throw new ArgumentException("no option '" + (parts.Length > 1 ? parts[1] : "") + "' at '" + parts[0] + "'");
+                dropdown.value = index;
+                return;
+            }
             var field = go.GetComponent<InputField>();
             if (field == null) throw new ArgumentException("no input field at '" + parts[0] + "'");
             field.text = parts.Length > 1 ? parts[1] : "";

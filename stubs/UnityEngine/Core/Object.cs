@@ -192,7 +192,10 @@ namespace UnityEngine
                     found.Add(c);
                 }
             }
-            return found.ToArray();
+            // As in Unity, the array is of the asked type, so "as Text[]" holds.
+            var result = (Object[])Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), found.Count);
+            found.CopyTo(result, 0);
+            return result;
         }
         #endregion
     }

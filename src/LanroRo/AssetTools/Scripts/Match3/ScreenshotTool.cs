@@ -51,7 +51,6 @@ namespace Match3
         {
             PrepareScreenshotStart();
             StartCoroutine(StartSpecialEventFlowScreenshot());
-            PrepareScreenshotEnd();
         }
 
         public void TriggerFullGameFlow()
@@ -65,35 +64,30 @@ namespace Match3
         {
             PrepareScreenshotStart();
             StartCoroutine(StartHomeFlowScreenshot());
-            PrepareScreenshotEnd();
         }
 
         public void TriggerMapFlow()
         {
             PrepareScreenshotStart();
             StartCoroutine(StartMapFlowScreenshot());
-            PrepareScreenshotEnd();
         }
 
         public void TriggerMissionScreenshots(int chapterFilter = -1, int dayFilter = -1)
         {
             OnScreenshotsBegin();
             StartCoroutine(TakeMissionsScreenshot(chapterFilter, dayFilter));
-            OnScreenshotsEnd();
         }
 
         public void TriggerDialogScreenshots(int chapterFilter = -1, int dayFilter = -1)
         {
             OnScreenshotsBegin();
             StartCoroutine(TakeDialogsScreenshot(chapterFilter, dayFilter));
-            OnScreenshotsEnd();
         }
 
         public void TriggerDialogScreenshot(GameObject fungusAction)
         {
             OnScreenshotsBegin();
             StartCoroutine(TakeSingleDialogScreenshot(fungusAction));
-            OnScreenshotsEnd();
         }
 
         public void TriggerMatch3Flow()
@@ -101,7 +95,6 @@ namespace Match3
             OnScreenshotsBegin();
             PrepareScreenshotStart();
             StartCoroutine(StartMatch3FlowScreenshot());
-            PrepareScreenshotEnd();
         }
 
         public void TriggerMatch3Stages()
@@ -111,7 +104,6 @@ namespace Match3
             Directory.CreateDirectory(directoryStagePath);
             DontDestroyOnLoad(this);
             StartCoroutine(TakeStageScreenShot());
-            PrepareScreenshotEnd();
         }
 
         public void CaptureScreenshot(string screenshotName)
@@ -187,6 +179,7 @@ namespace Match3
             yield return StartCoroutine(TakeHomeQuitGameScreenshot());
             yield return StartCoroutine(TakeHomeNotConnectedPopupScreenshot());
             OnScreenshotsEnd();
+            PrepareScreenshotEnd();
             Time.timeScale = 1;
             SceneManager.LoadScene("Home");
         }
@@ -445,6 +438,7 @@ namespace Match3
             }
 
             Time.timeScale = 1;
+            OnScreenshotsEnd();
             SceneManager.LoadScene("MapScene");
         }
 
@@ -500,6 +494,7 @@ namespace Match3
             }
 
             yield return null;
+            OnScreenshotsEnd();
             SceneManager.LoadScene("MapScene");
         }
 
@@ -507,6 +502,7 @@ namespace Match3
         {
             yield return new WaitForSeconds(1);
             yield return TakeDialogScreenshot(fungusDialog);
+            OnScreenshotsEnd();
             SceneManager.LoadScene("MapScene");
         }
 
@@ -600,6 +596,7 @@ namespace Match3
             yield return StartCoroutine(TakeNotEnoughShellsScreenshot());            
             yield return StartCoroutine(TakeDailyRewardPopupScreenshot());
             OnScreenshotsEnd();
+            PrepareScreenshotEnd();
             SceneManager.LoadScene("MapScene");
         }
 
@@ -742,6 +739,7 @@ namespace Match3
                 CaptureScreenshot("Screenshots/Stages/Stage_" + (i + 1) + "_" + stage.name);
                 yield return new WaitForEndOfFrame();
             }
+            PrepareScreenshotEnd();
         }
 
         private IEnumerator TakeSuggestionBoosterScreenshot()
@@ -778,6 +776,7 @@ namespace Match3
             yield return StartCoroutine(TakeGameOverScreenshot());
             yield return StartCoroutine(TakeWatchWholeVideoPopup());
             OnScreenshotsEnd();
+            PrepareScreenshotEnd();
             Time.timeScale = 1;
             SceneManager.LoadScene("Match3");            
         }
@@ -830,6 +829,7 @@ namespace Match3
             yield return StartCoroutine(TakeSpecialEventEndedScreenshot());
             ParallelProgressionHUDController.instance.EnableHUD();
             OnScreenshotsEnd();
+            PrepareScreenshotEnd();
             TPTouchLocker.UnlockScreen();            
             Time.timeScale = 1;
         }
