@@ -144,7 +144,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheNotificationFacebookAndStoryDLCToolsDoWhatTheirButtonsSay()
+        public void TheNotificationFacebookStoryDLCAndCustomizationToolsDoWhatTheirButtonsSay()
         {
             var host = StartADebugToolsBuildToTheMap();
             host.Run("tap RemoveLives");
@@ -161,6 +161,9 @@ namespace Game.Tests
             host.Run("wait 2");
             host.Run("tap StoryDLC/GetAllDLCs");
             Assert.NotNull(Player.Host.FindObject("StoryDLC/CloseAppMsg"));
+            host.Run("tap Customization/TriggerNarrativeCustomizationCall");
+            host.Run("wait 2");
+            Assert.Equal("Before we paint it... what is your name?", TextOf("SayDialog/StoryText"));
         }
 
         [Fact]
