@@ -180,12 +180,13 @@ namespace Game.Tests
             Assert.Equal("\u0089PNG", System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(Path.Combine(folder, "ShopPopup.png")), 0, 4));
             Assert.False(PopupBase.screenshotMode);
 
+            host.Run("type Language Portuguese");
             host.Run("type MissionScreenshots/Chapter 0");
             host.Run("type MissionScreenshots/Day 1");
             host.Run("tap MissionTabletShots");
             Assert.True(PopupBase.screenshotMode);
             host.Run("wait 2");
-            Assert.True(File.Exists(Path.Combine(folder, "MissionTabletPopup_3.png")));
+            Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "Screenshots", "Portuguese", "MissionTabletPopup_3.png")));
             Assert.False(PopupBase.screenshotMode);
         }
     }
