@@ -212,6 +212,10 @@ namespace Player
             if (slider != null) parts.Add("value=" + slider.value.ToString(CultureInfo.InvariantCulture));
             var image = go.GetComponent<Image>();
             if (image != null && image.enabled && image.sprite != null) parts.Add("sprite=" + image.sprite.name);
+            var spriteRenderer = go.GetComponent<SpriteRenderer>();
+            if (spriteRenderer != null && spriteRenderer.sprite != null) parts.Add("sprite=" + spriteRenderer.sprite.name);
+            var textMesh = go.GetComponent<TMPro.TextMeshPro>();
+            if (textMesh != null) parts.Add("text=\"" + (textMesh.text ?? "") + "\"");
             var input = go.GetComponent<InputField>();
             if (input != null) parts.Add("input=\"" + input.text + "\"");
             parts.AddRange(Gestures.Describe(go));
