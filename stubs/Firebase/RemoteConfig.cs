@@ -1,4 +1,4 @@
-// Stand-in for Firebase Remote Config (a game server: plain, in process): answers from data/Server/RemoteConfig.json.
+// Stand-in for Firebase Remote Config (a game server: plain, in process): answers from data/Server/RemoteConfig.json, with the values of RemoteConfig.json in the servers' state folder ($GAME_SERVER_DIR or else $GAME_DATA_DIR) over them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,12 +36,15 @@ namespace Firebase.RemoteConfig
 
         static string ServerFile { get { return Path.Combine(Application.dataPath, "Server", "RemoteConfig.json"); } }
 
+        static string StateFile { get { return Path.Combine(UnityEngine.Networking.WebServers.StateFolder, "RemoteConfig.json"); } }
+
         public static Task FetchAsync(TimeSpan cacheExpiration)
         {
             fetched.Clear();
-            if (File.Exists(ServerFile))
+            foreach (var file in new[] { ServerFile, StateFile })
             {
-                foreach (var property in JObject.Parse(File.ReadAllText(ServerFile)).Properties())
+                if (!File.Exists(file)) continue;
+                foreach (var property in JObject.Parse(File.ReadAllText(file)).Properties())
                 {
                     fetched[property.Name] = property.Value.Type == JTokenType.String ? (string)property.Value : property.Value.ToString(Newtonsoft.Json.Formatting.None);
                 }

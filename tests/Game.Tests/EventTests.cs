@@ -37,6 +37,7 @@ namespace Game.Tests
         public EventTests()
         {
             ForgetTheEventStatics();
+            File.WriteAllText(Path.Combine(DataDir, "RemoteConfig.json"), "{\"DLCRemoteConfig\": {\"parallelEvents\": [\"EventCruise\"]}}");
         }
 
         string[] shippedDates;
