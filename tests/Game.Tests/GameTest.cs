@@ -34,16 +34,22 @@ namespace Game.Tests
 
         protected static Player.Host StartToTheMap(TextWriter output = null)
         {
-            var host = new Player.Host(output ?? new StringWriter());
             if (!PlayerPrefs.HasKey("_HasPlayedMatch3"))
             {
                 PlayerPrefs.SetInt("_HasPlayedMatch3", 2);
                 PlayerPrefs.SetString("completedNarratives", "100");
             }
+            var host = OpenTheMap(output);
+            FinishTheDialog(host);
+            return host;
+        }
+
+        protected static Player.Host OpenTheMap(TextWriter output = null)
+        {
+            var host = new Player.Host(output ?? new StringWriter());
             UnityEngine.SceneManagement.SceneManager.LoadScene(0);
             for (int i = 0; i < 60 * 30 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "MapScene"; i++) Engine.Frame();
             host.Run("wait 2");
-            FinishTheDialog(host);
             return host;
         }
 

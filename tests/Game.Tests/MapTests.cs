@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using FendaDex.Persistence;
 using Match3;
 using UnityEngine;
@@ -12,15 +11,6 @@ namespace Game.Tests
     [Collection("Engine")]
     public class MapTests : GameTest
     {
-        static Player.Host NewGame()
-        {
-            var host = new Player.Host(new StringWriter());
-            SceneManager.LoadScene(0);
-            for (int i = 0; i < 60 * 30 && SceneManager.GetActiveScene().name != "MapScene"; i++) Engine.Frame();
-            host.Run("wait 2");
-            return host;
-        }
-
         static string StateOf(string element)
         {
             return Player.Host.FindObject("Map/" + element).transform.GetChild(0).name;
@@ -57,7 +47,7 @@ namespace Game.Tests
         [Fact]
         public void ANewGameOpensTheMapWithItsElementsAndPlaysTheIntro()
         {
-            NewGame();
+            OpenTheMap();
             Assert.Equal("lighthouse_ruined(Clone)", StateOf("lighthouse"));
             Assert.Equal("pier_broken(Clone)", StateOf("pier"));
             Assert.NotNull(Player.Host.FindObject("Sea(Clone)"));
@@ -69,7 +59,7 @@ namespace Game.Tests
         [Fact]
         public void TheStoryTutorialReplaysAfterTheFirstStageIsLost()
         {
-            var host = NewGame();
+            var host = OpenTheMap();
             FinishTheDialog(host);
             host.Run("wait 8");
             Assert.Equal("Match3", SceneManager.GetActiveScene().name);
@@ -86,7 +76,7 @@ namespace Game.Tests
         public void AfterTheFirstStageIsWonTheTutorialDialogEndsAndTheHUDAndTheFirstMissionUnlock()
         {
             StageFlowTests.SeedTheMatch3Board();
-            var host = NewGame();
+            var host = OpenTheMap();
             FinishTheDialog(host);
             host.Run("wait 5");
             foreach (var command in StageFlowTests.WinStageOneOnItsSeededBoard) host.Run(command);

@@ -63,20 +63,15 @@ namespace Game.Tests
             Assert.Equal(1, PlayerStatus.GetCurrentShells());
         }
 
+        static Player.Host GiveUpStageOne()
+        {
+            return Play("tap PlayButton", "wait 2", "tap Popup/PlayButton", "wait 6", "tap OkButton", "wait 1", "key escape", "wait 2", "tap GiveUpButton", "wait 5");
+        }
+
         [Fact]
         public void GivingUpCountsAsALossTakesOneLifeOnceAndEndsOnTheMap()
         {
-            var host = Play(
-            "tap PlayButton",
-            "wait 2",
-            "tap Popup/PlayButton",
-            "wait 6",
-            "tap OkButton",
-            "wait 1",
-            "key escape",
-            "wait 2",
-            "tap GiveUpButton",
-            "wait 5");
+            var host = GiveUpStageOne();
             Assert.NotNull(Player.Host.FindObject("GameOverPopup(Clone)"));
             Assert.Equal(1, PlayerStatus.GetNumberOfTimesOnActualLevel());
             host.Run("tap Popup/CloseButton");
@@ -93,17 +88,7 @@ namespace Game.Tests
         public void TheFourthLossOnAStageSuggestsABoosterInsteadOfTheGameOverPopup()
         {
             UnityEngine.PlayerPrefs.SetInt(PlayerStatus.NUMBER_OF_TIMES_ON_LEVEL_KEY, 3);
-            Play(
-            "tap PlayButton",
-            "wait 2",
-            "tap Popup/PlayButton",
-            "wait 6",
-            "tap OkButton",
-            "wait 1",
-            "key escape",
-            "wait 2",
-            "tap GiveUpButton",
-            "wait 5");
+            GiveUpStageOne();
             Assert.Equal(4, PlayerStatus.GetNumberOfTimesOnActualLevel());
             Assert.NotNull(Player.Host.FindObject("SuggestionBoosterPopup(Clone)"));
             Assert.Null(Player.Host.FindObject("GameOverPopup(Clone)"));
