@@ -11,6 +11,7 @@ namespace Game.Tests
         [Fact]
         public void PreGameBoostersBoughtInThePreGamePopupAreAppliedOnTheBoardAndTakenFromTheStock()
         {
+            UnlockTheBoosters();
             var host = StartToTheMap();
             PlayerStatus.SetCurrentSC(500, "test");
             host.Run("tap PlayButton");
@@ -51,6 +52,7 @@ namespace Game.Tests
         public void AtABoostersUnlockStageThePreGameTutorialShowsOnceWithOnlyThatBoosterUsable()
         {
             UnityEngine.PlayerPrefs.SetInt("stageIndex", 10);
+            UnlockTheBoosters();
             var host = StartToTheMap();
             host.Run("tap PlayButton");
             host.Run("wait 2");
@@ -76,6 +78,7 @@ namespace Game.Tests
 
         static Player.Host OpenStage(int coins)
         {
+            UnlockTheBoosters();
             var host = new Player.Host(new StringWriter());
             SceneManager.LoadScene("Match3");
             host.Run("wait 1");

@@ -53,6 +53,12 @@ namespace Game.Tests
             return host;
         }
 
+        protected static void UnlockTheBoosters()
+        {
+            foreach (var booster in Enum.GetNames(typeof(Match3.BoosterInfo.InGameBoosters))) PlayerPrefs.SetInt(Match3.PlayerStatus.IN_GAME_BOOSTER_LOCKED_PREFIX_KEY + booster, 1);
+            foreach (var booster in Enum.GetNames(typeof(Match3.BoosterInfo.PreGameBoosters))) PlayerPrefs.SetInt(Match3.PlayerStatus.PRE_GAME_BOOSTER_LOCKED_PREFIX_KEY + booster, 1);
+        }
+
         protected static void FinishTheDialog(Player.Host host)
         {
             for (int i = 0; i < 20 && Player.Host.FindObject("SayDialog/ContinueButton") != null; i++)

@@ -102,6 +102,7 @@ namespace Game.Tests
         [Fact]
         public void TheBundleOfferShowsFromItsButtonAndAnUnpaidPurchaseFails()
         {
+            UnlockTheBoosters();
             var host = StartToTheMap();
             host.Run("wait 2");
             Assert.True(BundleButtonShown());
@@ -218,6 +219,7 @@ namespace Game.Tests
         public void EveryFourthTryOnAStageEndsWithTheBoosterSuggestion()
         {
             PlayerPrefs.SetInt(PlayerStatus.NUMBER_OF_TIMES_ON_LEVEL_KEY, 2);
+            UnlockTheBoosters();
             var host = StartToTheMap();
             GiveUp(host);
             Assert.NotNull(Player.Host.FindObject("GameOverPopup(Clone)"));

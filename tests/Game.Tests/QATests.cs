@@ -15,6 +15,7 @@ namespace Game.Tests
         static Player.Host StartADebugToolsBuildToTheMap()
         {
             TPBuildInfo.GetBuildInfo().debugTools = true;
+            UnlockTheBoosters();
             return StartToTheMap();
         }
 

@@ -88,6 +88,7 @@ namespace Game.Tests
         public void TheFourthLossOnAStageSuggestsABoosterInsteadOfTheGameOverPopup()
         {
             UnityEngine.PlayerPrefs.SetInt(PlayerStatus.NUMBER_OF_TIMES_ON_LEVEL_KEY, 3);
+            UnlockTheBoosters();
             GiveUpStageOne();
             Assert.Equal(4, PlayerStatus.GetNumberOfTimesOnActualLevel());
             Assert.NotNull(Player.Host.FindObject("SuggestionBoosterPopup(Clone)"));

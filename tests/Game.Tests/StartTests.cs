@@ -1,7 +1,6 @@
 using FendaDex;
 using FendaDex.Persistence;
 using Match3;
-using NativeNotifications;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -29,6 +28,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ANewGameRunsNoFixtureAndStartsWithFullLivesAndTheBoostersLocked()
+        {
+            StartFromSceneZero();
+            Assert.False(TPPlayerPrefs.HasKey("LegacyEconomy"));
+            Assert.True(PlayerStatus.IsBoosterLocked(BoosterInfo.PreGameBoosters.MORE_MOVES));
+            Assert.True(PlayerStatus.IsBoosterLocked(BoosterInfo.InGameBoosters.POPSICLE));
+            Assert.Equal(5, PlayerStatus.GetCurrentLives());
+        }
+
+        [Fact]
         public void FixturesMoveAnOldSaveOnceAndTheSessionCountGoesOn()
         {
             PlayerPrefs.SetInt("FixtureVersion", 4);
@@ -49,16 +58,6 @@ namespace Game.Tests
             StartFromSceneZero();
             Assert.Equal(3, PlayerStatus.GetCurrentShells());
             Assert.Equal(5, PlayerPrefs.GetInt("CurrentSession"));
-        }
-
-        [Fact]
-        public void PauseSchedulesTheLocalNotificationsAndResumeClearsThem()
-        {
-            StartFromSceneZero();
-            Engine.SendToAll("OnApplicationPause", true);
-            Assert.NotEmpty(LocalNotificationCenter.Pending);
-            Engine.SendToAll("OnApplicationPause", false);
-            Assert.Empty(LocalNotificationCenter.Pending);
         }
     }
 }

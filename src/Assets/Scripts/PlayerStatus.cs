@@ -132,6 +132,12 @@ namespace Match3
 
         #endregion
 
+        public static void SetInitialCredits()
+        {
+            SetCurrentLives(START_LIVES, INITIAL_CREDITS_SOURCE_KEY);
+            SetCurrentShells(START_SHELLS, INITIAL_CREDITS_SOURCE_KEY);
+        }
+
         public static void ResetGame(string source)
         {
             PlayerStatus.SetCurrentLives(5, source);

@@ -47,12 +47,21 @@ namespace Valroren
     private void Start()
     {
       MoveFixtureVersionToTPPlayerPrefs();
+      bool newInstall = !TPPlayerPrefs.Instance.HasKey("GameFixVersion");
 
       TPArguments args = new TPArguments();
       args.GameFixturesProvider = GetFixturesProvider();
+      if (newInstall)
+      {
+        TPPlayerPrefs.Instance.Set("GameFixVersion", args.GameFixturesProvider.TargetVersion);
+      }
       args.GameSaveManager = new ValrorenGameSaveContentProvider();
       args.PlayerAudioConfigProvider = new ValrorenPlayerAudioConfigProvider();
       TPApp.Initialize(args, SplashLoadingScreen);
+      if (newInstall)
+      {
+        Match3.PlayerStatus.SetInitialCredits();
+      }
     }
     #endregion
   }
