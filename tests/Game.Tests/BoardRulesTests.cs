@@ -173,6 +173,9 @@ namespace Game.Tests
             Assert.Equal(1, escaped);
             Assert.Equal(0, outOfMoves);
             Assert.True(controller.gameOver);
+            host.Run("wait 8");
+            Assert.Null(Player.Host.FindObject("BubbleGameOverBanner(Clone)"));
+            Assert.NotNull(Player.Host.FindObject("GameOverPopup(Clone)"));
         }
     }
 }

@@ -150,7 +150,12 @@ namespace Game.Tests
         {
             StageFlowTests.SeedTheMatch3Board();
             var host = ToTheEventMap();
+            var log = new StringWriter();
+            var error = Console.Error;
+            Console.SetError(log);
             Run(host, WinEventStageOneOnItsSeededBoard);
+            Console.SetError(error);
+            Assert.DoesNotContain("Exception:", log.ToString());
             Assert.Equal("EventMapScene", SceneManager.GetActiveScene().name);
             Assert.Equal("StageDone", Sprite("EventMap(Clone)/Stage1"));
             Assert.Equal("StageActive", Sprite("EventMap(Clone)/Stage2"));

@@ -85,6 +85,14 @@ namespace Game.Tests
         }
     
         [Fact]
+        public void AfterRetryTheBackKeyOpensTheGiveUpPopupAsOnAFirstTry()
+        {
+            var host = GiveUpStageOne();
+            foreach (var command in new[] { "tap RetryButton", "wait 8", "tap OkButton", "wait 1", "key escape", "wait 2" }) host.Run(command);
+            Assert.NotNull(Player.Host.FindObject("GiveUpPopup(Clone)"));
+        }
+
+        [Fact]
         public void TheFourthLossOnAStageSuggestsABoosterInsteadOfTheGameOverPopup()
         {
             UnityEngine.PlayerPrefs.SetInt(PlayerStatus.NUMBER_OF_TIMES_ON_LEVEL_KEY, 3);
@@ -124,6 +132,7 @@ namespace Game.Tests
             host.Run("tap BuyButton");
             host.Run("wait 3");
             Assert.Equal(5, Match3Controller.instance.MoveCounter);
+            Assert.Equal("5", Player.Host.FindObject("Moves").GetComponent<UnityEngine.UI.Text>().text);
             Assert.Equal(110, PlayerStatus.GetCurrentSC());
             Assert.False(Match3Controller.instance.gameOver);
         }

@@ -223,6 +223,7 @@ namespace Match3
                 gameOverPopup.OnBackKey -= LoadMapScene;
                 gameOverPopup.OnRefuse -= LoadMapScene;
                 LoadScreen("Match3");
+                gameOverPopup.Hide();
             };
             gameOverPopup.OnBackKey += LoadMapScene;
             gameOverPopup.OnHide += HideConcierge;

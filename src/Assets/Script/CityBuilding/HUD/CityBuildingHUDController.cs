@@ -143,11 +143,6 @@ namespace CityBuilding
 
         private void OnDestroy()
         {
-            if (instance == this)
-            {
-                instance = null;
-            }
-
             if (_bundleManager != null)
             {
                 _bundleManager.OnBundleStart -= SetupBundleButton;
