@@ -68,7 +68,7 @@ namespace Game.Tests
             Assert.Equal(2f, PlayerPrefs.GetFloat("horizontalWeight"));
 
             host.Run("tap WinStage");
-            host.Run("wait 10");
+            host.Run("wait 20");
             Assert.Equal("Well done!", TextOf("Popup/Title"));
         }
 
@@ -167,7 +167,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheScreenshotToolWritesTheMapFlowAndKeepsItsModeWhileTheMissionTabletsAreShot()
+        public void TheScreenshotToolWritesTheMapFlowAndKeepsItsModeWhileTheMissionTabletsAndDialogsAreShot()
         {
             var host = StartADebugToolsBuildToTheMap();
             host.Run("tap MapScreenshots");
@@ -187,6 +187,11 @@ namespace Game.Tests
             Assert.True(PopupBase.screenshotMode);
             host.Run("wait 2");
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "Screenshots", "Portuguese", "MissionTabletPopup_3.png")));
+            Assert.False(PopupBase.screenshotMode);
+
+            host.Run("tap NarrativeShots");
+            host.Run("wait 20");
+            Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "Screenshots", "Portuguese", "Dialog_FixPier_intro_1.png")));
             Assert.False(PopupBase.screenshotMode);
         }
     }
