@@ -171,8 +171,9 @@ namespace Valroren.CityBuilding.QA
             SetDialogDropdownVisibility(true);
         }
 
-        void Start()
+        System.Collections.IEnumerator Start()
         {
+            yield return new WaitUntil(() => MissionManager.Instance != null);
             storyConfig = MissionManager.Instance.StoryConfig;
 
             // Populate the chapters dropdown
