@@ -21,17 +21,19 @@ namespace Game.Tests
             "wait 1",
             "flick Board/Red(Clone)[11] 100 0",
             "wait 5",
-            "flick Board/Blue(Clone)[13] 100 0",
+            "flick Board/Blue(Clone)[1] 100 0",
+            "wait 5",
+            "flick Board/Red(Clone)[5] 100 0",
             "wait 5",
             "flick Board/Yellow(Clone)[6] 0 -100",
             "wait 5",
-            "flick Board/Green(Clone)[9] 0 -100",
+            "flick Board/Blue(Clone)[11] 100 0",
             "wait 5",
-            "flick Board/Blue(Clone)[1] 0 -100",
-            "wait 10",
-            "flick Board/Green(Clone)[5] 0 -100",
+            "flick Board/Blue(Clone)[10] 100 0",
             "wait 5",
-            "flick Board/Blue(Clone)[12] 0 -100",
+            "flick Board/Red(Clone)[10] 100 0",
+            "wait 5",
+            "flick Board/Red(Clone)[4] 100 0",
             "wait 5",
             "wait 60",
             "tap TapButton",
@@ -59,7 +61,7 @@ namespace Game.Tests
             Assert.NotNull(Player.Host.FindObject("QuitGamePopup(Clone)"));
             Assert.Equal("2", Player.Host.FindObject("Stage").GetComponent<UnityEngine.UI.Text>().text);
             Assert.Equal(5, PlayerStatus.GetCurrentLives());
-            Assert.Equal(22, PlayerStatus.GetCurrentSC());
+            Assert.Equal(20, PlayerStatus.GetCurrentSC());
             Assert.Equal(1, PlayerStatus.GetCurrentShells());
         }
 
