@@ -170,7 +170,7 @@ namespace Game.Tests
 
             Assert.True(TPApp.Login.IsLoggedIntoSocial());
             Assert.Equal(gameUid, FirebaseAuth.DefaultInstance.CurrentUser.UserId);
-            Assert.Equal(250, PlayerStatus.GetCurrentSC());
+            Assert.Equal("250", Player.Host.FindObject("TopBar(Clone)/ShopButton/Count").GetComponent<UnityEngine.UI.Text>().text);
             Assert.Contains("\"playerSC\": 250", File.ReadAllText(Path.Combine(DataDir + "b", "TPObjectSerializer.json")));
             Assert.Null(Player.Host.FindObject("DefaultCloudSaveConflictView(Clone)"));
         }

@@ -124,6 +124,7 @@ namespace Valroren.Social
             TPApp.Login.Login
                 (delegate (bool result, string message, Providers provider)
                 {
+                    PlayerStatus.NotifySCChanges();
                     _logInEvent.Invoke(new FacebookLogInOutResult(result, message, provider));
                 }, Providers.Facebook);
         }
