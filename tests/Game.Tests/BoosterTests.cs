@@ -15,6 +15,7 @@ namespace Game.Tests
             PlayerStatus.SetCurrentSC(500, "test");
             host.Run("tap PlayButton");
             host.Run("wait 2");
+            Assert.Equal("green fruits", Player.Host.FindObject("Goals/PreGameGoal(Clone)/Piece").GetComponent<UnityEngine.UI.Text>().text);
             host.Run("tap Popup/Boosters/MoreMoves");
             host.Run("wait 2");
             host.Run("tap BuyButton");
