@@ -89,7 +89,7 @@ namespace FendaDex.Ads.Networks.Mediation
 
 		private static List<string> GenerateBackfillList(IDictionary<string, ProbabilityConfig> probabilityConfigs)
 		{
-			var backfills = probabilityConfigs.Where(backfillWeight => backfillWeight.Value.Backfill >= 0)
+			var backfills = probabilityConfigs.Where(backfillWeight => backfillWeight.Value.Backfill > 0)
 				.OrderBy(backfillWeight => backfillWeight.Value.Backfill)
 				.Select(pair => pair.Key)
 				.ToList();
