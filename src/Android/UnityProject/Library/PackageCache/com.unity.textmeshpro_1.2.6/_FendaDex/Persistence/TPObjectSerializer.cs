@@ -56,6 +56,10 @@ namespace FendaDex.Persistence
             key.ThrowIfNullOrEmpty("key");
 
             JObject root = ReadRoot();
+            if (root == null)
+            {
+                return;
+            }
             root[key] = ToToken(obj);
             WriteRoot(root);
         }
@@ -66,7 +70,7 @@ namespace FendaDex.Persistence
 
             JToken token;
             JObject root = ReadRoot();
-            if (root.TryGetValue(key, out token) && token.Type != JTokenType.Null)
+            if (root != null && root.TryGetValue(key, out token) && token.Type != JTokenType.Null)
             {
                 try
                 {
@@ -143,10 +147,15 @@ namespace FendaDex.Persistence
                     return root ?? new JObject();
                 }
             }
-            catch (Exception exception)
+            catch (JsonException exception)
             {
                 FenleLix.LogError(string.Format(READ_ERROR, path, exception.Message));
                 return new JObject();
+            }
+            catch (Exception exception)
+            {
+                FenleLix.LogError(string.Format(READ_ERROR, path, exception.Message));
+                return null;
             }
         }
 
