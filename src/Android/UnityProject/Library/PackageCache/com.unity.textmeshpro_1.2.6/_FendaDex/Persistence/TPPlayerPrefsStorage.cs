@@ -14,6 +14,7 @@ namespace FendaDex.Persistence
         private JObject values;
         private DateTime loadedWriteTime;
         private long loadedLength;
+        private bool readFailed;
 
         public TPPlayerPrefsStorage(string filePath)
         {
@@ -115,6 +116,7 @@ namespace FendaDex.Persistence
         private void Load()
         {
             values = new JObject();
+            readFailed = false;
             FileInfo info = new FileInfo(filePath);
             if (!info.Exists)
             {
@@ -130,15 +132,25 @@ namespace FendaDex.Persistence
                     values = JToken.ReadFrom(reader) as JObject ?? new JObject();
                 }
             }
+            catch (JsonException exception)
+            {
+                FenleLix.LogError(string.Format(READ_ERROR, filePath, exception.Message));
+            }
             catch (Exception exception)
             {
                 FenleLix.LogError(string.Format(READ_ERROR, filePath, exception.Message));
+                readFailed = true;
+                return;
             }
             RememberFileState();
         }
 
         private void Save()
         {
+            if (readFailed)
+            {
+                return;
+            }
             string directory = Path.GetDirectoryName(filePath);
             if (!string.IsNullOrEmpty(directory))
             {
