@@ -74,6 +74,7 @@ namespace FendaDex.SaveArchive
         {
             string gameInformation = saveFile.Header.GameInformationText;
             SaveFileInfo info = new SaveFileInfo(gameInformation, fileName);
+            saveFilePathsByFileInfo.Remove(info);
             saveFilePathsByFileInfo.Add(info);
             return info;
         }
@@ -89,8 +90,15 @@ namespace FendaDex.SaveArchive
             string[] saveFileNames = Directory.GetFiles(saveFilesPath, SAVE_FILE_NAME_PATTERN);
             for (int i = 0; i < saveFileNames.Length; i++)
             {
-                SaveFile file = DecodeFileFromDisk(saveFileNames[i]);
-                RegisterSaveFile(file, saveFileNames[i]);
+                try
+                {
+                    SaveFile file = DecodeFileFromDisk(saveFileNames[i]);
+                    RegisterSaveFile(file, saveFileNames[i]);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
             }
         }
 
