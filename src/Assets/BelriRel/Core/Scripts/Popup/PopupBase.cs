@@ -55,6 +55,8 @@ namespace FendaDex
 		Vector3 _modalInitPos;
 
 		protected CanvasGroup _popupCanvasGroup;
+		Action _showCallback;
+		Action _hideCallback;
 
 		public Action OnBackKey;
 
@@ -68,12 +70,16 @@ namespace FendaDex
 		// Override parent's method -> show popup only
 		override public void Show(Action callback = null)
 		{
+			if (!IsShowing)
+				_showCallback = callback;
 			Show(0);
 		}
 
 		// Hide the object
 		override public void Hide(Action callback = null)
 		{
+			if (IsShowing)
+				_hideCallback = callback;
 			Hide(0f, true);
 		}
 
@@ -154,7 +160,7 @@ namespace FendaDex
 				Graphic modalGraphic = modal.GetComponent<Graphic>();
 				if (modalGraphic == null)
 				{
-					modalGraphic = modal.AddComponent<Graphic>();
+					modalGraphic = modal.AddComponent<Image>();
 				}
 
 				// Check if the modal also needs to block TouchScreen
@@ -352,6 +358,11 @@ namespace FendaDex
 				// If there was a callback, call it
 				if (OnShow != null)
 					OnShow.Invoke();
+
+				Action showCallback = _showCallback;
+				_showCallback = null;
+				if (showCallback != null)
+					showCallback.Invoke();
 			});
 
 			// On rewind:
@@ -366,6 +377,11 @@ namespace FendaDex
 
 				if (OnHide != null)
 					OnHide.Invoke();
+
+				Action hideCallback = _hideCallback;
+				_hideCallback = null;
+				if (hideCallback != null)
+					hideCallback.Invoke();
 			});
 		}
 
