@@ -38,7 +38,7 @@ namespace FendaDex.CloudSave
 
             resolved = false;
 
-            if (promise != null)
+            if (promise != null && promise.CurState == PromiseState.Pending)
             {
                 promise.Reject("Requested another solution. Previous promise is being rejected.");
             }
