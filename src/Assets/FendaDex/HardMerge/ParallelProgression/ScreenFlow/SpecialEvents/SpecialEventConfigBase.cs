@@ -43,7 +43,7 @@ namespace Valroren.SpecialEvents
         private System.DateTime ParseDate( string dateString, string dataFormat )
         {
             System.DateTime auxDateTime = new System.DateTime();
-            bool success = System.DateTime.TryParseExact( dateString, dataFormat, null, DateTimeStyles.None, out auxDateTime );
+            bool success = System.DateTime.TryParseExact( dateString, dataFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out auxDateTime );
             FenleLix.Assert( success, "[SpecialEventConfigBase] Cant parse date string: "+dateString );
         
             return auxDateTime;
