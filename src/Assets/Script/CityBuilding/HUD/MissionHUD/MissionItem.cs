@@ -207,6 +207,10 @@ namespace CityBuilding
             else
             {
                 Debug.LogError("MissionItem: cant play narrative action, fungusAction is null!");
+                if (onCompleteAction != null)
+                {
+                    onCompleteAction();
+                }
             }
         }
 
