@@ -127,6 +127,12 @@ namespace CityBuilding
 					List<MissionStatus> toPlayList = new List<MissionStatus>(MissionManager.Instance.ActiveMissions);
 					foreach(MissionStatus status in toPlayList)
 					{
+						if(currentChapter == _selectedChapter && currentDay == _selectedDay && status.id == _selectedMission)
+						{
+							stopExecuting = true;
+							break;
+						}
+
 						foreach(MissionStep step in status.missionConfig.steps)
 						{
 							ApplyMapState(step.fungusAction);
