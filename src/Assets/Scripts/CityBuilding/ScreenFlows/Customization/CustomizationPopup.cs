@@ -223,10 +223,6 @@ namespace Valroren.CityBuilding.ScreenFlow
 
         private void CancelButtonAction()
         {
-            if (OnCancel != null)
-            {
-                OnCancel();
-            }
             HideTutorial();
             Hide();
         }
