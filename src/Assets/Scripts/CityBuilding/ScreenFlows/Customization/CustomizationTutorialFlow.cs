@@ -149,9 +149,13 @@ namespace Valroren.CityBuilding.ScreenFlow
         private bool CanShowMapTutorialByMissionTrigger()
         {
             CustomizationRemoteConfig customizationRemoteConfig = GenericRemoteConfig<CustomizationRemoteConfig>.GetConfig();
+            if (customizationRemoteConfig == null)
+            {
+                return false;
+            }
 
-            bool canShowMapTutorial = bool.Parse(customizationRemoteConfig.IsMapTutorialActive);
-            if (!canShowMapTutorial)
+            bool canShowMapTutorial;
+            if (!bool.TryParse(customizationRemoteConfig.IsMapTutorialActive, out canShowMapTutorial) || !canShowMapTutorial)
             {
                 return false;
             }
