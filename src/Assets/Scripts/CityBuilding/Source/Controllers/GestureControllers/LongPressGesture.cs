@@ -96,6 +96,11 @@ namespace Valroren.CityBuilding
 
         private void OnDestroy()
         {
+            if (touchManager != null)
+            {
+                touchManager.TouchesMoved -= ValidateLongPress;
+            }
+
             CancelGesture();
         }
 
