@@ -20,7 +20,7 @@ namespace Valroren.CityBuilding
             {
                 currentStateToInstantiate = FullConfig.States.Find( (StaticMapElementState state) => { return state.StateId.Equals(CurrentState);} );
 
-                if(((StaticMapElementState)currentStateToInstantiate).StateObj == null)
+                if(currentStateToInstantiate != null && ((StaticMapElementState)currentStateToInstantiate).StateObj == null)
                 {
                     return;
                 }
@@ -36,7 +36,7 @@ namespace Valroren.CityBuilding
             }
 
             int childCount = transform.GetChildCount();
-            for (int i = 0; i < childCount; ++i)
+            for (int i = childCount - 1; i >= 0; --i)
             {
                 Transform childTransform = transform.GetChild(i);
                 DestroyImmediate(childTransform.gameObject);
