@@ -94,6 +94,7 @@ namespace Match3 {
 		public void Destroy(GridPosition position, ref List<DestroyedPiece> destroyedPieces, ref List<int> discoveredTreasures, int layer = 1) {
 			
 			_piecesToDestroy.Clear();
+			_piecesToInstantiate.Clear();
 			_discoveredTreasures.Clear();
 			
 			DestroyedPiece currentPiece = GetPieceToDestroy(position.x, position.y, layer);
