@@ -268,7 +268,9 @@ namespace Match3
             var pos = GetPiecePosition(x, y, layer);
 
             var obj = TPApp.InstanceManager.Instantiate(piecePrefab, pos, Quaternion.identity, null);
-            var pieceComponent = obj.GetComponent<VisualPieceBehaviour>() ?? obj.AddComponent<VisualPieceBehaviour>();
+            var pieceComponent = obj.GetComponent<VisualPieceBehaviour>();
+            if (pieceComponent == null)
+                pieceComponent = obj.AddComponent<VisualPieceBehaviour>();
             pieceComponent.Init(x, y, pieceId, layer);
             if (swappable)
                 pieceComponent.OnPieceMoved += PieceMovedHandler;
