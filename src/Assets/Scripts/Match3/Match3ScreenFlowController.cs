@@ -481,8 +481,11 @@ namespace Match3
             if (_conciergeAnimation != null)
             {
                 _conciergeAnimation.Hide();
-                _conciergeAnimation.OnFinishedHide += () =>
+                SimpleInOutAnimation conciergeAnimation = _conciergeAnimation;
+                SimpleInOutAnimation.HideEvent onFinishedHide = null;
+                onFinishedHide = () =>
                 {
+                    conciergeAnimation.OnFinishedHide -= onFinishedHide;
                     if (onFinishHideAction == null)
                     {
                         TPApp.InstanceManager.Destroy(_conciergeAnimation.gameObject);
@@ -496,6 +499,7 @@ namespace Match3
                         onFinishHideAction();
                     }
                 };
+                _conciergeAnimation.OnFinishedHide += onFinishedHide;
             }
         }
 
