@@ -142,6 +142,11 @@ namespace CityBuilding
                 facebookManager.AddLogInListener(AskForLives);
                 facebookManager.Login();
             }
+            else
+            {
+                TPTouchLocker.UnlockScreen();
+                TPBackKeyManager.EnableHandleBackKey();
+            }
         }
 
         public void TryRefillLives()
