@@ -175,7 +175,9 @@ namespace CityBuilding.Narrative
             }
             if (instance.OnFinishedDialog != null)
             {
-                instance.OnFinishedDialog.Invoke();
+                Action callback = instance.OnFinishedDialog;
+                instance.OnFinishedDialog = null;
+                callback.Invoke();
             }
             instance.WillPlay = false;
 
