@@ -302,6 +302,8 @@ namespace Match3.StageEditor
 
         public void SetLayerFocus(int layer)
         {
+            if (layer == -1)
+                _isAlpha = false;
             for (int i = 0; i < objects.Count; i++)
             {
                 //Skip the focused layer
