@@ -93,7 +93,7 @@ namespace FendaDex
                 return path;
             }
 
-            string fullPath = Path.GetFullPath(path);
+            string fullPath = Path.GetFullPath(path.EnsureAbsolute(root));
             string fullRoot = NormalizeDirectory(root);
             return fullPath.Substring(fullRoot.Length);
         }
