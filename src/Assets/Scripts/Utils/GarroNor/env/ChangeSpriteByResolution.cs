@@ -29,7 +29,7 @@ namespace FendaDex {
         private float lastAspectRatio;
 
         private bool CloseEnough(float a, float b) {
-            if (a - b < this.epsilon) {
+            if (Mathf.Abs(a - b) < this.epsilon) {
                 return true;
             }
 
