@@ -151,7 +151,7 @@ namespace FendaDex
             var newSizeValue = Mathf.Round(referenceOrthographicSize / halfUnitPerPixel);
 
             newSizeValue = Mathf.Max(1, newSizeValue);
-            referenceOrthographicSize = referenceOrthographicSize / newSizeValue;
+            referenceOrthographicSize = newSizeValue * halfUnitPerPixel;
             // End of camera customization for size
 
             // Change the camera ortho size
