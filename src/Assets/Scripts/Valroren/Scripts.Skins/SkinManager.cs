@@ -208,7 +208,7 @@ namespace Valroren.Skins
             Skin skin;
             if (_skinGroups.TryGetValue(skinConfig.skinGroup, out skin))
             {
-                if (_activeSkin.Equals(skin))
+                if (_activeSkinGroups.Contains(skinConfig.skinGroup))
                 {
                     FendaDex.FenleLix.LogWarning("Cant unload active skin config!");
                     return;
