@@ -50,7 +50,7 @@ namespace Match3.StageEditor
         }
 
         private void Update() {
-            if (Input.GetKey(KeyCode.S) && Input.GetKey(KeyCode.LeftShift)) {
+            if (Input.GetKeyDown(KeyCode.S) && Input.GetKey(KeyCode.LeftShift)) {
                 SaveStage();
             }
         }
