@@ -40,7 +40,7 @@ namespace FendaDex.Ads.Config.Json
 
 			Dictionary<string, ProbabilityConfig> adNetworkWeights = new Dictionary<string, ProbabilityConfig>();
 
-			foreach (NetworkConfig cfg in configs)
+			foreach (NetworkConfig cfg in configs ?? Enumerable.Empty<NetworkConfig>())
 			{
 				ProbabilityConfig probabilityConfig = new ProbabilityConfig(cfg.IncentivizedInterstitialWeight,
 					cfg.IncentivizedInterstitialBackfillPriority);
