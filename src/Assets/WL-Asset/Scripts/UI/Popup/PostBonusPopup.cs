@@ -10,6 +10,7 @@ using FendaDex.Ads;
 using UnityEngine.Events;
 using Valroren.Ads;
 using Valroren.RemoteConfig;
+using System.Globalization;
 
 namespace Match3 {
     public class PostBonusPopup : PopupBase {
@@ -170,11 +171,11 @@ namespace Match3 {
 
             if (stageConfig.IsHardLevel()  && StringUtils.ToBool(remoteConfig.EnableHardLevelIncreaseReward) && remoteConfig.HardLevelRewardBonusPercentage != null)
             {
-                percentage = float.Parse(remoteConfig.HardLevelRewardBonusPercentage);                
+                percentage = float.Parse(remoteConfig.HardLevelRewardBonusPercentage, CultureInfo.InvariantCulture);
             }
             else if(remoteConfig.RewardBonusPercentage != null)
             {
-                percentage = float.Parse(remoteConfig.RewardBonusPercentage);                
+                percentage = float.Parse(remoteConfig.RewardBonusPercentage, CultureInfo.InvariantCulture);
             }
 
             increasedAmount = Mathf.RoundToInt(initialBonus * percentage);
