@@ -50,7 +50,7 @@ namespace Match3
             _p1 = p1;
             _p2 = p2;
             _pieceConfig = Match3Controller.instance.pieceConfig;
-            AnimationCallback += callback;
+            AnimationCallback = callback;
         }
 
         private Tween ScaleAnimation(Piece p, Vector2 direction, float movedScale = 1.0f)
