@@ -74,7 +74,7 @@ namespace Valroren.CityBuilding
                     () =>
                     {
                         var item = handle.asset;
-                        loadedAssets.Add(path, item);
+                        loadedAssets[path] = item;
                     });
 
                 return handle;
