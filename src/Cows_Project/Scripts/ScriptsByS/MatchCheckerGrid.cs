@@ -47,7 +47,7 @@ namespace Match3
             {
                 FenleLix.LogError("MatchCheckerGrid: grid is null!");
             }
-            _grid = grid;
+            _grid = new MultiIntArray(grid);
             _sizeX = grid.Width;
             _sizeY = grid.Height;
         }
