@@ -25,11 +25,8 @@ namespace Match3
 
         public override int GetHashCode()
         {
-            int code = 0;
-            for (int i = 0; i < positions.Count; i++)
-            {
-                code += positions[i].GetHashCode();
-            }
+            int code = pieceToSwap.GetHashCode();
+            code = code * 31 + direction.GetHashCode();
 
             return code;
         }
