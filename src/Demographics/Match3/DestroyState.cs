@@ -170,7 +170,7 @@ namespace Match3
                 visualPiece.pieceFx.SetAnimationTrigger(DESTROY_TRIGGER);
             }
 
-            if (destroyed.collapseX != -1 && destroyed.collapseY != -1)
+            if (destroyed.collapseX != -1 && destroyed.collapseY != -1 && destroyed.layer == 1)
             {
                 CollapseAnimation(destroyed);
                 return;
