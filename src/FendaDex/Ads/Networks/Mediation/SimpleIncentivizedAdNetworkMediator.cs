@@ -71,8 +71,7 @@ namespace FendaDex.Ads.Networks.Mediation
             }
 
             return !showingAd && (
-                HasAvailableAdForSpecificContext(contextKey) ||
-                HasAvailableAdForSpecificContext(AdContextKey.DefaultContext)
+                HasAvailableAdForSpecificContext(GetConsideredContextKey(contextKey))
             );
         }
 
@@ -285,7 +284,7 @@ namespace FendaDex.Ads.Networks.Mediation
         private void OnNetworkAdAvailabilityChanged(string networkId, AdAvailabilityChangedEventArgs args)
         {
             SetNetworkAdAvailability(args.ContextKey, networkId, args.Available);
-            OnAdAvailabilityChanged(args.ContextKey, args.Available);
+            OnAdAvailabilityChanged(args.ContextKey, HasAvailableAdForSpecificContext(args.ContextKey));
         }
 
         private void SetNetworkAdAvailability(AdContextKey contextKey, string networkId, bool available)
@@ -296,7 +295,15 @@ namespace FendaDex.Ads.Networks.Mediation
             }
             else
             {
-                networksWithAvailableAds.Remove(contextKey);
+                var otherNetwork = networksById.Values.FirstOrDefault(n => n.NetworkId != networkId && n.HasAvailableAd(contextKey));
+                if (otherNetwork != null)
+                {
+                    networksWithAvailableAds[contextKey] = otherNetwork;
+                }
+                else
+                {
+                    networksWithAvailableAds.Remove(contextKey);
+                }
             }
         }
 
