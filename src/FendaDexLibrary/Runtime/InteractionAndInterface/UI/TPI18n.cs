@@ -14,7 +14,7 @@ namespace FendaDex
 
 		public static string GetText(System.String localeKey)
 		{
-			if(instance == null || !instance.strings.ContainsKey(localeKey)) return localeKey;
+			if(instance == null || instance.strings == null || !instance.strings.ContainsKey(localeKey)) return localeKey;
 			return instance.strings[localeKey];
 		}
 
@@ -34,6 +34,7 @@ namespace FendaDex
 			string textJSON = ReadTextFromStreamingAssets("Strings/" + locale+ "/", "Strings.json");
 			JSONClass root = JSON.Parse(textJSON) as JSONClass;
 			strings = new Dictionary<string,string>();
+			if(root == null) return;
 			foreach(string key in root.GetKeys()){
 				strings[key] = root[key];
 			}
