@@ -131,8 +131,6 @@ namespace FendaDex
             //To get the current gameUser id, we'll need to get the
             //gameUserId through the facebookUserId 
             //just keep alive the GameUserID across the sections in the game
-            GetCurrentGameUserIdTPServer(facebookUserId);
-
             //Facebook Authentication
 
             //Headers
@@ -148,7 +146,7 @@ namespace FendaDex
             string pathLoginFacebook = string.Format("{0}{1}", "/auth/v3/users", "/actions/facebook/login");
 
             byte[] bytesContent = Encoding.UTF8.GetBytes(jsonBody.ToString());
-            WebUtils.PostRequestTPServer(pathLoginFacebook, bytesContent, headers, (response) =>
+            GetCurrentGameUserIdTPServer(facebookUserId, () => WebUtils.PostRequestTPServer(pathLoginFacebook, bytesContent, headers, (response) =>
             {
                 JSONNode jsonResponse = JSON.Parse(response.downloadHandler.text);
 
@@ -172,7 +170,7 @@ namespace FendaDex
                         response.responseCode, response.error);
                 }
 
-            }, useDevAuthServer, 30);
+            }, useDevAuthServer, 30));
 
             return unresolvedPromise;
         }
@@ -253,22 +251,30 @@ namespace FendaDex
         /// the current GameUser of the user with the facebook GameUser
         /// </summary>
         /// <param name="facebookUserId">Facebook user identifier.</param>
-        private void GetCurrentGameUserIdTPServer(string facebookUserId)
+        private void GetCurrentGameUserIdTPServer(string facebookUserId, Action onLookupCompleted)
         {
             //retrieve the Facebook_UserID - Game_UserID
             string request = string.Format("{0}?fb_ids={1}", "/auth/v3/users", facebookUserId);
+            gameUserIdTPServer = string.Empty;
             WebUtils.GetRequestTPServer(request, WebUtils.baseHeader, (response) =>
             {
-                if (!WebUtils.HasError(response))
+                try
                 {
-                    JSONNode responseData = JSON.Parse(response.downloadHandler.text);
-                    JSONNode fbUserData = responseData[facebookUserId];
-                    gameUserIdTPServer = fbUserData["gameId"];
-                    this.Log("Get the current game user id from TP server finished successfully.");
+                    if (!WebUtils.HasError(response))
+                    {
+                        JSONNode responseData = JSON.Parse(response.downloadHandler.text);
+                        JSONNode fbUserData = responseData[facebookUserId];
+                        gameUserIdTPServer = fbUserData["gameId"];
+                        this.Log("Get the current game user id from TP server finished successfully.");
+                    }
+                    else
+                    {
+                        this.LogError("Error in get the game user id trough facebook user id. Error {0}", response.error);
+                    }
                 }
-                else
+                finally
                 {
-                    this.LogError("Error in get the game user id trough facebook user id. Error {0}", response.error);
+                    onLookupCompleted();
                 }
             }, useDevAuthServer, 15);
         }
