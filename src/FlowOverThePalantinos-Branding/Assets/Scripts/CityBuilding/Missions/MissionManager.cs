@@ -186,9 +186,10 @@ namespace CityBuilding {
 
             // Check whether we completed the day
             if(IsDayCompleted()){
+                bool chapterCompleted = IsChapterCompleted();
                 PlayerStatus.SetCurrentDay(PlayerStatus.GetCurrentDay() + 1);
 
-                if(IsChapterCompleted()) {
+                if(chapterCompleted) {
                     UpdateChapterIfPossible();
                     if (OnCompleteChapter != null) {
                         OnCompleteChapter();
@@ -429,7 +430,7 @@ namespace CityBuilding {
 
         public bool IsNextChapterDownloaded(){
             int nextChapterCandidate = PlayerStatus.GetCurrentChapter() + 1;
-            return nextChapterCandidate == storyConfig.chapters.Count - 1;
+            return nextChapterCandidate < storyConfig.chapters.Count;
         }
         #endregion
 
