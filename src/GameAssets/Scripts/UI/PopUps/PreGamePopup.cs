@@ -152,7 +152,7 @@ public class PreGamePopup : PopupBase
 
             var ad = 
                 TPApp.Ads.Native.ShowAd(adContext, NativeAdPrefab, AdParent);
-            ad.GetComponent<RectTransform>().anchoredPosition = Vector3.zero;
+            if (ad != null) ad.GetComponent<RectTransform>().anchoredPosition = Vector3.zero;
 
             ApplyVisibleNativeAdScaleToPopup();
 
