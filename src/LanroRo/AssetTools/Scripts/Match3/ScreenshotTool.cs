@@ -55,9 +55,17 @@ namespace Match3
 
         public void TriggerFullGameFlow()
         {
-            TriggerHomeFlow();
-            TriggerMapFlow();
-            TriggerMatch3Flow();
+            PrepareScreenshotStart();
+            StartCoroutine(StartFullGameFlowScreenshot());
+        }
+
+        private IEnumerator StartFullGameFlowScreenshot()
+        {
+            yield return StartCoroutine(StartHomeFlowScreenshot());
+            PrepareScreenshotStart();
+            yield return StartCoroutine(StartMapFlowScreenshot());
+            PrepareScreenshotStart();
+            yield return StartCoroutine(StartMatch3FlowScreenshot());
         }
         
         public void TriggerHomeFlow()
