@@ -183,6 +183,7 @@ namespace Valroren.ScreenFlow
             _screenStack.Push (screenConfig.id);
 
             //once it's going to hide, remove it from stack and let it free to be destroyed
+            newPopup.OnBeginHide += () => _hidingScreenId = screenConfig.id;
             newPopup.OnBeginHide += PopPopupFromStack;
             
             //once it's totally ended the hide animation
@@ -473,8 +474,9 @@ namespace Valroren.ScreenFlow
         /// </summary>
         private void PopPopupFromStack()
         {
-            string screenId = _screenStack.Pop();
+            string screenId = _hidingScreenId;
             _shownScreens.Remove (screenId);
+            _screenStack = new Stack<string> (_screenStack.Where (stackedId => stackedId != screenId).Reverse ());
             NotifyChanges();
         }
 
@@ -553,6 +555,11 @@ namespace Valroren.ScreenFlow
         /// The screen stack.
         /// </summary>
         private Stack<string> _screenStack;
+        
+        /// <summary>
+        /// Identifier of the screen that most recently began hiding.
+        /// </summary>
+        private string _hidingScreenId;
         
         /// <summary>
         /// The screen configs.
