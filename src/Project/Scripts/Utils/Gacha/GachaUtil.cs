@@ -7,6 +7,8 @@ namespace Valroren.Utils
 {
     public class GachaUtil
     {
+        private static readonly System.Random seedSource = new System.Random();
+
         public static GachaOption DrawItem(List<GachaOption> gachaOptions)
         {
             var weightedItems = new Dictionary<GachaOption, int>();
@@ -25,7 +27,7 @@ namespace Valroren.Utils
 
             FendaDex.GarroNor.WeightedRandom random = new FendaDex.GarroNor.WeightedRandom(weightedItems);
 
-            var seed = (int) DateTime.Now.Ticks;
+            var seed = seedSource.Next();
             var result = random.GetItem(seed);
 
             if (result == null)
