@@ -205,7 +205,7 @@ namespace Valroren.Utils
             }
 
             var pathString = new StringBuilder();
-            bool pathsAreEqual = true;
+            bool pathsAreEqual = testPath.Length == calculatedPath.Count;
             int index = 0;
             foreach(var node in calculatedPath)
             {
