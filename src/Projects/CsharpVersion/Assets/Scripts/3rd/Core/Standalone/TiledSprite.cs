@@ -99,6 +99,7 @@ public class TiledSprite : ChangeableSprite
                 ChangeableSprite c = newGO.AddComponent<ChangeableSprite>();
                 newGO.transform.SetParent(transform);
                 _tilesObjects.Add(newGO);
+                _tilesSprites.Add(c);
             }
 
             RearrangeTiles();
