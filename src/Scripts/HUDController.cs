@@ -272,7 +272,8 @@ namespace Valroren.HUD
 		{
 			if (_sequence != null && _sequence.IsPlaying()) 
 			{
-				_sequence.AppendCallback(() => { callback(); });
+				TweenCallback previous = _sequence.onComplete;
+				_sequence.OnComplete(() => { if (previous != null) previous(); callback(); });
 			} 
 			else 
 			{
