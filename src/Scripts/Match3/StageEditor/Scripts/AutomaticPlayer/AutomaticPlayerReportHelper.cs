@@ -20,6 +20,8 @@ namespace Match3
             string filePath = CSV_REPORT_SAVE_DIRECTORY + Path.DirectorySeparatorChar + stageName + ".csv";
             bool fileExists = File.Exists(filePath);
             StreamWriter sw = new StreamWriter(filePath, true);
+            var previousCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
 
             if (!fileExists)
                 sw.Write("Bot Profile, Bot Intelligence, Target Moves, Tested Moves, Double Fruit On, Missing Fruit On, Moves Threshold, Tolerated Delayed Moves, Missing Fruit Minimum Probability, Use 10 More Moves, Objective 1 Goal, Objective 1 Collected, Objective 1 Distance to Goal, Objective 2 Goal, Objective 2 Collected, Objective 2 Distance to Goal, Drink Goal, Drink Collected,Won, Moves Used, Moves Left\n");
@@ -55,6 +57,7 @@ namespace Match3
             sw.Write(attemptResult.movesLeft + "\n");
 
             sw.Close();
+            System.Threading.Thread.CurrentThread.CurrentCulture = previousCulture;
         }
 
     }
