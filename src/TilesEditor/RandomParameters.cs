@@ -56,7 +56,11 @@ namespace Match3.StageEditor
                 WeightInput.text = weight.value.ToString(CultureInfo.InvariantCulture);
             }
 
-            weight.value = !string.IsNullOrEmpty(WeightInput.text) ? int.Parse(WeightInput.text) : 0;
+            float parsed;
+            if (string.IsNullOrEmpty(WeightInput.text))
+                weight.value = 0;
+            else if (float.TryParse(WeightInput.text, NumberStyles.Float, CultureInfo.InvariantCulture, out parsed))
+                weight.value = parsed;
 
             TileEditorManager.instance.UpdateRandomParameters();
         }
