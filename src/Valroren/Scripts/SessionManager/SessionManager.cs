@@ -110,11 +110,11 @@ namespace Valroren
       Init();
       if (pause)
       {
-        timeBeforeSuspension = Time.time;
+        timeBeforeSuspension = Time.realtimeSinceStartup;
       }
       else
       {
-        float currentTime = Time.time;
+        float currentTime = Time.realtimeSinceStartup;
         if (currentTime - timeBeforeSuspension > SECONDS_TO_EXPIRE_SESSION)
         {
           timeBeforeSuspension = currentTime;
@@ -127,7 +127,7 @@ namespace Valroren
     {
       if(hasFocus)
       {
-        float currentTime = Time.time;
+        float currentTime = Time.realtimeSinceStartup;
         if (currentTime - timeBeforeSuspension > SECONDS_TO_EXPIRE_SESSION)
         {
           timeBeforeSuspension = currentTime;
@@ -136,7 +136,7 @@ namespace Valroren
       }
       else
       {
-        timeBeforeSuspension = Time.time;
+        timeBeforeSuspension = Time.realtimeSinceStartup;
       }
     }
 
