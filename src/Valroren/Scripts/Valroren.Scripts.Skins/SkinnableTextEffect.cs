@@ -15,7 +15,7 @@ namespace Valroren.Skins
                 Color outlineColor;
                 Color shadowColor;
                 var outline = _skinnableComponent.gameObject.GetComponent<Outline>();
-                var shadow = _skinnableComponent.gameObject.GetComponent<Shadow>();
+                var shadow = System.Array.Find(_skinnableComponent.gameObject.GetComponents<Shadow>(), s => s.GetType() == typeof(Shadow));
 
                 if (outline != null && textEffectSkin.GetOutlineColor(out outlineColor))
                 {
