@@ -163,6 +163,7 @@ namespace CityBuilding
                     comp.gameObject.SetActive(false);
                     TPApp.InstanceManager.DestroyImmediate(comp.gameObject);
                 }
+                _availableFriends.Clear();
             }
 
             if (friendsList == null || friendsList.Count == 0)
