@@ -457,7 +457,7 @@ namespace FendaDex
 			}
 		}
 
-		void OnDestroy()
+		protected virtual void OnDestroy()
 		{
 			DOTween.Kill(gameObject);
 			_animationSequence.Kill();

@@ -89,6 +89,12 @@ namespace CityBuilding
             Valroren.Social.FacebookManager.instance.RemoveInviteListener(OnInviteFinished);
         }
 
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            Destroy();
+        }
+
         #endregion
     }
 }
