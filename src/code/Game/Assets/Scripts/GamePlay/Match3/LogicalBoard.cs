@@ -1325,8 +1325,8 @@ namespace Match3
 
         private bool AreNotMatchable(Piece p1, Piece p2)
         {
-            return !piecesConfig.knownPieces[p1.id].matchable &&
-                   !piecesConfig.knownPieces[p2.id].matchable;
+            return (p1.id == -1 || !piecesConfig.knownPieces[p1.id].matchable) &&
+                   (p2.id == -1 || !piecesConfig.knownPieces[p2.id].matchable);
         }
 
         #region Juice Analytics
