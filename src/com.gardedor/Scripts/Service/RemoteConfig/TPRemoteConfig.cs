@@ -155,6 +155,8 @@ namespace FendaDex
             timeoutTimer.Stop();
 
             initialized = true;
+
+            FinishedInitialization?.Invoke();
         }
 
         private void OnFetchComplete(object sender, EventArgs e)
