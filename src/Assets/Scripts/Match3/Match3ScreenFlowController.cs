@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using Valroren;
 using Valroren.Skins;
 using FendaDex;
@@ -414,12 +415,12 @@ namespace Match3
             {
                 return !StringUtils.ToBool(adsRemoteConfig.EnableHardLevelIncreaseReward) ||
                        adsRemoteConfig.HardLevelRewardBonusPercentage == null || 
-                       Double.Parse(adsRemoteConfig.HardLevelRewardBonusPercentage) <= 0;
+                       Double.Parse(adsRemoteConfig.HardLevelRewardBonusPercentage, CultureInfo.InvariantCulture) <= 0;
             } 
 
             return !StringUtils.ToBool(adsRemoteConfig.EnableEngGameDoubleRewardAds) ||
                    adsRemoteConfig.RewardBonusPercentage == null ||
-                   Double.Parse(adsRemoteConfig.RewardBonusPercentage) <= 0;
+                   Double.Parse(adsRemoteConfig.RewardBonusPercentage, CultureInfo.InvariantCulture) <= 0;
         }
 
         public void ShowConcierge(Match3CharacterMoodAnimationTypes animationType, bool showLoseLifeBalloon, bool animated)
