@@ -64,7 +64,11 @@ namespace Valroren.ScreenFlow
         private bool ShouldShowTutorial(out BoosterInfo.PreGameBoosters booster)
         {
             var remoteConfig = PreGameTutorialRemoteConfig.GetConfig();
-            bool isEnable = bool.Parse(remoteConfig.EnableTutorial);
+            bool isEnable;
+            if (remoteConfig == null || !bool.TryParse(remoteConfig.EnableTutorial, out isEnable))
+            {
+                isEnable = false;
+            }
             
             
             if(!isEnable)
