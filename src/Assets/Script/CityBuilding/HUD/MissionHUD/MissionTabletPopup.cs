@@ -314,6 +314,10 @@ namespace CityBuilding
         private void CreateNativeAd(AdContextKey contextKey)
         {
             FendaDex.Ads.Networks.TPNativeAd nativeAd = TPApp.Ads.Native.ShowAd(contextKey, tabletNativeAdPrefab, missionListContent);
+            if (nativeAd == null)
+            {
+                return;
+            }
             TabletItem item = nativeAd.GetComponentInChildren<TabletItem>();
             if (item == null)
             {
