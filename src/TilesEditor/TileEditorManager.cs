@@ -289,12 +289,12 @@ namespace Match3.StageEditor
 
                 if (!string.IsNullOrEmpty(input.limitOnBoard.text))
                 {
-                    probParam.limitOnBoard = int.Parse(input.limitOnBoard.text);
+                    int.TryParse(input.limitOnBoard.text, out probParam.limitOnBoard);
                 }
 
                 if (!string.IsNullOrEmpty(input.randomMultiplier.text))
                 {
-                    probParam.randomMultiplier = int.Parse(input.randomMultiplier.text);
+                    int.TryParse(input.randomMultiplier.text, out probParam.randomMultiplier);
                 }
 
                 probabilityParameters[tileEntry] = probParam;
