@@ -226,6 +226,8 @@ namespace Match3.StageEditor {
         public void CSVReport(BatchAttemptRunOutput output) {
             bool exists = File.Exists(batchOutputFilePath);
             StreamWriter file = new StreamWriter(batchOutputFilePath, true);
+            var previousCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
 
             if (!exists) {
                 file.Write("Stage Name, Stage Original Hash, Bot Profile, Bot Intelligence, Number of Attempts, Target Moves," +
@@ -254,6 +256,7 @@ namespace Match3.StageEditor {
             file.Write(output.UsedTenMoreMovesPercentage + "\n");
 
             file.Close();
+            System.Threading.Thread.CurrentThread.CurrentCulture = previousCulture;
         }
 
         private void ResetSelectedStages() {

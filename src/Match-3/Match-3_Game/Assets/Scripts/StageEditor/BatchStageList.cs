@@ -167,7 +167,7 @@ namespace Match3.StageEditor
                 writer.Write(stage.NumberofAttempts + ", ");
                 writer.Write(stage.StageConfig.numberOfMoves + ", ");
                 writer.Write(stage.NumberOfMoves + ", ");
-                writer.Write(stage.IntelligenceSliderValue + ", ");
+                writer.Write(stage.IntelligenceSliderValue.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", ");
                 writer.Write(stage.PlayerProfile + ", ");
                 writer.Write(stage.DoubleFruit + ", ");
                 writer.Write(stage.MissingFruit + ", ");
@@ -236,7 +236,7 @@ namespace Match3.StageEditor
             var valid = true;
             valid &= int.TryParse(props[1], out attempt);
             valid &= int.TryParse(props[3], out moves);
-            valid &= float.TryParse(props[4], out intelligence);
+            valid &= float.TryParse(props[4], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out intelligence);
             playerProfile = props[5];
             valid &= bool.TryParse(props[6], out doubleFruit);
             valid &= bool.TryParse(props[7], out missingFruit);
