@@ -136,7 +136,7 @@ namespace Match3
 
         public override void Show(Action callback = null)
         {
-            base.Show(null);
+            base.Show(callback);
 
             /// In case user don't go through any of the other two options in Game Over popup, continue with default game over panel
             OnHide += () =>

@@ -9,7 +9,7 @@ namespace Match3
     {
         public SkeletonGraphic bubble;
 
-        public void AnimateBubble()
+        public void AnimateBubble(System.Action callback = null)
         {
             Sequence finalSequence = DOTween.Sequence();
 
@@ -38,13 +38,13 @@ namespace Match3
                 FendaDex.TPTimer.RunWithDelay(this, 1f, () => { bam(null); });
             });
 
-            base.Show();
+            base.Show(callback);
             finalSequence.Play();
         }
 
         public override void Show(System.Action callback = null)
         {
-            AnimateBubble();
+            AnimateBubble(callback);
         }
 
         private void bam(System.Action callback)
