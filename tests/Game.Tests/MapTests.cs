@@ -127,9 +127,15 @@ namespace Game.Tests
             Assert.Equal("pier_broken(Clone)", StateOf("pier"));
         }
 
-        [Fact]
-        public void TheLastMissionOfADayShowsTheNewDayAndTheNextDayBegins()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheLastMissionOfADayShowsTheNewDayAndTheNextDayBegins(bool nextChapterDownloaded)
         {
+            if (nextChapterDownloaded)
+            {
+                System.IO.File.WriteAllText(System.IO.Path.Combine(DataDir, "TPPlayerPrefs.json"), "{\"LAST_DOWNLOADED_CHAPTER\": 1}");
+            }
             var host = StartOnTheMission(2, "1", 0);
             DoTheMissionStep(host);
             FinishTheDialog(host);
@@ -166,8 +172,10 @@ namespace Game.Tests
             Assert.Equal("The sea is calm again. Time to sail!", StoryText());
         }
 
-        [Fact]
-        public void TheNameIsRefusedWhenEmptyOrABadWord()
+        [Theory]
+        [InlineData("Ana")]
+        [InlineData("Old   Sailor")]
+        public void TheNameIsRefusedWhenEmptyOrABadWord(string name)
         {
             var host = StartOnTheMission(3, "", 1);
             DoTheMissionStep(host);
@@ -178,7 +186,7 @@ namespace Game.Tests
             host.Run("tap OkButton");
             host.Run("wait 1");
             Assert.NotNull(Player.Host.FindObject("EnterYourNamePopUp(Clone)"));
-            host.Run("type NameInput Ana");
+            host.Run("type NameInput " + name);
             host.Run("tap OkButton");
             host.Run("wait 2");
             Assert.Null(Player.Host.FindObject("EnterYourNamePopUp(Clone)"));
