@@ -21,7 +21,7 @@ public class GrassAnalyticsHelper {
             return;
         }
 
-        if (piece.id != 36 && piece.id != 11) {
+        if (piece.id != Match3Constants.GRASS_LVL_2_ID && piece.id != Match3Constants.GRASS_LVL_1_ID) {
             return;
         }
 

@@ -313,11 +313,11 @@ namespace Match3
                     int grassGoal = 0;
                     switch (treasureBottomPiece)
                     {
-                        case 36:
+                        case Match3Constants.GRASS_LVL_2_ID:
                             grassGoal = 2;
                             generateTreasureGoal = true;
                             break;
-                        case 11:
+                        case Match3Constants.GRASS_LVL_1_ID:
                             grassGoal = 1;
                             generateTreasureGoal = true;
                             break;
@@ -344,12 +344,12 @@ namespace Match3
 
                     switch (treasureBottomPiece)
                     {
-                        case 47:
+                        case Match3Constants.TWIG_LVL_2_ID:
                             generateTreasureGoal = true;
                             grassGoal = 2;
                             break;
 
-                        case 46:
+                        case Match3Constants.TWIG_LVL_1_ID:
                             generateTreasureGoal = true;
                             grassGoal = 1;
                             break;
@@ -357,17 +357,17 @@ namespace Match3
 
                     switch (otherPiece)
                     {
-                        case 50:
+                        case Match3Constants.PEARL_LVL_3_ID:
                             generateBonusGoals = true;
                             pearlOrTwig = 3;
                             break;
 
-                        case 49:
+                        case Match3Constants.PEARL_LVL_2_ID:
                             generateBonusGoals = true;
                             pearlOrTwig = 2;
                             break;
 
-                        case 48:
+                        case Match3Constants.PEARL_LVL_1_ID:
                             generateBonusGoals = true;
                             pearlOrTwig = 1;
                             break;

@@ -61,15 +61,15 @@ namespace Match3
 
                 foreach( int pieceId in tile.piecesId )
                 {
-                    if(pieceId==31 || pieceId == 32 || pieceId == 33 || pieceId == 34 || pieceId == 35)
+                    if(pieceId==Match3Constants.BOX_LVL_1_ID || pieceId == Match3Constants.BOX_LVL_2_ID || pieceId == Match3Constants.BOX_LVL_3_ID || pieceId == Match3Constants.BOX_LVL_4_ID || pieceId == Match3Constants.BOX_LVL_5_ID)
                     {
                         box = "true";
                     } 
-                    else if (pieceId == 9)
+                    else if (pieceId == Match3Constants.CHAIN_ID)
                     {
                         rope = "true";
                     }
-                    else if (pieceId == 38)
+                    else if (pieceId == Match3Constants.COCONUT_ID)
                     {
                         coconut = "true";
                     }
