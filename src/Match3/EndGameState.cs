@@ -47,7 +47,7 @@ namespace Match3
                     var coinBonus = ValrorenEconomyRemoteConfig.GetMatch3RemoteConfig().bonusEndGameCoin;
                     if (Match3Controller.instance.stageConfig.IsHardLevel())
                     {
-                        coinBonus = (int)Math.Round(coinBonus * 2f);
+                        coinBonus = (int)Math.Round(coinBonus * Match3Constants.HARD_LEVEL_BONUS_MULTIPLIER);
                     }
 
                     GoalsUIController.instance.IncreaseCoinCollectGoal(coinBonus);

@@ -592,7 +592,7 @@ namespace Match3 {
 
 							if (_pieceConfig.knownPieces[currentPiece.piece.id].destructible || topPieceId != -1) {
 
-								damageDelay += 4;
+								damageDelay += Match3Constants.DELAY_BETWEEN_RAINBOW_BOLTS;
 
 								currentPiece.delay += damageDelay;
 
@@ -608,7 +608,7 @@ namespace Match3 {
 			}
 			
 			//RAINBOW ACTIVATES AFTER DESTROYING ALL OTHER PIECES
-			triggerPiece.delay += damageDelay + 40;
+			triggerPiece.delay += damageDelay + Match3Constants.DELAY_BEFORE_RAINBOW_DESTROY;
 			
 			DefaultDestroy(triggerPiece, false);
 			

@@ -176,9 +176,9 @@ namespace Match3
             pieceFx = GetComponent<PieceFX>();
             _flickGesture = GetComponent<FlickGesture>();
             _tapGesture = GetComponent<TapGesture>();
-            _flickGesture.MinDistance = 0.1f;
-            _flickGesture.MovementThreshold = 0.1f;
-            _flickGesture.FlickTime = 1.0f;
+            _flickGesture.MinDistance = Match3Constants.FLICK_GESTURE_MIN_DISTANCE;
+            _flickGesture.MovementThreshold = Match3Constants.FLICK_GESTURE_THRESHOLD;
+            _flickGesture.FlickTime = Match3Constants.FLICK_GESTURE_FLICK_TIME;
             pieceRenderer = GetComponent<SpriteRenderer>();
             if(pieceRenderer == null)
             {

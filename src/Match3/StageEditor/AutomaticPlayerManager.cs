@@ -180,11 +180,11 @@ namespace Match3.StageEditor
             if (attemptsWon.Count() > 0)
             {
                 average = attemptsWon.Average(attempt => attempt.moves);
-                minMoves = (int)automaticPlayerOutputs.Where(attempt => attempt.won).Min(attempt => attempt.moves);
+                minMoves = automaticPlayerOutputs.Where(attempt => attempt.won).Min(attempt => attempt.moves);
             }
             double avgChainReactiveBonuses = automaticPlayerOutputs.Average(attempt => attempt.specialPiecesCreated);
             int totalShuffles = automaticPlayerOutputs.Sum(attempt => attempt.shuffles);
-            int gameOverShuffles = automaticPlayerOutputs.Count(attemp => attemp.shuffles >= 2 && !attemp.won && attemp.moves < stageMoves);
+            int gameOverShuffles = automaticPlayerOutputs.Count(attemp => attemp.shuffles >= Match3Constants.SHUFFLES_TO_GAMEOVER && !attemp.won && attemp.moves < stageMoves);
 
             string stringToWrite = outputUI.text;
             stringToWrite = "<b>Win: </b>" + attemptsWon.Count() + "/" + totalAttempts + string.Format(" ({0:P2})", (float)attemptsWon.Count() / (float)totalAttempts);
