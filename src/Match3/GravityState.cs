@@ -233,7 +233,7 @@ namespace Match3
                 var dependency = 0f;
                 if (!isFirstTeleportPoint)
                 {
-                    dependency = (float)sequence.Duration(true) - 0.25f;
+                    dependency = sequence.Duration(true) - 0.25f;
                 }
 
                 sequence.Insert(dependency, localSequence);
@@ -305,7 +305,7 @@ namespace Match3
         public void PopBubbles()
         {
             var bubbleVanish = _logicalBoard.bubbleVanishPoints;
-            var gravityDuration = (float)_gravitySequence.Duration(true);
+            var gravityDuration = _gravitySequence.Duration(true);
 
             var hasBubbles = false;
 

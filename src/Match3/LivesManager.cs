@@ -103,7 +103,7 @@ namespace Match3
             {
                 return null;
             }
-            double delay = (double)instance.LivesTimer();
+            double delay = instance.LivesTimer();
             lives--;
             if (lives > 0)
             {
@@ -190,7 +190,7 @@ namespace Match3
         {
             _stopTimer = false;
             _livesClock = TPApp.Clocks.GetClock(LIVES_CLOCK_KEY);
-            _lifeRefillTime = (float)ValrorenEconomyRemoteConfig.GetLivesRemoteConfig().lifeRefillTime * 60;
+            _lifeRefillTime = ValrorenEconomyRemoteConfig.GetLivesRemoteConfig().lifeRefillTime * 60;
             _currentLives = PlayerStatus.GetCurrentLives();
             PlayerStatus.ConsumeLifeByGameLose();
             

@@ -78,25 +78,21 @@ namespace Match3
             // séries de ifs pra printar a borda numa parte específica
             if ((hasNextCol != false && hasLastRow != false && hasNextColNextRow != false) || (hasNextCol != false && hasLastRow != false))
             {
-                var prefab = border9;
-                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border9
+                TPApp.InstanceManager.Instantiate(border9, tilePos, Quaternion.identity, Instance.transform); //border9
             }
             else if ((hasNextCol == false && hasNextColNextRow != false && hasLastRow != false) || (hasNextCol == false && hasNextColNextRow == false && hasLastRow != false))
             {
-                var prefab = border13;
-                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border13
+                TPApp.InstanceManager.Instantiate(border13, tilePos, Quaternion.identity, Instance.transform); //border13
             }
             else if((hasNextCol != false && hasNextColNextRow != false && hasLastRow == false) || (hasNextCol != false && hasNextColNextRow == false && hasLastRow == false))
             {
-                var prefab = border16;
-                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border16
+                TPApp.InstanceManager.Instantiate(border16, tilePos, Quaternion.identity, Instance.transform); //border16
             }
             else if (hasNextCol == false)
             {
                 if(hasNextColNextRow != false && hasLastRow == false)
                 {
-                    var prefab = border2;
-                    TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border2
+                    TPApp.InstanceManager.Instantiate(border2, tilePos, Quaternion.identity, Instance.transform); //border2
                 }
                 
             }
@@ -104,74 +100,62 @@ namespace Match3
         
             if ((hasLastCol != false && hasLastRow != false && hasLastColNextRow != false) || (hasLastCol != false && hasLastRow != false))
             {
-                var prefab = border10;
-                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border10
+                TPApp.InstanceManager.Instantiate(border10, tilePos, Quaternion.identity, Instance.transform); //border10
             }
             else if ((hasLastCol == false && hasLastColNextRow != false && hasLastRow != false) || (hasLastCol == false && hasLastColNextRow == false && hasLastRow != false))
             {
-                var prefab = border5;
-                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border5
+                TPApp.InstanceManager.Instantiate(border5, tilePos, Quaternion.identity, Instance.transform); //border5
             }
             else if ((hasLastCol != false && hasLastColNextRow != false && hasLastRow == false) || (hasLastCol != false && hasLastColNextRow == false && hasLastRow == false))
             {
-                var prefab = border15;
-                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border15
+                TPApp.InstanceManager.Instantiate(border15, tilePos, Quaternion.identity, Instance.transform); //border15
             }
             else if (hasLastCol == false)
             {
                 if(hasLastColNextRow != false && hasLastRow == false)
                 {
-                    var prefab = border1;
-                    TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border1
+                    TPApp.InstanceManager.Instantiate(border1, tilePos, Quaternion.identity, Instance.transform); //border1
                 }
             }
            
 
             if ((hasNextCol != false && hasNextRow != false && hasNextColLastRow != false) || (hasNextCol != false && hasNextRow != false)) 
             {
-                var prefab = border12;
-                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border12
+                TPApp.InstanceManager.Instantiate(border12, tilePos, Quaternion.identity, Instance.transform); //border12
             }
             else if ((hasNextCol == false && hasNextColLastRow != false && hasNextRow != false) || (hasNextCol == false && hasNextColLastRow == false && hasNextRow != false))
             {
-                var prefab = border14;
-                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border14
+                TPApp.InstanceManager.Instantiate(border14, tilePos, Quaternion.identity, Instance.transform); //border14
             }
             else if ((hasNextCol != false && hasNextColLastRow != false && hasNextRow == false) || (hasNextCol != false && hasNextColLastRow == false && hasNextRow == false))
             {
-                var prefab = border8;
-                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border8
+                TPApp.InstanceManager.Instantiate(border8, tilePos, Quaternion.identity, Instance.transform); //border8
             }
             else if (hasNextCol == false)
             {
                 if (hasNextColLastRow != false && hasNextRow == false)
                 {
-                    var prefab = border3;
-                    TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border3
+                    TPApp.InstanceManager.Instantiate(border3, tilePos, Quaternion.identity, Instance.transform); //border3
                 }
             }
            
             if ((hasLastCol != false && hasNextRow != false && hasLastColLastRow != false) || (hasLastCol != false && hasNextRow != false))
             {
-                var prefab = border11;
-                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border11
+                TPApp.InstanceManager.Instantiate(border11, tilePos, Quaternion.identity, Instance.transform); //border11
             }
             else if ((hasLastCol == false && hasLastColLastRow != false && hasNextRow != false) || (hasLastCol == false && hasLastColLastRow == false && hasNextRow != false))
             {
-                var prefab = border6;
-                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border6
+                TPApp.InstanceManager.Instantiate(border6, tilePos, Quaternion.identity, Instance.transform); //border6
             }
             else if ((hasLastCol != false && hasLastColLastRow != false && hasNextRow == false) || (hasLastCol != false && hasLastColLastRow == false && hasNextRow == false))
             {
-                var prefab = border7;
-                TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); //border7
+                TPApp.InstanceManager.Instantiate(border7, tilePos, Quaternion.identity, Instance.transform); //border7
             }
             else if (hasLastCol == false)
             {
                 if(hasLastColLastRow != false && hasNextRow == false)
                 {
-                    var prefab = border4;
-                    TPApp.InstanceManager.Instantiate(prefab, tilePos, Quaternion.identity, Instance.transform); // border4
+                    TPApp.InstanceManager.Instantiate(border4, tilePos, Quaternion.identity, Instance.transform); // border4
                 }
             } 
         }
@@ -460,8 +444,7 @@ namespace Match3
         private void InstantiateBoardTile(Tile tile)
         {
             var pos = GetPiecePosition(tile.x, tile.y);
-            var tilePrefab = gridTile1;
-            var tileInstance = TPApp.InstanceManager.Instantiate(tilePrefab, pos, Quaternion.identity, Instance.transform);
+            var tileInstance = TPApp.InstanceManager.Instantiate(gridTile1, pos, Quaternion.identity, Instance.transform);
             
             if(tile.isVanishTile)
             {

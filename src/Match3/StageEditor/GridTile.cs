@@ -64,8 +64,8 @@ namespace Match3.StageEditor
             {
                 Vector2 pos = new Vector2();
                 int i = TileEditorManager.instance.grid.tiles.IndexOf(this);
-                pos.y = (int)(i / Grid.MAX_COLUMNS);
-                pos.x = (int)(i % Grid.MAX_COLUMNS);
+                pos.y = i / Grid.MAX_COLUMNS;
+                pos.x = i % Grid.MAX_COLUMNS;
                 return pos;
             }
         }
