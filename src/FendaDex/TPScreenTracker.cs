@@ -21,9 +21,9 @@ namespace FendaDex
         const string CLONE_STRING = "(Clone)";
         const string CURRENT_SCREEN = "current_screen";
         const string PREVIOUS_SCREEN = "previous_screen";
-        const string PREVIOUS_SCREEN2 = "previous_screen2";
+        const string PENULTIMATE_SCREEN = "previous_screen2";
 
-        static UnityAction<Scene, LoadSceneMode> doc;
+        static UnityAction<Scene, LoadSceneMode> onSceneLoaded;
 
         /// <summary>
         /// Add a popup to track
@@ -74,7 +74,7 @@ namespace FendaDex
             if (lastScreen != null)
             {
                 penultimateScreen = lastScreen;
-                TPAnalytics.Instance.SetUserProperty(PREVIOUS_SCREEN2, penultimateScreen);
+                TPAnalytics.Instance.SetUserProperty(PENULTIMATE_SCREEN, penultimateScreen);
             }
             if (currentScreen != null)
             {
@@ -98,9 +98,9 @@ namespace FendaDex
             currentScene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
             SetCurrentScreen(currentScene);
 
-            if (doc == null)
+            if (onSceneLoaded == null)
             {
-                doc = delegate(Scene scene, LoadSceneMode mode)
+                onSceneLoaded = delegate(Scene scene, LoadSceneMode mode)
                 {
                     popups.Clear();
                     currentScene = scene.name;
@@ -108,7 +108,7 @@ namespace FendaDex
                 };
             }
 
-            UnityEngine.SceneManagement.SceneManager.sceneLoaded += doc;
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += onSceneLoaded;
 
             initialized = true;
         }

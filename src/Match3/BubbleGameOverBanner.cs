@@ -35,7 +35,7 @@ namespace Match3
             {
                 FendaDex.TPApp.Audio.PlaySound("sfx_ingame_obstacle_remove_bubble");
                 bubble.AnimationState.SetAnimation(0, "pop_out", false);
-                FendaDex.TPTimer.RunWithDelay(this, 1f, () => { bam(null); });
+                FendaDex.TPTimer.RunWithDelay(this, 1f, () => { HideBanner(null); });
             });
 
             base.Show(callback);
@@ -47,7 +47,7 @@ namespace Match3
             AnimateBubble(callback);
         }
 
-        private void bam(System.Action callback)
+        private void HideBanner(System.Action callback)
         {
             base.Hide(callback);
         }
