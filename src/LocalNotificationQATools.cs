@@ -14,7 +14,7 @@ public class LocalNotificationQATools : MonoBehaviour
 	{
 		List<FendaDex.TPLocalNotification> notifications = new List<FendaDex.TPLocalNotification>(7);
 
-		FendaDex.TPLocalNotification livesNotification = Match3.LivesManager.instance.GetLivesNotification(5);
+		FendaDex.TPLocalNotification livesNotification = Match3.LivesManager.instance.GetLivesNotification(Match3.PlayerStatus.MAX_LIVES);
 		
 		if (livesNotification != null)
 		{
@@ -53,7 +53,7 @@ public class LocalNotificationQATools : MonoBehaviour
     {
         List<FendaDex.TPLocalNotification> notifications = new List<FendaDex.TPLocalNotification>(1);
         
-        FendaDex.TPLocalNotification livesNotification = Match3.LivesManager.instance.GetLivesNotification(5);
+        FendaDex.TPLocalNotification livesNotification = Match3.LivesManager.instance.GetLivesNotification(Match3.PlayerStatus.MAX_LIVES);
         
         if (livesNotification != null)
         {

@@ -35,8 +35,8 @@ namespace CityBuilding {
 
                 if (_currentShells < 0)
                     _currentShells = 0;
-                else if (_currentShells > 9999)
-                    _currentShells = 9999;
+                else if (_currentShells > PlayerStatus.MAX_SHELLS)
+                    _currentShells = PlayerStatus.MAX_SHELLS;
             }
         }
 

@@ -53,7 +53,7 @@ namespace CityBuilding
 
         public void LoadLayout()
         {
-            if (_currentLives == 5)
+            if (_currentLives == PlayerStatus.MAX_LIVES)
             {
                 titleText.text = LocalizationManager.GetTermTranslation(LIVES_REFILLED_LOCALE_KEY);
                 descriptionText.text = LocalizationManager.GetTermTranslation(LIVES_FULL_DESC_LOCALE_KEY);
@@ -195,7 +195,7 @@ namespace CityBuilding
 
         private void UpdateTimer()
         {
-            if (_currentLives < 5)
+            if (_currentLives < PlayerStatus.MAX_LIVES)
             {
                 _timeString = LocalizationManager.GetTermTranslation(NEXT_LIFE_DESCRIPTION_LOCALE_KEY);
                 _timeString = _timeString.Replace("{[time]}", _timeBuilder.ToString());
@@ -226,7 +226,7 @@ namespace CityBuilding
             WaitForSeconds _wait = new WaitForSeconds(1);
             while (true)
             {
-                if (LivesManager.instance.CurrentLives < 5)
+                if (LivesManager.instance.CurrentLives < PlayerStatus.MAX_LIVES)
                 {
                     int minutes = 0;
                     int seconds = 0;
@@ -249,7 +249,7 @@ namespace CityBuilding
         private void CheckForNotification()
         {
             string notificationCounterKey = "IOS_NOTIFICATION_COUNTER";
-            if (PlayerStatus.GetCurrentLives() < 5 && !PlayerPrefs.HasKey("LOCAL_NOTIFICATIONS_LOCK"))
+            if (PlayerStatus.GetCurrentLives() < PlayerStatus.MAX_LIVES && !PlayerPrefs.HasKey("LOCAL_NOTIFICATIONS_LOCK"))
             {
                 if (!PlayerPrefs.HasKey(notificationCounterKey) || PlayerPrefs.GetInt(notificationCounterKey) == 1)
                 {

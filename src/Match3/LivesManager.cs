@@ -74,9 +74,9 @@ namespace Match3
         public void IncreaseLives(int amount, string source, float remainingTime = 0)
         {
             _currentLives += amount;
-            if (_currentLives >= 5)
+            if (_currentLives >= PlayerStatus.MAX_LIVES)
             {
-                _currentLives = 5;
+                _currentLives = PlayerStatus.MAX_LIVES;
                 StopTimer();
             }
             else
@@ -151,7 +151,7 @@ namespace Match3
              _livesClock = TPApp.Clocks.GetClock(LIVES_CLOCK_KEY);
                 if (_livesClock == null)
                 {
-                    if (_currentLives < 5)
+                    if (_currentLives < PlayerStatus.MAX_LIVES)
                     {
                         StartTimer();
                     }

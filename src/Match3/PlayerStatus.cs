@@ -140,7 +140,7 @@ namespace Match3
 
         public static void ResetGame(string source)
         {
-            PlayerStatus.SetCurrentLives(5, source);
+            PlayerStatus.SetCurrentLives(START_LIVES, source);
             ProgressionController.SetCurrentStageIndex(1);
         }
 

@@ -77,7 +77,7 @@ namespace Valroren {
 
             List<TPLocalNotification> notifications = new List<TPLocalNotification>(7);
 
-            TPLocalNotification noti = LivesManager.instance.GetLivesNotification(5);
+            TPLocalNotification noti = LivesManager.instance.GetLivesNotification(PlayerStatus.MAX_LIVES);
             if(noti != null) {
                 notifications.Add(noti);
             }

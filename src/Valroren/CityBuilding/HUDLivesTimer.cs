@@ -18,7 +18,7 @@ namespace Valroren.CityBuilding
         {
             LivesManager livesManager = LivesManager.instance;
             double timer = livesManager.LivesTimer();
-            if (livesManager.CurrentLives >= 5 || timer < 0)
+            if (livesManager.CurrentLives >= PlayerStatus.MAX_LIVES || timer < 0)
             {
                 timerText.text = LocalizationManager.GetTermTranslation(LIVES_FULL_LOCALE_KEY);
                 return;

@@ -112,7 +112,7 @@ namespace Valroren.Social
                     case TPSocialRequest.RequestType.SEND:
                         if (requestStatus != LivesRequestStatusPriority.LIVES_OVERFLOW)
                         {
-                            if ((claimRequests.Count + Match3.LivesManager.instance.CurrentLives) >= 5)
+                            if ((claimRequests.Count + Match3.LivesManager.instance.CurrentLives) >= PlayerStatus.MAX_LIVES)
                             {
                                 requestStatus = LivesRequestStatusPriority.LIVES_OVERFLOW;
                             }
