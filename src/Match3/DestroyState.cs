@@ -687,14 +687,14 @@ namespace Match3
             else if (destroyed.CheckDestroyMethodBits(DestroyMethod.Line))
             {
                 Vector3 endPos1 = visualBoard.GetPiecePosition(-1, destroyed.piece.y, 1);
-                Vector3 endPos2 = visualBoard.GetPiecePosition(11 + 1, destroyed.piece.y, 1);
+                Vector3 endPos2 = visualBoard.GetPiecePosition(Match3Constants.BOARD_WIDTH + 1, destroyed.piece.y, 1);
 
                 PlayBoltFx(visualPiece.pieceFx.pieceMainColor, initialPos, endPos1, endPos2, delay);
             }
             else if (destroyed.CheckDestroyMethodBits(DestroyMethod.Collumn))
             {
                 Vector3 endPos1 = visualBoard.GetPiecePosition(destroyed.piece.x, -1, 1);
-                Vector3 endPos2 = visualBoard.GetPiecePosition(destroyed.piece.x, 9 + 1, 1);
+                Vector3 endPos2 = visualBoard.GetPiecePosition(destroyed.piece.x, Match3Constants.BOARD_HEIGHT + 1, 1);
 
                 PlayBoltFx(visualPiece.pieceFx.pieceMainColor, initialPos, endPos1, endPos2, delay);
             }
@@ -773,7 +773,7 @@ namespace Match3
                 {
                     Vector3 initialPos = visualBoard.GetPiecePosition(x, visualPiece.y, 1);
                     Vector3 startPos = visualBoard.GetPiecePosition(x, -1, 1);
-                    Vector3 endPos = visualBoard.GetPiecePosition(x, 9 + 1, 1);
+                    Vector3 endPos = visualBoard.GetPiecePosition(x, Match3Constants.BOARD_HEIGHT + 1, 1);
 
                     PlayBoltFx(visualPiece.pieceFx.pieceMainColor, initialPos, startPos, endPos, delay);
                 }
@@ -789,7 +789,7 @@ namespace Match3
                 {
                     Vector3 initialPos = visualBoard.GetPiecePosition(visualPiece.x, y, 1);
                     Vector3 startPos = visualBoard.GetPiecePosition(-1, y, 1);
-                    Vector3 endPos = visualBoard.GetPiecePosition(11 + 1, y, 1);
+                    Vector3 endPos = visualBoard.GetPiecePosition(Match3Constants.BOARD_WIDTH + 1, y, 1);
 
                     PlayBoltFx(visualPiece.pieceFx.pieceMainColor, initialPos, startPos, endPos, delay + delayBetweenFx);
                 }
@@ -828,7 +828,7 @@ namespace Match3
 
         private bool IsOutOfBounds(int x, int y)
         {
-            return x < 0 || x >= 11 || y < 0 || y >= 9;
+            return x < 0 || x >= Match3Constants.BOARD_WIDTH || y < 0 || y >= Match3Constants.BOARD_HEIGHT;
         }
 
         private bool WasDestroyedByRainbow(DestroyedPiece destroyedPiece)

@@ -106,7 +106,7 @@ namespace Match3
                     }
 
 
-                    if (startPosition.y + 1 < 9 && _logicalBoard.IsSpawner(startPosition.x, startPosition.y + 1))
+                    if (startPosition.y + 1 < Match3Constants.BOARD_HEIGHT && _logicalBoard.IsSpawner(startPosition.x, startPosition.y + 1))
                     {
                         var layer = _logicalBoard.tiles[endPosition.x, endPosition.y].layers[(int)BoardLayer.Piece];
                         var visualPiece = visualBoard.InstantiatePiece(endPosition.x, endPosition.y, layer, 1);
@@ -288,7 +288,7 @@ namespace Match3
 
         private bool IsSpawning(GridPositionF startPathPosition)
         {
-            return startPathPosition.y + 1 < 9 && _logicalBoard.IsSpawner((int)startPathPosition.x, (((int)startPathPosition.y) + 1));
+            return startPathPosition.y + 1 < Match3Constants.BOARD_HEIGHT && _logicalBoard.IsSpawner((int)startPathPosition.x, (((int)startPathPosition.y) + 1));
         }
 
 

@@ -17,9 +17,9 @@ namespace Match3
         public Tile[,] tiles { get; set; }
         public PieceConfig piecesConfig { get; private set; }
 
-        private readonly int _width = 11;
-        private readonly int _height = 9;
-        public const int cols = 11, rows = 9;
+        private readonly int _width = Match3Constants.BOARD_WIDTH;
+        private readonly int _height = Match3Constants.BOARD_HEIGHT;
+        public const int cols = Match3Constants.BOARD_WIDTH, rows = Match3Constants.BOARD_HEIGHT;
 
         private HashSet<GridPosition> _specialPieces;
 
@@ -887,7 +887,7 @@ namespace Match3
 
         public static bool IsOutOfBounds(GridPosition dirPos)
         {
-            return dirPos.x < 0 || dirPos.x >= 11 || dirPos.y < 0 || dirPos.y >= 9;
+            return dirPos.x < 0 || dirPos.x >= Match3Constants.BOARD_WIDTH || dirPos.y < 0 || dirPos.y >= Match3Constants.BOARD_HEIGHT;
         }
 
         public int GetPieceCount(int pieceId)

@@ -41,8 +41,8 @@ namespace Match3 {
                 return false;
             }
 
-            for (int x = 0; x < 11; x++) {
-                for (int y = 0; y < 9; y++) {
+            for (int x = 0; x < Match3Constants.BOARD_WIDTH; x++) {
+                for (int y = 0; y < Match3Constants.BOARD_HEIGHT; y++) {
                     GameObject parentGameObject = tilesCache.Contains(x * 1000 + y) ? UnlockColliderRoot : LockColliderRoot;
 
                     var pos = visualBoard.GetPiecePosition(x, y, 1);

@@ -96,7 +96,7 @@ namespace Match3
 
         public int GetGridTileIndex(int x, int y)
         {
-            return x * 9 + y;
+            return x * Match3Constants.BOARD_HEIGHT + y;
         }
 
         public TileEntry GetGridTile(int x, int y) {
@@ -137,9 +137,9 @@ namespace Match3
                 predefinedPositions[key] = tile;
             }
 
-            for (int x = 0; x < 11; x++)
+            for (int x = 0; x < Match3Constants.BOARD_WIDTH; x++)
             {
-                for (int y = 0; y < 9; y++)
+                for (int y = 0; y < Match3Constants.BOARD_HEIGHT; y++)
                 {
                     var key = HashUtils.HashPosition(x, y);
                     TileEntry tile = null;

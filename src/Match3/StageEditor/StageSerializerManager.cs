@@ -129,9 +129,9 @@ namespace Match3.StageEditor
             int twigCount = 0;
             int pearlCount = 0;
             var tilesetConfig = TileEditorManager.instance.tilesetConfig;
-            for (int x = 0; x < 11; ++x) {
-                for (int y = 0; y < 9; ++y) {
-                    var originalTile = TileEditorManager.instance.grid.tiles[x + y * 11];
+            for (int x = 0; x < Grid.MAX_COLUMNS; ++x) {
+                for (int y = 0; y < Grid.MAX_LINES; ++y) {
+                    var originalTile = TileEditorManager.instance.grid.tiles[x + y * Grid.MAX_COLUMNS];
                     TileEntry tile = new TileEntry();
                     tile.piecesId  = new List<int>(4);
                     tile.x         = x;
@@ -274,7 +274,7 @@ namespace Match3.StageEditor
                 List<GridTile> tiles = TileEditorManager.instance.grid.tiles;
                 for (int j = 0; j < stage.fullGridTiles.Count; j++) {
                     var gridTile = stage.fullGridTiles[j];
-                    var index = gridTile.x + gridTile.y * 11;
+                    var index = gridTile.x + gridTile.y * Grid.MAX_COLUMNS;
                     
                     tiles[index].TurnSpawn(gridTile.isSpawner && !gridTile.isNoDrinkSpawner);
                     tiles[index].TurnNoDrinkSpawn(gridTile.isSpawner && gridTile.isNoDrinkSpawner);

@@ -303,7 +303,7 @@ namespace Match3.StageEditor
 
         public GridTile GetGridTile(int x, int y)
         {
-            return grid.tiles[x + y * 11];
+            return grid.tiles[x + y * Grid.MAX_COLUMNS];
         }
 
         public void FocusOnLayer(int layer)
@@ -403,7 +403,7 @@ namespace Match3.StageEditor
 
         public bool isTreasureInValidPosition()
         {
-            if (_treasurePosition.x + _dimensionTreasure.x > 11 || _treasurePosition.y + _dimensionTreasure.y > 9)
+            if (_treasurePosition.x + _dimensionTreasure.x > Grid.MAX_COLUMNS || _treasurePosition.y + _dimensionTreasure.y > Grid.MAX_LINES)
             {
                 return false;
             }
