@@ -39,11 +39,6 @@ namespace Game.Tests
             File.WriteAllText(Path.Combine(DataDir, "DLCServer.json"), "{\"reachable\": " + (reachable ? "true" : "false") + "}");
         }
 
-        void ChapterTwoAlreadyDownloaded()
-        {
-            File.WriteAllText(Path.Combine(DataDir, "TPPlayerPrefs.json"), "{\"LAST_DOWNLOADED_CHAPTER\": 1}");
-        }
-
         static Player.Host StartTheGame()
         {
             var host = new Player.Host(new StringWriter());

@@ -53,6 +53,11 @@ namespace Game.Tests
             return host;
         }
 
+        protected void ChapterTwoAlreadyDownloaded()
+        {
+            File.WriteAllText(Path.Combine(DataDir, "TPPlayerPrefs.json"), "{\"LAST_DOWNLOADED_CHAPTER\": 1}");
+        }
+
         protected static void UnlockTheBoosters()
         {
             foreach (var booster in Enum.GetNames(typeof(Match3.BoosterInfo.InGameBoosters))) PlayerPrefs.SetInt(Match3.PlayerStatus.IN_GAME_BOOSTER_LOCKED_PREFIX_KEY + booster, 1);

@@ -134,7 +134,7 @@ namespace Game.Tests
         {
             if (nextChapterDownloaded)
             {
-                System.IO.File.WriteAllText(System.IO.Path.Combine(DataDir, "TPPlayerPrefs.json"), "{\"LAST_DOWNLOADED_CHAPTER\": 1}");
+                ChapterTwoAlreadyDownloaded();
             }
             var host = StartOnTheMission(2, "1", 0);
             DoTheMissionStep(host);
